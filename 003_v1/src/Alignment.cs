@@ -1,0 +1,8 @@
+/// <summary>
+/// Two-way alignment, Left or Right.
+/// </summary>
+internal enum Alignment
+{
+	Left,
+	Right
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Three choices; ChoiceA is 0, the default.
+/// </summary>
+internal enum Choice
+{
+	ChoiceA,
+	ChoiceB,
+	ChoiceC
+}

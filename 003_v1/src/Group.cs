@@ -1,0 +1,9 @@
+/// <summary>
+/// Three groups; GroupA is 0, the default.
+/// </summary>
+internal enum Group
+{
+	GroupA,
+	GroupB,
+	GroupC
+}

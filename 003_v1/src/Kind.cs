@@ -1,0 +1,9 @@
+/// <summary>
+/// Three kinds; KindA is 0, the default.
+/// </summary>
+internal enum Kind
+{
+	KindA,
+	KindB,
+	KindC
+}

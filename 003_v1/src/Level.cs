@@ -1,0 +1,9 @@
+/// <summary>
+/// Three ordered levels: Low, Medium, High.
+/// </summary>
+internal enum Level
+{
+	Low,
+	Medium,
+	High
+}

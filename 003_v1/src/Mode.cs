@@ -1,0 +1,10 @@
+/// <summary>
+/// Four modes, ModeA at 0 through ModeD at 3.
+/// </summary>
+internal enum Mode
+{
+	ModeA,
+	ModeB,
+	ModeC,
+	ModeD
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// Node whose text is written as formatter code.
+/// </summary>
+internal sealed class OperatorNode : TextNode2 {
+    public OperatorNode(MetadataCache cache) : base(cache) {
+    }
+
+    public OperatorNode(MetadataCache cache, string text) : base(cache, text) {
+    }
+
+    internal OperatorNode Bind(MetadataCache cache) {
+        return (OperatorNode) CloneText(cache);
+    }
+
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings) {
+        formatter.WriteCode(Text);
+    }
+}

@@ -1,0 +1,26 @@
+using System.Data;
+using System.Windows.Forms;
+
+using ActiveDatabaseSoftware.ActiveQueryBuilder;
+
+internal sealed class OrderByClause : PrefixExpression
+{
+	
+	internal OrderByClause(MetadataCache cache) : base(cache)
+	{
+	}
+	
+	internal OrderByClause(MetadataCache cache, Expression operand) : base(cache, operand)
+	{
+	}
+	
+	/// <summary>
+	/// Appends a fixed keyword after the prefix expression output.
+	/// </summary>
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
+	{
+		base.ExecuteExtensionCore(formatter, settings);
+		formatter.Start();
+		formatter.WriteCased(StringTable.GetString(22742));
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Three ordered phases: Initial, Middle, Final.
+/// </summary>
+internal enum Phase
+{
+	Initial,
+	Middle,
+	Final
+}

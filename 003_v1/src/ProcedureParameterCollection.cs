@@ -1,0 +1,296 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// The parameter list of one procedure. Adding or inserting marks it modified; removing does not.
+/// </summary>
+internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
+{
+    private bool _modified;
+
+    internal bool Modified
+    {
+        get
+        {
+            return _modified;
+        }
+
+        set
+        {
+            _modified = value;
+        }
+    }
+
+    [IndexerName("des")]
+    internal ProcedureParameter this[int index]
+    {
+        get
+        {
+            return GetItem(index);
+        }
+
+        set
+        {
+            SetItem(index, value);
+        }
+    }
+
+    public ProcedureParameterCollection(XmlSerializable e, MetadataCache i) : base(e, i, typeof(ProcedureParameter))
+    {
+    }
+
+    protected ProcedureParameter GetItem(int e)
+    {
+        return (ProcedureParameter) Items[e];
+    }
+
+    private void SetItem(int e, ProcedureParameter i)
+    {
+        Items[e] = i;
+    }
+
+    protected override string GetXMLItemName()
+    {
+        return SqlHelpers.ParameterTag;
+    }
+
+    internal override void Assign(object source)
+    {
+        base.Assign(source);
+        if (source is ProcedureParameterCollection)
+        {
+            // The source's Modified flag is copied first, but AddNew2 then sets it to true again
+            // for every copied item, so the result is modified unless the source is empty.
+            _modified = ((ProcedureParameterCollection) source).Modified;
+            BeginUpdate();
+            try
+            {
+                ClearItems();
+                for (var i = 0; i < ((ProcedureParameterCollection) source).Count; i++)
+                {
+                    var parameter = AddNew2();
+                    parameter.Assign(((ProcedureParameterCollection) source)[i]);
+                }
+
+                RequestUpdate();
+            }
+            finally
+            {
+                EndUpdate();
+            }
+        }
+    }
+
+    internal ProcedureParameter AddNew2()
+    {
+        _modified = true;
+        return (ProcedureParameter) AddNew();
+    }
+
+    internal int IndexOf(ProcedureParameter e)
+    {
+        return IndexOfItem(e);
+    }
+
+    public ProcedureParameter InsertAt(int e, ProcedureParameter i)
+    {
+        _modified = true;
+        // Only the position is used; the passed parameter is never copied into the new item.
+        return (ProcedureParameter) InsertNew(e);
+    }
+
+    internal int RemoveItem(ProcedureParameter e)
+    {
+        return base.RemoveItem(e);
+    }
+
+    public ProcedureParameter AddParameter(IdentifierPath name, DbType dataType, int size, bool isNullable, bool isUnique, string caption, string label, string defaultValue)
+    {
+        // The collection and the new item are each bracketed, so the new parameter notifies once
+        // with all fields set.
+        BeginUpdate();
+        ProcedureParameter parameter;
+        try
+        {
+            parameter = AddNew2();
+            parameter.BeginUpdate();
+            try
+            {
+                parameter.Name = name;
+                parameter.DataType = dataType;
+                parameter.Size = size;
+                parameter.IsNullable = isNullable;
+                parameter.IsUnique = isUnique;
+                parameter.Caption = caption;
+                parameter.Label = label;
+                parameter.DefaultValue = defaultValue;
+            }
+            finally
+            {
+                parameter.EndUpdate();
+            }
+        }
+        finally
+        {
+            EndUpdate();
+        }
+
+        return parameter;
+    }
+
+    public ProcedureParameter AddWithName(IdentifierPath e)
+    {
+        return AddParameter(e, DbType.Object, 0, true, false, "", "", "");
+    }
+
+    public ProcedureParameter AddByLookup(string e)
+    {
+        var aliasItem = Context.FindAggregateWithPrefix(e);
+        if (aliasItem != null)
+        {
+            var result = AddWithName(aliasItem);
+            return result;
+        }
+
+        throw new BuildException(SqlHelpers.TextResources.Format(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
+    }
+
+    public ProcedureParameter AddFromRow(DataRow e)
+    {
+        var name = new IdentifierPath(Context);
+        var aliasText = Convert.ToString(e[StringTable.GetString(20450)]);
+        var isCaseFolded = Context.DatabaseSource.IsIdentCaseFolded();
+        name.AddNamedFirst(aliasText, isCaseFolded);
+        BeginUpdate();
+        ProcedureParameter parameter;
+        try
+        {
+            parameter = AddNew2();
+            parameter.BeginUpdate();
+            try
+            {
+                parameter.Name = name;
+                // Name copies the parts into the parameter's own path, so the temporary path is
+                // released straight after.
+                name.ReleaseItems();
+                parameter.DataType = SqlHelpers.ClrToDbType(Type.GetType(Convert.ToString(e[StringTable.GetString(20471)]), false, false));
+                parameter.Size = Convert.ToInt32(e[StringTable.GetString(20478)]);
+                // Optional schema columns are applied only when present and not DBNull; otherwise
+                // the constructor defaults stay.
+                if (e.Table.Columns.IndexOf(StringTable.GetString(20419)) != -1 && e[StringTable.GetString(20419)] != DBNull.Value)
+                {
+                    parameter.Precision = Convert.ToInt32(e[StringTable.GetString(20419)]);
+                }
+
+                if (e.Table.Columns.IndexOf(StringTable.GetString(20257)) != -1 && e[StringTable.GetString(20257)] != DBNull.Value)
+                {
+                    parameter.IsNullable = Convert.ToInt32(e[StringTable.GetString(20257)]) > 0;
+                }
+
+                if (e.Table.Columns.IndexOf(StringTable.GetString(20277)) != -1 && e[StringTable.GetString(20277)] != DBNull.Value)
+                {
+                    parameter.IsUnique = Convert.ToInt32(e[StringTable.GetString(20277)]) > 0;
+                }
+
+                if (e.Table.Columns.IndexOf(StringTable.GetString(20286)) != -1)
+                {
+                    if (e[StringTable.GetString(20286)] != DBNull.Value)
+                    {
+                        parameter.IsOutput = Convert.ToBoolean(e[StringTable.GetString(20286)]);
+                    }
+                }
+            }
+            finally
+            {
+                parameter.EndUpdate();
+            }
+        }
+        finally
+        {
+            EndUpdate();
+        }
+
+        return parameter;
+    }
+
+    public ProcedureParameter AddFromItem(TextNode2 e)
+    {
+        if (e is QuotableIdentifier)
+        {
+            var name = new IdentifierPath(Context);
+            name.AddNamed(e.CloneText(Context));
+            var result = AddWithName(name);
+            // AddWithName copies the name, so the local path can be released after the call.
+            name.ReleaseItems();
+            return result;
+        }
+
+        var result2 = AddByLookup(e.Text);
+        return result2;
+    }
+
+    internal int FindIndexByName(string e)
+    {
+        var defaultMatchingRules = Context.DatabaseSource;
+        if (defaultMatchingRules != null)
+        {
+            // The lookup result is released in finally even when a match returns early. A null
+            // result there would throw NullReferenceException.
+            var alias = Context.FindAggregateWithPrefix(e);
+            try
+            {
+                for (var i = 0; i < Count; i++)
+                {
+                    var parameter = this[i];
+                    if (Context.IsSameObjectName(alias, parameter.Name))
+                    {
+                        var result = i;
+                        return result;
+                    }
+                }
+            }
+            finally
+            {
+                alias.ReleaseItems();
+            }
+        }
+
+        // Fallback match on single-part names only, comparing upper-cased text, so for example
+        // "id" matches "ID" but never "dbo.id".
+        var text = e.ToUpper();
+        for (var j = 0; j < Count; j++)
+        {
+            var parameter2 = this[j];
+            if (parameter2.Name[0] != null && parameter2.Name.Count == 1 && string.Compare(text, parameter2.Name[0].Text.ToUpper()) == 0)
+            {
+                var result = j;
+                return result;
+            }
+        }
+
+        return -1;
+    }
+
+    internal int IndexOfName(IdentifierPath e)
+    {
+        for (var i = 0; i < Count; i++)
+        {
+            var parameter = this[i];
+            if (Context.IsSameObjectName(parameter.Name, e))
+            {
+                var result = i;
+                return result;
+            }
+        }
+
+        var result2 = -1;
+        return result2;
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        return Items.GetEnumerator();
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections;
+
+internal sealed class RefNodeListPool : ArrayList
+{
+    internal RefNodeList CreateList()
+    {
+        return new RefNodeList();
+    }
+
+    /// <summary>
+    /// Releases every node the list holds. The list object itself is not kept for reuse.
+    /// </summary>
+    internal void ReleaseList(RefNodeList list)
+    {
+        list.Clear();
+    }
+}

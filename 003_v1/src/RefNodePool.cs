@@ -1,0 +1,15 @@
+using System.Collections;
+
+internal sealed class RefNodePool : ArrayList
+{
+    internal RefNode CreateNode(RefNode parent, int position)
+    {
+        return new RefNode(parent, position);
+    }
+
+    /// <summary>
+    /// Nodes reaching a zero count are not recycled here.
+    /// </summary>
+    internal void ReleaseNode(RefNode node)
+    { }
+}

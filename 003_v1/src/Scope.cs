@@ -1,0 +1,9 @@
+/// <summary>
+/// Scope values: Global, Local or Shared.
+/// </summary>
+internal enum Scope
+{
+	Global,
+	Local,
+	Shared
+}

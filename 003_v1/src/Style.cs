@@ -1,0 +1,9 @@
+/// <summary>
+/// Text style choice: Plain, Bold or Italic.
+/// </summary>
+internal enum Style
+{
+	Plain,
+	Bold,
+	Italic
+}

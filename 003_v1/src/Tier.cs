@@ -1,0 +1,9 @@
+/// <summary>
+/// Three tiers; TierA is 0, the default.
+/// </summary>
+internal enum Tier
+{
+	TierA,
+	TierB,
+	TierC
+}

@@ -1,0 +1,15 @@
+internal enum ExportFormat
+{
+    /// <summary>
+    /// Listed first, so value zero and the default is Unknown.
+    /// </summary>
+    Unknown,
+    Csv,
+    Json,
+    Xml,
+}
+internal struct Point
+{
+    public int X;
+    public int Y;
+}
