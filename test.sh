@@ -9,4 +9,4 @@ fi
 dotnet build Toolbox.slnx -c Release -nologo
 export MONO_IOMAP=all
 cd bin
-xvfb-run -a mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll
+xvfb-run -a mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll -noshadow

@@ -403,7 +403,7 @@ public Boolean IsKeyValid()
 
 namespace Acme
 {
-public  sealed class Activation
+public  sealed partial class Activation
 {
 [DllImport("Kernel32.dll", CharSet=CharSet.Auto, SetLastError=true)]
 private static extern bool GetVolumeInformation
