@@ -4,5 +4,6 @@
 internal enum Alignment
 {
 	Left,
-	Right
+	Right,
+	None = Left
 }

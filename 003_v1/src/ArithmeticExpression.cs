@@ -26,7 +26,7 @@ internal sealed class ArithmeticExpression : BinaryExpression
 		if (operatorNode != null)
 		{
 			formatter.Start();
-			OperatorObj.Emit(formatter, settings);
+			OperatorObj.Render(formatter, settings);
 		}
 		base.ExecuteExtensionCore(formatter, settings);
 	}

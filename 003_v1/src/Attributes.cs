@@ -8,5 +8,7 @@ internal enum Attributes
 {
 	None = 0,
 	Attribute1 = 1,
-	Attribute2 = 2
+	Attribute2 = 2,
+	CaseInsensitiveUpperCase = Attribute1,
+	CaseInsensitiveLowerCase = Attribute2
 }

@@ -5,5 +5,11 @@ internal enum Category
 {
 	CategoryA,
 	CategoryB,
-	CategoryC
+	CategoryC,
+	Auto = CategoryA,
+	Left = CategoryA,
+	Never = CategoryB,
+	None = CategoryB,
+	Always = CategoryC,
+	Custom = 3
 }

@@ -5,5 +5,8 @@ internal enum Choice
 {
 	ChoiceA,
 	ChoiceB,
-	ChoiceC
+	ChoiceC,
+	Auto = ChoiceA,
+	None = ChoiceB,
+	Always = ChoiceC
 }

@@ -271,6 +271,10 @@ internal class TextFormatter : UpdatableObject
 		}
 	}
 
+	/// <summary>Whether items are ordered by their captions rather than their names.</summary>
+	[DefaultValue(false)]
+	internal bool UseCaptions { get; set; }
+
 	[DefaultValue(false)]
 	internal bool Bold
 	{

@@ -524,7 +524,7 @@ internal sealed class QueryResolver : TreeWalker
 		ColumnReference columnReference;
 		if (comparison.OperatorObj != null)
 		{
-			op = comparison.OperatorObj.Symbol;
+			op = comparison.OperatorObj.Text;
 		}
 		// With the parameter on the left, operators are swapped in pairs so the recorded operator
 		// reads as if the column were on the left. Three symbols keep their meaning both ways, and

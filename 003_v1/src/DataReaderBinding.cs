@@ -64,7 +64,7 @@ internal sealed class DataReaderBinding : DataTableBinding
 
     internal override void Prepare()
     {
-        if (base.Source.ConnectionSource.IsConnected)
+        if (base.Source.ConnectionSource.IsOpen)
         {
             if (!string.IsNullOrEmpty(SourceName))
             {
@@ -80,7 +80,7 @@ internal sealed class DataReaderBinding : DataTableBinding
         else
         {
             // Preparing with no live connection always throws, even when no source name is set.
-            throw new BuildException(SqlHelpers.TextResources.Format(StringTable.GetString(19575), SqlHelpers.NotConnectedArgument));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(19575), SqlHelpers.NotConnectedArgument));
         }
 
         if (!string.IsNullOrEmpty(ColumnName))

@@ -67,7 +67,7 @@ internal sealed class DataReaderColumnReader : DataTableColumnReader
 	/// </summary>
 	internal override void Initialize()
 	{
-		if (!base.Source.ConnectionSource.IsConnected)
+		if (!base.Source.ConnectionSource.IsOpen)
 		{
 			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.Get(19575), SqlHelpers.DefaultCategory));
 		}
@@ -212,10 +212,10 @@ internal sealed class DataReaderColumnReader : DataTableColumnReader
 		// byte above 127 becomes '?'.
 		if (this.Reader[base.KeyColumnIndex] is byte[])
 		{
-			path.AddNamedFirst(this.NormalizeText(Encoding.ASCII.GetString((byte[])this.Reader[base.KeyColumnIndex])), base.Source.DatabaseSource.IsCaseSensitive());
+			path.AddNamedFirst(this.NormalizeText(Encoding.ASCII.GetString((byte[])this.Reader[base.KeyColumnIndex])), base.Source.DatabaseSource.IsIdentCaseFolded());
 			return;
 		}
-		path.AddNamedFirst(this.NormalizeText(Convert.ToString(this.Reader[base.KeyColumnIndex])), base.Source.DatabaseSource.IsCaseSensitive());
+		path.AddNamedFirst(this.NormalizeText(Convert.ToString(this.Reader[base.KeyColumnIndex])), base.Source.DatabaseSource.IsIdentCaseFolded());
 	}
 
 	protected override int GetPrecision()

@@ -22,7 +22,7 @@ internal sealed class DataReaderRecordSource : DataTableRecordSource
     if (ValueIndex != -1)
     {
       identifier.Text = TrimIfNeeded(Convert.ToString(Reader[ValueIndex]));
-      identifier.IsQuoted = Source.DatabaseSource.QuoteIdentifiers();
+      identifier.IsQuoted = Source.DatabaseSource.IsIdentCaseFolded();
     }
   }
 
@@ -55,8 +55,8 @@ internal sealed class DataReaderRecordSource : DataTableRecordSource
   /// </summary>
   protected override void BuildIndexes()
   {
-    if (!Source.ConnectionSource.IsConnected)
-      throw new BuildException(SqlHelpers.TextResources.GetString(StringTable.Get(19575), SqlHelpers.Culture));
+    if (!Source.ConnectionSource.IsOpen)
+      throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.Get(19575), SqlHelpers.Culture));
     reader = Source.ConnectionSource.ExecuteReader(CommandText, false);
     if (Reader != null && !string.IsNullOrEmpty(ValueColumn))
       ValueIndex = Reader.GetOrdinal(ValueColumn);

@@ -46,8 +46,8 @@ internal sealed class DataReaderSource : DataTableSource
   internal override void BuildIndexes()
   {
     Prepare();
-    if (!Context.ConnectionSource.IsConnected)
-      throw new BuildException(SqlHelpers.TextResources.GetString(StringTable.Get(19575), SqlHelpers.Culture));
+    if (!Context.ConnectionSource.IsOpen)
+      throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.Get(19575), SqlHelpers.Culture));
     reader = Context.ConnectionSource.ExecuteReader(CommandText, false);
 
     if (Reader.FieldCount > 0 && !string.IsNullOrEmpty(KeyColumn))
@@ -107,17 +107,17 @@ internal sealed class DataReaderSource : DataTableSource
     if (Reader != null && ValueIndex != -1 && Reader[ValueIndex] != DBNull.Value)
     {
       value.Text = NormalizeName(Convert.ToString(Reader.GetValue(ValueIndex)));
-      value.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      value.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (Reader != null && NameIndex != -1 && Reader[NameIndex] != DBNull.Value)
     {
       name.Text = NormalizeName(Convert.ToString(Reader.GetValue(NameIndex)));
-      name.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      name.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (Reader != null && KeyIndex != -1 && Reader[KeyIndex] != DBNull.Value)
     {
       // The key text is not passed through NormalizeName here, unlike in the table version.
-      QuotableIdentifier key = new QuotableIdentifier(Context, Convert.ToString(Reader.GetValue(KeyIndex)), Context.DatabaseSource.QuoteIdentifiers());
+      QuotableIdentifier key = new QuotableIdentifier(Context, Convert.ToString(Reader.GetValue(KeyIndex)), Context.DatabaseSource.IsIdentCaseFolded());
       path.AddNamed(key);
     }
   }
@@ -139,7 +139,7 @@ internal sealed class DataReaderSource : DataTableSource
     }
     if (TagIndex != -1)
     {
-      QuotableIdentifier tag = new QuotableIdentifier(Context, Convert.ToString(Reader.GetValue(TagIndex)), Context.DatabaseSource.QuoteIdentifiers());
+      QuotableIdentifier tag = new QuotableIdentifier(Context, Convert.ToString(Reader.GetValue(TagIndex)), Context.DatabaseSource.IsIdentCaseFolded());
       path.AddNamed(tag);
     }
   }
@@ -168,18 +168,18 @@ internal sealed class DataReaderSource : DataTableSource
     {
       // Unlike the base class, empty parts are not skipped, and a Level past the array bounds
       // throws.
-      path.AddNamedFirst(groupNames[Level], Context.DatabaseSource.QuoteIdentifiers());
-      parentPath.AddNamedFirst(groupValues[Level], Context.DatabaseSource.QuoteIdentifiers());
+      path.AddNamedFirst(groupNames[Level], Context.DatabaseSource.IsIdentCaseFolded());
+      parentPath.AddNamedFirst(groupValues[Level], Context.DatabaseSource.IsIdentCaseFolded());
       return;
     }
     if (GroupIndex == -1 || ParentIndex == -1)
       return;
     string sRecord = NormalizeName(Convert.ToString(Reader.GetValue(GroupIndex)));
     if (!string.IsNullOrEmpty(sRecord))
-      path.AddNamedFirst(sRecord, Context.DatabaseSource.QuoteIdentifiers());
+      path.AddNamedFirst(sRecord, Context.DatabaseSource.IsIdentCaseFolded());
     sRecord = NormalizeName(Convert.ToString(Reader.GetValue(ParentIndex)));
     if (!string.IsNullOrEmpty(sRecord))
-      parentPath.AddNamedFirst(sRecord, Context.DatabaseSource.QuoteIdentifiers());
+      parentPath.AddNamedFirst(sRecord, Context.DatabaseSource.IsIdentCaseFolded());
     if (DateIndex != -1)
       Level = Convert.ToInt32(Reader.GetValue(DateIndex));
   }

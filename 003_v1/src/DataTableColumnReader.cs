@@ -465,7 +465,7 @@ internal class DataTableColumnReader : ValueMappingColumnReader
 		path.ClearChildren();
 		if (this.KeyColumnIndex != -1)
 		{
-			path.AddNamedFirst(this.NormalizeText(Convert.ToString(this.DataTable.Rows[this.rowIndex][this.KeyColumnIndex])), base.Source.DatabaseSource.IsCaseSensitive());
+			path.AddNamedFirst(this.NormalizeText(Convert.ToString(this.DataTable.Rows[this.rowIndex][this.KeyColumnIndex])), base.Source.DatabaseSource.IsIdentCaseFolded());
 			return;
 		}
 		base.ResetItem(path);

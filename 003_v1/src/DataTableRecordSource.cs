@@ -48,7 +48,7 @@ internal class DataTableRecordSource : BatchReader
     if (ValueIndex != -1)
     {
       identifier.Text = TrimIfNeeded(Convert.ToString(Table.Rows[rowIndex][ValueIndex]));
-      identifier.IsQuoted = Source.DatabaseSource.QuoteIdentifiers();
+      identifier.IsQuoted = Source.DatabaseSource.IsIdentCaseFolded();
     }
   }
 }

@@ -147,16 +147,16 @@ internal class DataTableSource : MetadataLoaderBase
     if (ValueIndex != -1)
     {
       value.Text = NormalizeName(Convert.ToString(Table.Rows[rowIndex][ValueIndex]));
-      value.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      value.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (NameIndex != -1)
     {
       name.Text = NormalizeName(Convert.ToString(Table.Rows[rowIndex][NameIndex]));
-      name.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      name.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (KeyIndex != -1)
     {
-      QuotableIdentifier key = new QuotableIdentifier(Context, NormalizeName(Convert.ToString(Table.Rows[rowIndex][KeyIndex])), Context.DatabaseSource.QuoteIdentifiers());
+      QuotableIdentifier key = new QuotableIdentifier(Context, NormalizeName(Convert.ToString(Table.Rows[rowIndex][KeyIndex])), Context.DatabaseSource.IsIdentCaseFolded());
       path.AddNamed(key);
     }
   }
@@ -171,16 +171,16 @@ internal class DataTableSource : MetadataLoaderBase
     if (OwnerIndex != -1)
     {
       value.Text = NormalizeName(Convert.ToString(Table.Rows[rowIndex][OwnerIndex]));
-      value.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      value.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (StatusIndex != -1)
     {
       name.Text = NormalizeName(Convert.ToString(Table.Rows[rowIndex][StatusIndex]));
-      name.IsQuoted = Context.DatabaseSource.QuoteIdentifiers();
+      name.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
     }
     if (TagIndex != -1)
     {
-      QuotableIdentifier tag = new QuotableIdentifier(Context, NormalizeName(Convert.ToString(Table.Rows[rowIndex][TagIndex])), Context.DatabaseSource.QuoteIdentifiers());
+      QuotableIdentifier tag = new QuotableIdentifier(Context, NormalizeName(Convert.ToString(Table.Rows[rowIndex][TagIndex])), Context.DatabaseSource.IsIdentCaseFolded());
       path.AddNamed(tag);
     }
   }
@@ -213,10 +213,10 @@ internal class DataTableSource : MetadataLoaderBase
       // array bounds throws IndexOutOfRangeException.
       string sGroup = groupNames[level];
       if (!string.IsNullOrEmpty(sGroup))
-        path.AddNamedFirst(sGroup, Context.DatabaseSource.QuoteIdentifiers());
+        path.AddNamedFirst(sGroup, Context.DatabaseSource.IsIdentCaseFolded());
       sGroup = groupValues[level];
       if (!string.IsNullOrEmpty(sGroup))
-        parentPath.AddNamedFirst(sGroup, Context.DatabaseSource.QuoteIdentifiers());
+        parentPath.AddNamedFirst(sGroup, Context.DatabaseSource.IsIdentCaseFolded());
       return;
     }
     // Both columns are needed. With only one of them, no prefix is added at all.
@@ -224,10 +224,10 @@ internal class DataTableSource : MetadataLoaderBase
       return;
     string sRecord = NormalizeName(Convert.ToString(Table.Rows[rowIndex][GroupIndex]));
     if (!string.IsNullOrEmpty(sRecord))
-      path.AddNamedFirst(sRecord, Context.DatabaseSource.QuoteIdentifiers());
+      path.AddNamedFirst(sRecord, Context.DatabaseSource.IsIdentCaseFolded());
     sRecord = NormalizeName(Convert.ToString(Table.Rows[rowIndex][ParentIndex]));
     if (!string.IsNullOrEmpty(sRecord))
-      parentPath.AddNamedFirst(sRecord, Context.DatabaseSource.QuoteIdentifiers());
+      parentPath.AddNamedFirst(sRecord, Context.DatabaseSource.IsIdentCaseFolded());
     if (DateIndex == -1)
       return;
     Level = Convert.ToInt32(Table.Rows[rowIndex][DateIndex]);

@@ -247,7 +247,7 @@ internal class TableRowSource : TypedRecordLoader
     /// one the table lacks (IndexOf returns -1), disables that field. Every getter below checks for
     /// -1 before reading.
     /// </summary>
-    internal override void __n41ada064598cacdc267014e0()
+    internal override void BeforeLoad()
     {
         currentRow = -1;
 
@@ -311,11 +311,11 @@ internal class TableRowSource : TypedRecordLoader
     /// Each override reads the current row's column if one is mapped, and otherwise defers to the
     /// base loader's default.
     /// </summary>
-    protected override object __n5f4ccc7f5a249fe3e80d6add()
+    protected override object GetItemKind()
     {
         if (ValueOrdinal != -1)
             return Convert.ToString(_table.Rows[currentRow][ValueOrdinal]);
-        return base.__n5f4ccc7f5a249fe3e80d6add();
+        return base.GetItemKind();
     }
 
     protected override object GetContextObject()
@@ -342,12 +342,12 @@ internal class TableRowSource : TypedRecordLoader
             return;
 
         second.Text = TrimIfConfigured(Convert.ToString(Table.Rows[currentRow][TitleOrdinal]));
-        second.IsQuoted = Context.DatabaseSource.cug();
+        second.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
 
         if (KeyOrdinal != -1 && Table.Rows[currentRow][KeyOrdinal] != DBNull.Value)
         {
             first.Text = TrimIfConfigured(Convert.ToString(Table.Rows[currentRow][KeyOrdinal]));
-            first.IsQuoted = Context.DatabaseSource.cug();
+            first.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
         }
     }
 
@@ -360,12 +360,12 @@ internal class TableRowSource : TypedRecordLoader
         if (LabelOrdinal != -1)
         {
             label.Text = TrimIfConfigured(Convert.ToString(Table.Rows[currentRow][LabelOrdinal]));
-            label.IsQuoted = Context.DatabaseSource.cug();
+            label.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
 
             if (DescriptionOrdinal != -1 && Table.Rows[currentRow][DescriptionOrdinal] != DBNull.Value)
             {
                 description.Text = TrimIfConfigured(Convert.ToString(Table.Rows[currentRow][DescriptionOrdinal]));
-                description.IsQuoted = Context.DatabaseSource.cug();
+                description.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
             }
 
             if (ChildOrdinal == -1 || Table.Rows[currentRow][ChildOrdinal] == DBNull.Value)
@@ -373,7 +373,7 @@ internal class TableRowSource : TypedRecordLoader
 
             var child = new QuotableIdentifier(Context);
             child.Text = TrimIfConfigured(Convert.ToString(Table.Rows[currentRow][ChildOrdinal]));
-            child.IsQuoted = Context.DatabaseSource.cug();
+            child.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
             path.AddNamed(child);
             return;
         }
@@ -481,7 +481,7 @@ internal sealed class ReaderRowSource : TableRowSource
 
         try
         {
-            t = Context.ConnectionSource.bcz(sql, true);
+            t = Context.ConnectionSource.ExecuteReader(sql, true);
         }
         catch
         {
@@ -496,11 +496,11 @@ internal sealed class ReaderRowSource : TableRowSource
     /// filled from the current filter. With no filter, or an empty filter result, the placeholder
     /// becomes the parameter prefix, the same as in TryOpenQuery.
     /// </summary>
-    internal override void __n41ada064598cacdc267014e0()
+    internal override void BeforeLoad()
     {
-        if (!Context.ConnectionSource.dcj)
+        if (!Context.ConnectionSource.IsOpen)
         {
-            throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(19575), SqlHelpers.aqb));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(19575), SqlHelpers.aqb));
         }
 
         string sql = CommandText;
@@ -512,7 +512,7 @@ internal sealed class ReaderRowSource : TableRowSource
         {
             String text;
             if (Filter != null)
-                text = Filter.brm(Context, KeyColumn, TitleColumn, Options.NullValue,
+                text = Filter.BuildWhereClause(Context, KeyColumn, TitleColumn, Options.NullValue,
                     SqlHelpers.LikeSingleWildcard.ToString(), SqlHelpers.LikeMultiWildcard.ToString());
             else text = "";
 
@@ -523,7 +523,7 @@ internal sealed class ReaderRowSource : TableRowSource
         {
             String text;
             if (Filter != null)
-                text = Filter.brm(Context, KeyColumn, TitleColumn, Options.TrueValue,
+                text = Filter.BuildWhereClause(Context, KeyColumn, TitleColumn, Options.TrueValue,
                     SqlHelpers.LikeSingleWildcard.ToString(), SqlHelpers.LikeMultiWildcard.ToString());
             else text = "";
 
@@ -534,7 +534,7 @@ internal sealed class ReaderRowSource : TableRowSource
         {
             String text;
             if (Filter != null)
-                text = Filter.brm(Context, KeyColumn, TitleColumn, Options.FalseValue,
+                text = Filter.BuildWhereClause(Context, KeyColumn, TitleColumn, Options.FalseValue,
                     SqlHelpers.LikeSingleWildcard.ToString(), SqlHelpers.LikeMultiWildcard.ToString());
             else text = "";
 
@@ -545,7 +545,7 @@ internal sealed class ReaderRowSource : TableRowSource
         {
             String text;
             if (Filter != null)
-                text = Filter.brm(Context, KeyColumn, TitleColumn, Options.Separator,
+                text = Filter.BuildWhereClause(Context, KeyColumn, TitleColumn, Options.Separator,
                     SqlHelpers.LikeSingleWildcard.ToString(), SqlHelpers.LikeMultiWildcard.ToString());
             else text = "";
 
@@ -555,7 +555,7 @@ internal sealed class ReaderRowSource : TableRowSource
         // Ordinals are resolved only after the reader exists, because GetOrdinal needs its schema.
         // A configured column that the result set lacks makes GetOrdinal throw, whereas the table
         // version yields -1.
-        _reader = Context.ConnectionSource.bcz(sql, false);
+        _reader = Context.ConnectionSource.ExecuteReader(sql, false);
 
         if (Reader != null && !String.IsNullOrEmpty(KeyColumn))
             KeyOrdinal = Reader.GetOrdinal(KeyColumn);
@@ -613,10 +613,10 @@ internal sealed class ReaderRowSource : TableRowSource
             LabelOrdinal = -1;
     }
 
-    protected override object __n5f4ccc7f5a249fe3e80d6add()
+    protected override object GetItemKind()
     {
         if (ValueOrdinal != -1) return Convert.ToString(Reader[ValueOrdinal]);
-        return base.__n5f4ccc7f5a249fe3e80d6add();
+        return base.GetItemKind();
     }
 
     protected override object GetContextObject()
@@ -658,12 +658,12 @@ internal sealed class ReaderRowSource : TableRowSource
             return;
 
         second.Text = TrimIfConfigured(Convert.ToString(Reader[TitleOrdinal]));
-        second.IsQuoted = Context.DatabaseSource.cug();
+        second.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
 
         if (KeyOrdinal != -1 && Reader[KeyOrdinal] != DBNull.Value)
         {
             first.Text = TrimIfConfigured(Convert.ToString(Reader[KeyOrdinal]));
-            first.IsQuoted = Context.DatabaseSource.cug();
+            first.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
         }
     }
 
@@ -677,12 +677,12 @@ internal sealed class ReaderRowSource : TableRowSource
             return;
 
         label.Text = TrimIfConfigured(Convert.ToString(Reader[LabelOrdinal]));
-        label.IsQuoted = Context.DatabaseSource.cug();
+        label.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
 
         if (DescriptionOrdinal != -1 && Reader[DescriptionOrdinal] != DBNull.Value)
         {
             description.Text = TrimIfConfigured(Convert.ToString(Reader[DescriptionOrdinal]));
-            description.IsQuoted = Context.DatabaseSource.cug();
+            description.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
         }
 
         if (ChildOrdinal == -1 || Reader[ChildOrdinal] == DBNull.Value)
@@ -690,7 +690,7 @@ internal sealed class ReaderRowSource : TableRowSource
 
         var child = new QuotableIdentifier(Context);
         child.Text = TrimIfConfigured(Convert.ToString(Reader[ChildOrdinal]));
-        child.IsQuoted = Context.DatabaseSource.cug();
+        child.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
         path.AddNamed(child);
     }
 
@@ -915,7 +915,7 @@ internal sealed class HashIndex : IDisposable
     /// </summary>
     internal void AddToIndex(LinkedDataItem entry)
     {
-        if (entry.Parent2.bil(entry) == -1)
+        if (entry.Parent2.IndexOfItem(entry) == -1)
             return;
 
         // Items are filed by SecondaryLink but found by path or by first. These must hash alike,
@@ -953,7 +953,7 @@ internal sealed class HashIndex : IDisposable
     {
         if (String.IsNullOrEmpty(entry.Caption))
             return;
-        if (entry.Parent2.bil(entry) == -1)
+        if (entry.Parent2.IndexOfItem(entry) == -1)
             return;
 
         // The caption is hashed uppercase, matching the uppercase comparison in FindByName and

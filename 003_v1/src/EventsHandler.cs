@@ -121,7 +121,7 @@ internal class QueryNode : IDisposable
   {
     if (node != null)
     {
-      node.ExecuteExtension(formatter, settings);
+      node.Render(formatter, settings);
       if (start)
         formatter.Start();
     }
@@ -572,7 +572,7 @@ internal class ExtendableNode : ExtenderBase
   /// Rendered is raised even when the rendering throws, so Rendering and Rendered events always
   /// come in pairs.
   /// </summary>
-  internal virtual void ExecuteExtension(TextFormatter formatter, TransitionSettings settings)
+  internal virtual void Render(TextFormatter formatter, TransitionSettings settings)
   {
     formatter.RaiseRendering(this);
     try
@@ -599,7 +599,7 @@ internal class ExtendableNode : ExtenderBase
     {
       // Renders with the formatter's Header settings. Begin runs even if rendering fails, but then
       // no Result is returned.
-      ExecuteExtension(formatter, formatter.Header);
+      Render(formatter, formatter.Header);
     }
     finally
     {

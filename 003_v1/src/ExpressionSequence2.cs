@@ -18,14 +18,14 @@ internal sealed class ExpressionSequence2 : ExpressionSequence
 	{
 		if (Count > 0)
 		{
-			this[0].Emit(formatter, settings);
+			this[0].Render(formatter, settings);
 		}
 		for (int index = 1; index < Count; index++)
 		{
 			formatter.SetPendingLevel(0);
 			formatter.WriteCased(StringTable.GetString(22750));
 			formatter.SetPendingLevel(0);
-			this[index].Emit(formatter, settings);
+			this[index].Render(formatter, settings);
 		}
 	}
 	

@@ -34,7 +34,7 @@ internal sealed class FieldReference : UnaryExpression
 		if (FieldName != null)
 		{
 			formatter.WriteLine(StringTable.GetString(23484));
-			FieldName.Emit(formatter, settings);
+			FieldName.Render(formatter, settings);
 		}
 		else
 			formatter.WriteLine(StringTable.GetString(22700));

@@ -10,6 +10,6 @@ internal sealed class ForwardingComparer : IComparer
 		IdentifierPath left = (IdentifierPath)x;
 		IdentifierPath right = (IdentifierPath)y;
 		// Ordering comes from the left operand's context only.
-		return ((QueryNode)left).Context.Compare(left, right);
+		return ((QueryNode)left).Context.CompareObjectNameLists(left, right);
 	}
 }

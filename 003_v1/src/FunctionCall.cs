@@ -31,7 +31,7 @@ internal class FunctionCall : Expression
 		try
 		{
 			Context.ResolveBuiltinFunction(resolved);
-			resolved.Emit(formatter, settings);
+			resolved.Render(formatter, settings);
 		}
 		finally
 		{
@@ -57,7 +57,7 @@ internal class FunctionCall : Expression
 			}
 			else
 			{
-				Name.Emit(formatter, settings);
+				Name.Render(formatter, settings);
 			}
 		}
 		formatter.WriteLine(StringTable.GetString(23448));

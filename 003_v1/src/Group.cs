@@ -5,5 +5,8 @@ internal enum Group
 {
 	GroupA,
 	GroupB,
-	GroupC
+	GroupC,
+	None = GroupA,
+	Upper = GroupB,
+	Lower = GroupC
 }

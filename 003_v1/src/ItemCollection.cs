@@ -147,7 +147,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     private string GetXml()
     {
         XmlDocument document = new XmlDocument();
-        document.AppendChild(__n1f3fc9ca5ea8221fcac930e2(document, SqlHelpers.amj));
+        document.AppendChild(SaveToXMLNode(document, SqlHelpers.amj));
         return document.OuterXml;
     }
 
@@ -160,7 +160,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     {
         if (Context.DatabaseSource == null)
         {
-            throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(24183), SqlHelpers.aps));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.aps));
         }
     }
 
@@ -168,7 +168,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     {
         if (Context.ConnectionSource == null)
         {
-            throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(20228), SqlHelpers.apt));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.apt));
         }
     }
 
@@ -435,7 +435,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     /// Writes Filter, SortOrder and Groups only when they are non-empty, then one element per item
     /// in list order. An item that returns null is left out.
     /// </summary>
-    internal override XmlElement __n1f3fc9ca5ea8221fcac930e2(XmlDocument document,
+    internal override XmlElement SaveToXMLNode(XmlDocument document,
         string name)
     {
         BeginUpdate();
@@ -466,7 +466,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 for (; index < Count; index++)
                 {
                     item = this[index];
-                    XmlElement child = item.__n1f3fc9ca5ea8221fcac930e2(document, item.GetXMLItemName());
+                    XmlElement child = item.SaveToXMLNode(document, item.GetXMLItemName());
                     if (child != null)
                     {
                         element.AppendChild(child);
@@ -492,7 +492,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     {
         if (element.Name != SqlHelpers.amj)
         {
-            throw new BuildException(string.Format(SqlHelpers.TextResources.ayk(StringTable.cup(19609), SqlHelpers.asf), SqlHelpers.amj));
+            throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19609), SqlHelpers.asf), SqlHelpers.amj));
         }
 
         BeginUpdate();
@@ -1144,7 +1144,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             }
             catch (Exception ex)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.ayk(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
             }
         }
         finally
@@ -1184,11 +1184,11 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             }
             catch (FileNotFoundException notFound)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.ayk(StringTable.cup(19699), SqlHelpers.asg), notFound.Message), notFound);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19699), SqlHelpers.asg), notFound.Message), notFound);
             }
             catch (Exception ex)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.ayk(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
             }
         }
         finally
@@ -1202,7 +1202,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         XmlDocument document = new XmlDocument();
         XmlProcessingInstruction declaration = document.CreateProcessingInstruction(StringTable.cup(19659), StringTable.cup(19671));
         document.AppendChild(declaration);
-        document.AppendChild(__n1f3fc9ca5ea8221fcac930e2(document, SqlHelpers.amj));
+        document.AppendChild(SaveToXMLNode(document, SqlHelpers.amj));
         document.Save(path);
     }
 
@@ -1293,17 +1293,17 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 if (quoted)
                 {
                     parts[parts.Count - 1] = parts[parts.Count - 1] + StringTable.cup(19508) + tokens[index];
-                    if (tokens[index].IndexOf(Context.DatabaseSource.dmf) != -1)
+                    if (tokens[index].IndexOf(Context.DatabaseSource.QuoteEnd) != -1)
                     {
                         quoted = false;
                     }
                 }
                 else
                 {
-                    if (tokens[index].IndexOf(Context.DatabaseSource.dme) != -1)
+                    if (tokens[index].IndexOf(Context.DatabaseSource.QuoteBegin) != -1)
                     {
                         quoted = true;
-                        if (tokens[index].IndexOf(Context.DatabaseSource.dmf) != -1)
+                        if (tokens[index].IndexOf(Context.DatabaseSource.QuoteEnd) != -1)
                         {
                             quoted = false;
                         }

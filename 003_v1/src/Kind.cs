@@ -5,5 +5,11 @@ internal enum Kind
 {
 	KindA,
 	KindB,
-	KindC
+	KindC,
+	Off = KindA,
+	Asc = KindB,
+	Desc = KindC,
+	None = KindA,
+	Inner = KindB,
+	LeftOuter = KindC
 }

@@ -5,5 +5,8 @@ internal enum Level
 {
 	Low,
 	Medium,
-	High
+	High,
+	Added = Low,
+	Deleted = Medium,
+	Removed = High
 }

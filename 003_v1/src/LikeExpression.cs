@@ -68,7 +68,7 @@ internal sealed class LikeExpression : ParenthesizedExpression
 			formatter.Start();
 			formatter.WriteCased(StringTable.GetString(22729));
 			formatter.Start();
-			Escape.Emit(formatter, settings);
+			Escape.Render(formatter, settings);
 		}
 	}
 }

@@ -487,7 +487,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 			caption = e;
 			if (Parent2 != null)
 			{
-				Parent2.itemIndex.bzh(this);
+				Parent2.itemIndex.ReindexName(this);
 			}
 			if (Parent2 != null)
 			{
@@ -553,7 +553,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 		if (Parent2 != null)
 		{
-			Parent2.itemIndex.bze(this);
+			Parent2.itemIndex.Reindex(this);
 		}
 		if (Parent2 != null)
 		{
@@ -619,7 +619,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				}
 				else
 				{
-					throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(23460), SqlHelpers.aph));
+					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
 				}
 			}
 			else
@@ -644,7 +644,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				}
 				else
 				{
-					throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(23460), SqlHelpers.aph));
+					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
 				}
 			}
 			else
@@ -714,9 +714,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 		return StringTable.cup(19941);
 	}
 
-	internal override System.Xml.XmlElement __n1f3fc9ca5ea8221fcac930e2(System.Xml.XmlDocument w, string value)
+	internal override System.Xml.XmlElement SaveToXMLNode(System.Xml.XmlDocument w, string value)
 	{
-		System.Xml.XmlElement resultNode = base.__n1f3fc9ca5ea8221fcac930e2(w, value);
+		System.Xml.XmlElement resultNode = base.SaveToXMLNode(w, value);
 		
 		if (DBLink.Count > 0)
 		{
@@ -772,12 +772,12 @@ internal abstract class LinkedDataItem : XmlSerializable
 		// and left out of the XML.
 		if (Fields.Modified)
 		{
-			resultNode.AppendChild(Fields.__n1f3fc9ca5ea8221fcac930e2(w, SqlHelpers.anf));
+			resultNode.AppendChild(Fields.SaveToXMLNode(w, SqlHelpers.anf));
 		}
 
 		if (Relations.Count > 0)
 		{
-			resultNode.AppendChild(Relations.__n1f3fc9ca5ea8221fcac930e2(w, SqlHelpers.anx));
+			resultNode.AppendChild(Relations.SaveToXMLNode(w, SqlHelpers.anx));
 		}
 		
 		return resultNode;
@@ -1150,7 +1150,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 					// visited.
 					for (int j = Fields.Count - 1; j >= 0; j--)
 					{
-						if (Fields[j].bno())
+						if (Fields[j].HasBinding())
 						{
 							Fields.RemoveItemAt(j);
 						}
@@ -1170,13 +1170,13 @@ internal abstract class LinkedDataItem : XmlSerializable
 							}
 							else
 							{
-								throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(20228), SqlHelpers.apt));
+								throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.apt));
 							}
 						}
 					}
 					else
 					{
-						throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(24183), SqlHelpers.aps));
+						throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.aps));
 					}
 				}
 				

@@ -396,7 +396,7 @@ internal sealed class MetadataCache : UpdatableObject {
             RefNodeList nodes = SqlHelpers.RefNodeListPool.Acquire();
             try {
                 nodes.AddRetained(root);
-                navigator.SetTarget(nodes);
+                navigator.SetContainer(nodes);
                 navigator.PruneBelow(nodes, SqlHelpers.PruneLevel);
                 if (nodes.Count <= 0) {
                     result = null;
@@ -704,7 +704,7 @@ internal sealed class MetadataCache : UpdatableObject {
                 }
                 navigator.SetRoot((RefNode)nodes[0]);
                 navigator.NextEntry();
-                result = navigator.GetHaving();
+                result = navigator.GetContainer();
             } finally {
                 SqlHelpers.RefNodeListPool.Return(nodes);
             }
@@ -865,7 +865,7 @@ internal sealed class MetadataCache : UpdatableObject {
         bool result;
         try {
             for (int index = 0; index < candidates.Count; index++) {
-                if (this.QueryContext.Groups.FindIndex(candidates[index]) != -1) {
+                if (this.QueryContext.Groups.FindReference(candidates[index]) != -1) {
                     result = true;
                     return result;
                 }
@@ -906,7 +906,7 @@ internal sealed class MetadataCache : UpdatableObject {
                 // The loop does not stop at the first match, so when several candidates match, the
                 // last one wins.
                 for (int i = 0; i < candidates.Count; i++) {
-                    int groupIndex = this.QueryContext.Groups.FindIndex(candidates[i]);
+                    int groupIndex = this.QueryContext.Groups.FindReference(candidates[i]);
                     if (groupIndex != -1) {
                         path.Assign(this.QueryContext.Groups[groupIndex]);
                     }

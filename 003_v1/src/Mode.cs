@@ -6,5 +6,11 @@ internal enum Mode
 	ModeA,
 	ModeB,
 	ModeC,
-	ModeD
+	ModeD,
+	Solid = ModeA,
+	Expanded = ModeB,
+	IndentForItems = ModeB,
+	Indented = ModeC,
+	IndentForBlock = ModeC,
+	Wrapped = ModeD
 }

@@ -160,7 +160,7 @@ internal class NodeList : ExtendableNode {
 
 	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings) {
 		for (int j = 0; j < Count; j = j + 1) {
-			Items[j].ExecuteExtension(formatter, settings);
+			Items[j].Render(formatter, settings);
 		}
 	}
 
@@ -170,13 +170,13 @@ internal class NodeList : ExtendableNode {
 	/// </summary>
 	internal void AcceptEach(TextFormatter formatter, TransitionSettings settings, ViewOptions options, ExtendableNode separator) {
 		for (int j = 0; j < Count; j++) {
-			Items[j].ExecuteExtension(formatter, settings);
+			Items[j].Render(formatter, settings);
 			if (j < Count - 1) {
 				if (options.Wrapped) {
 					formatter.BeginBlock();
 				}
 				if (separator != null) {
-					separator.ExecuteExtension(formatter, settings);
+					separator.Render(formatter, settings);
 				}
 				formatter.Write(options.Visible);
 			}
@@ -185,10 +185,10 @@ internal class NodeList : ExtendableNode {
 
 	internal void AcceptWithSeparator(TextFormatter formatter, TransitionSettings settings, ExtendableNode separator) {
 		for (int j = 0; j < Count; j = j + 1) {
-			Items[j].ExecuteExtension(formatter, settings);
+			Items[j].Render(formatter, settings);
 			if (separator != null) {
 				if (j < Count - 1) {
-					separator.ExecuteExtension(formatter, settings);
+					separator.Render(formatter, settings);
 				}
 			}
 		}

@@ -20,6 +20,6 @@ internal sealed class OperatorReference : BinaryExpression
 	{
 		base.ExecuteExtensionCore(formatter, settings);
 		if (OperatorObj != null)
-			OperatorObj.Emit(formatter, settings);
+			OperatorObj.Render(formatter, settings);
 	}
 }

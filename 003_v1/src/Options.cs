@@ -9,5 +9,13 @@ internal enum Options
 	Flag1 = 1,
 	Flag2 = 2,
 	Flag3 = 4,
-	Flag4 = 8
+	Flag4 = 8,
+	Field = Flag1,
+	Link = Flag2,
+	ProcedureField = Flag3,
+	Synonym = Flag4,
+	NullValue = Flag1,
+	TrueValue = Flag2,
+	FalseValue = Flag3,
+	Separator = Flag4
 }

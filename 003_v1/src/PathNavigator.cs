@@ -53,7 +53,7 @@ internal abstract class PathNavigator {
     }
 
     ~PathNavigator() {
-        SqlHelpers.ListPool.Release(path);
+        SqlHelpers.ListPool.Return(path);
         path = null;
     }
 

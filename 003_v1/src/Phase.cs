@@ -5,5 +5,8 @@ internal enum Phase
 {
 	Initial,
 	Middle,
-	Final
+	Final,
+	Equal = Initial,
+	NotEqual = Middle,
+	NotEqualCStyle = Final
 }

@@ -295,7 +295,7 @@ internal sealed class ProcedureParameter : XmlCollectionItem
                 }
                 else
                 {
-                    throw new BuildException(SqlHelpers.TextResources.Format(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
+                    throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
                 }
             }
             else

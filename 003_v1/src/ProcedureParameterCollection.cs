@@ -154,7 +154,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             return result;
         }
 
-        throw new BuildException(SqlHelpers.TextResources.Format(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
+        throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
     }
 
     public ProcedureParameter AddFromRow(DataRow e)

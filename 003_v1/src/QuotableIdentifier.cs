@@ -36,8 +36,8 @@ internal sealed class QuotableIdentifier : TextNode2 {
         quoted = isQuoted;
     }
 
-    protected override void OnTextChanged(string value) {
-        base.OnTextChanged(value);
+    protected override void SetText(string value) {
+        base.SetText(value);
 
         RefreshKnownName();
     }

@@ -164,9 +164,9 @@ internal class RecordLoader {
                   // quoting reset before ResetIdentifiers refills them, so no text carries over
                   // from the previous record.
                   schemaName.Text = "";
-                  schemaName.IsQuoted = this.Context.DatabaseSource.cug();
+                  schemaName.IsQuoted = this.Context.DatabaseSource.IsIdentCaseFolded();
                   objectName.Text = "";
-                  objectName.IsQuoted = this.Context.DatabaseSource.cug();
+                  objectName.IsQuoted = this.Context.DatabaseSource.IsIdentCaseFolded();
                   this.ResetIdentifiers(schemaName, objectName);
                   // A record not already required becomes required when its schema is non-empty
                   // and matches the schema filter. An empty SchemaFilter leaves the flag alone.

@@ -2,7 +2,7 @@ using System.Collections;
 
 internal sealed class RefNodeListPool : ArrayList
 {
-    internal RefNodeList CreateList()
+    internal RefNodeList Acquire()
     {
         return new RefNodeList();
     }
@@ -10,7 +10,7 @@ internal sealed class RefNodeListPool : ArrayList
     /// <summary>
     /// Releases every node the list holds. The list object itself is not kept for reuse.
     /// </summary>
-    internal void ReleaseList(RefNodeList list)
+    internal void Return(RefNodeList list)
     {
         list.Clear();
     }

@@ -2,7 +2,7 @@ using System.Collections;
 
 internal sealed class RefNodePool : ArrayList
 {
-    internal RefNode CreateNode(RefNode parent, int position)
+    internal RefNode Create(RefNode parent, int position)
     {
         return new RefNode(parent, position);
     }

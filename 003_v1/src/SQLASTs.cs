@@ -56,7 +56,7 @@ internal sealed class RoutineCall : Expression
 		    // full wrap mode, or a link that differs from the context's current object name. In
 		    // other modes a link equal to that name is left out.
 		    bool LShowLink = !SqlHelpers.IsEmptyChain(LLink) &&
-			(AFormatter.WrapMode == Tier.Full || !Context.IsSameObjectNameIgnoreNull(Context.QueryContext.ddp, LLink));
+			(AFormatter.WrapMode == Tier.Full || !Context.IsSameObjectNameIgnoreNull(Context.QueryContext.Filter, LLink));
 		    if (LShowLink)
 		    {
 			LLink.EmitColumnList(AFormatter, AFormattingOptions);
@@ -64,12 +64,12 @@ internal sealed class RoutineCall : Expression
 		    }
 		    if (LSchema != null)
 		    {
-			LSchema.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+			LSchema.Render(AFormatter, AFormattingOptions);
 			AFormatter.WriteLine(StringTable.cup(23484));
 		    }
 		    // LFirst is dereferenced without a null check. The finally block below does check it,
 		    // so GetFirstColumn returning null here would throw before cleanup.
-		    LFirst.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+		    LFirst.Render(AFormatter, AFormattingOptions);
 		    // EmitDbLink runs after the first part of the name, so whatever it writes comes after
 		    // the name. It is gated by the same LShowLink test as the prefix.
 		    if (LShowLink)
@@ -123,7 +123,7 @@ internal sealed class RoutineCall : Expression
 	    default:
 		break;
 	    }
-	    Params.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    Params.Render(AFormatter, AFormattingOptions);
 	}
 	else
 	{
@@ -244,7 +244,7 @@ internal class ExpressionList : Expression
     {
 	for (int i = 0; i < Count; i++)
 	{
-	    Items[i].__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    Items[i].Render(AFormatter, AFormattingOptions);
 	    // No separator is written after the last item. An empty list writes nothing.
 	    if (i < Count - 1)
 	    {
@@ -459,7 +459,7 @@ internal sealed class ArgumentList : ExpressionSequence
 	if (l > i)
 	{
 	    ExtendableNode LExpression = Items[0];
-	    LExpression.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    LExpression.Render(AFormatter, AFormattingOptions);
 	}
 	int j = 1;
 	while (j < Count)
@@ -467,7 +467,7 @@ internal sealed class ArgumentList : ExpressionSequence
 	    AFormatter.SetPendingLevel(1);
 	    AFormatter.WriteCased(StringTable.cup(23536));
 	    AFormatter.SetPendingLevel(1);
-	    this[j].__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    this[j].Render(AFormatter, AFormattingOptions);
 	    j++;
 	}
     }
@@ -783,7 +783,7 @@ internal sealed class CaseExpression : ExpressionList
 	for (int i = 0; i < Count; i++)
 	{
 	    AFormatter.SetPendingLevel(0);
-	    Items[i].__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    Items[i].Render(AFormatter, AFormattingOptions);
 	    AFormatter.SetIndent(0);
 	}
 	// The ELSE part is written only when ElseExpression is set.
@@ -792,7 +792,7 @@ internal sealed class CaseExpression : ExpressionList
 	    AFormatter.SetPendingLevel(0);
 	    AFormatter.WriteCased(StringTable.cup(23350));
 	    AFormatter.Start();
-	    ElseExpression.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    ElseExpression.Render(AFormatter, AFormattingOptions);
 	    AFormatter.SetIndent(0);
 	}
 	AFormatter.SetPendingLevel(0);
@@ -984,7 +984,7 @@ internal class LogicalExpression : BinaryExpression
 	if (OperatorObj != null)
 	{
 	    AFormatter.Start();
-	    OperatorObj.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    OperatorObj.Render(AFormatter, AFormattingOptions);
 	    AFormatter.Start();
 	}
 	// output
@@ -1136,7 +1136,7 @@ internal sealed class ExpressionBuilder : ExpressionList
 	for (int i = 0; i < Count; i++)
 	{
 	    ExtendableNode LExpression = Items[i];
-	    LExpression.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    LExpression.Render(AFormatter, AFormattingOptions);
 	}
     }
 
@@ -1329,7 +1329,7 @@ internal sealed class FormattedCastExpression : TypedExpression
 	if (Style != null)
 	{
 	    AFormatter.WriteLine(StringTable.cup(23542));
-	    Style.__n8b9794607bbcacfe485db95b(AFormatter, AFormattingOptions);
+	    Style.Render(AFormatter, AFormattingOptions);
 	}
 	AFormatter.WriteLine(StringTable.cup(23540));
     }

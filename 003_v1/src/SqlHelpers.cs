@@ -40,6 +40,115 @@ static internal class SqlHelpers {
  internal static TypeRegistry DefaultOptions = new TypeRegistry();
  internal static string[] JoinFormats = new string[] { "", TextResources.GetText(StringTable.Get(18733), JoinFormatText1), TextResources.GetText(StringTable.Get(18744), JoinFormatText2) };
  internal static string[] JoinTargets = new string[] { "", TextResources.GetText(StringTable.Get(18710), JoinTargetText1), TextResources.GetText(StringTable.Get(18796), JoinTargetText2) };
+ // The XML names and default texts below are not in the files: each holds its own name as a
+ // placeholder, as StringTable's stand-in does for the hidden strings.
+ internal static string CaptionTag = "CaptionTag";
+ internal static string DataTypeTag = "DataTypeTag";
+ internal static string DefaultValueTag = "DefaultValueTag";
+ internal static string ExpressionTag = "ExpressionTag";
+ internal static string FormatAttribute = "FormatAttribute";
+ internal static string FormatByName = "FormatByName";
+ internal static string FormatByOrdinal = "FormatByOrdinal";
+ internal static string FormatByProviderType = "FormatByProviderType";
+ internal static string LabelTag = "LabelTag";
+ internal static string NamePartTag = "NamePartTag";
+ internal static string NameTag = "NameTag";
+ internal static string NativeTypeTag = "NativeTypeTag";
+ internal static string NullableTag = "NullableTag";
+ internal static string OutputTag = "OutputTag";
+ internal static string ParameterTag = "ParameterTag";
+ internal static string PrecisionTag = "PrecisionTag";
+ internal static string ScaleTag = "ScaleTag";
+ internal static string SizeTag = "SizeTag";
+ internal static string UniqueTag = "UniqueTag";
+ internal static string XmlDataTypeTag = "XmlDataTypeTag";
+ internal static string XmlDefaultValueTag = "XmlDefaultValueTag";
+ internal static string XmlDirectionTag = "XmlDirectionTag";
+ internal static string XmlIdentifierTag = "XmlIdentifierTag";
+ internal static string XmlInputsTag = "XmlInputsTag";
+ internal static string XmlMaxValueTag = "XmlMaxValueTag";
+ internal static string XmlMinValueTag = "XmlMinValueTag";
+ internal static string XmlModeTag = "XmlModeTag";
+ internal static string XmlNameTag = "XmlNameTag";
+ internal static string XmlOutputModeTag = "XmlOutputModeTag";
+ internal static string XmlOutputsTag = "XmlOutputsTag";
+ internal static string XmlParameterTag = "XmlParameterTag";
+ internal static string XmlPrecisionTag = "XmlPrecisionTag";
+ internal static string XmlProcedureTag = "XmlProcedureTag";
+ internal static string XmlReferenceTag = "XmlReferenceTag";
+ internal static string XmlScaleTag = "XmlScaleTag";
+ internal static string XmlSizeTag = "XmlSizeTag";
+ internal static string XmlSourceColumnTag = "XmlSourceColumnTag";
+ internal static string XmlSourceTag = "XmlSourceTag";
+ internal static string XmlTypeNameTag = "XmlTypeNameTag";
+ internal static string XmlValueMappingTag = "XmlValueMappingTag";
+ internal static string amj = "amj";
+ internal static string amk = "amk";
+ internal static string aml = "aml";
+ internal static string amm = "amm";
+ internal static string amn = "amn";
+ internal static string amo = "amo";
+ internal static string amp = "amp";
+ internal static string amr = "amr";
+ internal static string ams = "ams";
+ internal static string amt = "amt";
+ internal static string amu = "amu";
+ internal static string amx = "amx";
+ internal static string amy = "amy";
+ internal static string amz = "amz";
+ internal static string ana = "ana";
+ internal static string anb = "anb";
+ internal static string anc = "anc";
+ internal static string ane = "ane";
+ internal static string anf = "anf";
+ internal static string anv = "anv";
+ internal static string anx = "anx";
+ internal static string NameAttribute = "NameAttribute";
+ internal static string QuotedAttribute = "QuotedAttribute";
+ internal static string amq = XmlProcedureTag;
+ internal static string CantLoadMetadataText = "CantLoadMetadataText";
+ internal static string Culture = "Culture";
+ internal static string DatabasesNotSupportedText = "DatabasesNotSupportedText";
+ internal static string DefaultCategory = "DefaultCategory";
+ internal static string DefaultFileErrorText = "DefaultFileErrorText";
+ internal static string DefaultParameterErrorText = "DefaultParameterErrorText";
+ internal static string ErrorAtPosText = "ErrorAtPosText";
+ internal static string InvalidConstraintText = "InvalidConstraintText";
+ internal static string InvalidNameArgument = "InvalidNameArgument";
+ internal static string InvalidObjectNameText = "InvalidObjectNameText";
+ internal static string NotConnectedArgument = "NotConnectedArgument";
+ internal static string ObjectNotFoundText = "ObjectNotFoundText";
+ internal static string ParserErrorText = "ParserErrorText";
+ internal static string SchemasNotSupportedText = "SchemasNotSupportedText";
+ internal static string aph = "aph";
+ internal static string apt = "apt";
+ internal static string aqb = "aqb";
+ internal static string aqc = "aqc";
+ internal static string aqd = "aqd";
+ internal static string asd = "asd";
+ internal static string ase = "ase";
+ internal static string asf = "asf";
+ internal static string asg = "asg";
+ internal static string NoSyntaxProviderText = MissingProviderText;
+ internal static string aps = MissingProviderText;
+ internal static string DefaultJoinFormat1 = JoinFormatText1;
+ internal static string DefaultJoinFormat2 = JoinFormatText2;
+ internal static string DefaultJoinTarget1 = JoinTargetText1;
+ internal static string DefaultJoinTarget2 = JoinTargetText2;
+ /// <summary>What TextCursor reads past the end of its text.</summary>
+ internal static int EndOfInput = -1;
+ /// <summary>The token kind that ends every token list; a parse is complete when only it is left.</summary>
+ internal static int EndOfTokens = 0;
+ internal static int PruneLevel = EndOfTokens;
+ internal static int PruneDepth = EndOfTokens;
+ /// <summary>The character a line break is read as: a carriage return.</summary>
+ internal static int NewLineChar = 13;
+ internal static RefNodePool RefNodeFactory = new RefNodePool();
+ internal static RefNodePool NodeFactory = RefNodeFactory;
+ internal static RefNodePool ame = RefNodeFactory;
+ internal static RefNodeListPool RefNodeListPool = new RefNodeListPool();
+ internal static RefNodeListPool ListPool = RefNodeListPool;
+ internal static RefNodeListPool NodeListPool = RefNodeListPool;
  internal static ClauseKind[] WhereClauseKinds = new ClauseKind[] { default(ClauseKind), ClauseKind.Where };
  internal static ClauseKind[] HavingClauseKinds = new ClauseKind[] { default(ClauseKind), ClauseKind.Having };
  internal static ClauseKind[] AllClauseKinds = new ClauseKind[] { default(ClauseKind), ClauseKind.Where, ClauseKind.Having };
@@ -168,7 +277,7 @@ static internal class SqlHelpers {
   if (!(expression is ComparisonExpression))
    return expression;
   ComparisonExpression comparison = (ComparisonExpression)expression;
-  if (comparison.LExpression == null || !comparison.LExpression.IsComplex() || !(comparison.RExpression is ExpressionBuilder) || comparison.OperatorObj.Symbol != StringTable.Get(23140))
+  if (comparison.LExpression == null || !comparison.LExpression.IsComplex() || !(comparison.RExpression is ExpressionBuilder) || comparison.OperatorObj.Text != StringTable.Get(23140))
    return expression;
   ExpressionBuilder builder = (ExpressionBuilder)comparison.RExpression;
   if (builder.Count != 1 || !(builder.Items[0] is RawTextNode))
@@ -941,13 +1050,13 @@ static internal class SqlHelpers {
     IdentifierPath prefix = PrepareInsertTarget(path);
     try {
      if (prefix == null)
-      prefix = context.QueryContext.DefaultPrefix.CloneFor(context);
+      prefix = context.QueryContext.Filter.CloneFor(context);
      result.AddItem(path.CloneFor(context));
      if (context.DatabaseSource.IsSupportSchemas()) {
       if (schema == null) {
-       for (int index = 0; index < context.QueryContext.SchemaNames.Count; index++) {
+       for (int index = 0; index < context.QueryContext.SortOrder.Count; index++) {
         IdentifierPath item = prefix.CloneFor(context);
-        item.PrependItem(context.QueryContext.SchemaNames[index].CloneName(context));
+        item.PrependItem(context.QueryContext.SortOrder[index].CloneText(context));
         item.PrependItem(name.CloneText(context));
         result.AddItem(item);
        }

@@ -444,7 +444,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 			string name = field[0].Text.ToUpper();
 			for (int cnt = 0; cnt < fieldList.Count; cnt++)
 			{
-				if (!string.IsNullOrEmpty(fieldList[cnt].def) && fieldList[cnt].def.ToUpper() == name)
+				if (!string.IsNullOrEmpty(fieldList[cnt].Caption) && fieldList[cnt].Caption.ToUpper() == name)
 					return cnt;
 			}
 		}
@@ -705,7 +705,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 	internal virtual IdentifierPath GetDefaultDatabaseName(MetadataCache sqlContext)
 	{
 		if (!IsSupportDatabases())
-			throw new BuildException(SqlHelpers.TextResources.GetString("strExceptionSupportDatabases", SqlHelpers.DatabasesNotSupportedText));
+			throw new BuildException(SqlHelpers.TextResources.GetText("strExceptionSupportDatabases", SqlHelpers.DatabasesNotSupportedText));
 
 		return sqlContext.ConnectionSource.GetDefaultDatabaseName(sqlContext);
 	}
@@ -716,7 +716,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 	internal virtual void GetDefaultSchemaNames(MetadataCache sqlContext, SchemaList defaultSchemaNames)
 	{
 		if (!IsSupportSchemas())
-			throw new BuildException(SqlHelpers.TextResources.GetString("strExceptionSupportSchemas", SqlHelpers.SchemasNotSupportedText));
+			throw new BuildException(SqlHelpers.TextResources.GetText("strExceptionSupportSchemas", SqlHelpers.SchemasNotSupportedText));
 
 		sqlContext.ConnectionSource.GetDefaultSchemaNames(sqlContext, defaultSchemaNames);
 	}
@@ -810,12 +810,12 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 						errorToken = scanner.GetToken(parser.Level);
 
 					if ((errorToken != null) && (errorMessage != null))
-						errorMessage = string.Format(SqlHelpers.TextResources.GetString("strErrorAtPos", SqlHelpers.ErrorAtPosText) + ": " + SqlHelpers.TextResources.GetString("strParserError1", SqlHelpers.ParserErrorText), errorToken.ParamName, errorToken.ParamType.Line, errorToken.ParamType.Column);
+						errorMessage = string.Format(SqlHelpers.TextResources.GetText("strErrorAtPos", SqlHelpers.ErrorAtPosText) + ": " + SqlHelpers.TextResources.GetText("strParserError1", SqlHelpers.ParserErrorText), errorToken.ParamName, errorToken.ParamType.Third, errorToken.ParamType.Second);
 				}
 			}
 			finally
 			{
-				SqlHelpers.NodeListPool.Release(nodes);
+				SqlHelpers.NodeListPool.Return(nodes);
 			}
 		}
 		finally
@@ -927,7 +927,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 		else
 		{
 			throw new BuildException(
-				SqlHelpers.TextResources.GetString("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
+				SqlHelpers.TextResources.GetText("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
 		}
 	}
 
@@ -977,7 +977,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 		else
 		{
 			throw new BuildException(
-				SqlHelpers.TextResources.GetString("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
+				SqlHelpers.TextResources.GetText("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
 		}
 	}
 
@@ -1048,7 +1048,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 		else
 		{
 			throw new BuildException(
-				SqlHelpers.TextResources.GetString("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
+				SqlHelpers.TextResources.GetText("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
 		}
 	}
 
@@ -1117,7 +1117,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 		else
 		{
 			throw new BuildException(
-				SqlHelpers.TextResources.GetString("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
+				SqlHelpers.TextResources.GetText("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
 		}
 	}
 
@@ -1163,7 +1163,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 			sqlContext.ConnectionSource.LoadFieldsForQuery(sqlContext, query, fieldList);
 		else
 			throw new BuildException(
-				SqlHelpers.TextResources.GetString("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
+				SqlHelpers.TextResources.GetText("strCantLoadMetadataForTable", SqlHelpers.CantLoadMetadataText));
 	}
 
 	/// <summary>

@@ -7,5 +7,10 @@ internal enum Stage
 	StageB,
 	StageC,
 	StageD,
-	StageE
+	StageE,
+	Text = StageA,
+	LineBreak = StageB,
+	Indent = StageC,
+	PushWidth = StageD,
+	PopWidth = StageE
 }

@@ -5,5 +5,7 @@ internal enum Style
 {
 	Plain,
 	Bold,
-	Italic
+	Italic,
+	First = Bold,
+	Last = Italic
 }

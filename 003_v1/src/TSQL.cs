@@ -232,7 +232,7 @@ internal class IdentifierPath: NamedNodeList
 		// A name the lookup cannot resolve throws, and the path is left unchanged because clearing
 		// comes after this check.
 		if (i == null)
-			throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(23460), SqlHelpers.aph));
+			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
 		ClearChildren();
 		Assign(i);
 	}
@@ -418,7 +418,7 @@ internal class IdentifierPath: NamedNodeList
 			TextNode2 x = this[l];
 			TextFormatter y = e;
 			TransitionSettings @as = i;
-			x.__n8b9794607bbcacfe485db95b(y, @as);
+			x.Render(y, @as);
 			int by = l;
 			int dw = 0;
 			while (by > dw)
@@ -436,7 +436,7 @@ internal class IdentifierPath: NamedNodeList
 		while (DBLink != null)
 		{
 			e.WriteLine(StringTable.cup(23486));
-			DBLink.__n8b9794607bbcacfe485db95b(e, i);
+			DBLink.Render(e, i);
 			break;
 		}
 	}
@@ -524,7 +524,7 @@ internal sealed class DatasourceReference: IdentifierPath
 
 	private void EmitSchemaPart(TextFormatter e, TransitionSettings i, TextNode2 l)
 	{
-		l.__n8b9794607bbcacfe485db95b(e, i);
+		l.Render(e, i);
 		e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 	}
 
@@ -589,12 +589,12 @@ internal sealed class DatasourceReference: IdentifierPath
 							y.EmitColumnList(e, i);
 							e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 						}
-						first.__n8b9794607bbcacfe485db95b(e, i);
+						first.Render(e, i);
 						if (y.DBLink != null)
 							y.EmitDbLink(e, i);
 					}
 					else
-						first.__n8b9794607bbcacfe485db95b(e, i);
+						first.Render(e, i);
 				}
 				finally
 				{
@@ -663,7 +663,7 @@ internal sealed class DatasourceReference: IdentifierPath
 						// blocks, so a throw while writing frees them too.
 						SqlHelpers.DisposeAndClear<TextNode2>(ref l);
 					}
-					name.__n8b9794607bbcacfe485db95b(e, i);
+					name.Render(e, i);
 				}
 				finally
 				{
@@ -682,7 +682,7 @@ internal sealed class DatasourceReference: IdentifierPath
 		int n = Count - 1;
 		while (n >= 0)
 		{
-			Items[n].__n8b9794607bbcacfe485db95b(e, i);
+			Items[n].Render(e, i);
 			if (n > 0)
 			{
 				if (n > 1)
@@ -779,7 +779,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		return (IdentifierPath) base[e];
 	}
 
-	private void SetItem(int e, IdentifierPath i)
+	protected void SetItem(int e, IdentifierPath i)
 	{
 		base[e] = i;
 	}
@@ -882,7 +882,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	{
 		DatasourceReference i = Context.FindReferenceWithPrefix(e);
 		if (i == null)
-			throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(23460), SqlHelpers.aph));
+			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
 		return AddItem(i);
 	}
 
@@ -941,7 +941,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		}
 		catch (System.Exception x)
 		{
-			throw new BuildException(string.Format(SqlHelpers.TextResources.ayk(StringTable.cup(23480), SqlHelpers.ase), x.Message), x);
+			throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), x.Message), x);
 		}
 	}
 
@@ -1038,7 +1038,7 @@ internal class Expression: ExtendableNode
 
 	internal virtual void EmitWithContext(TextFormatter e, TransitionSettings i, LineOptions l, int x)
 	{
-		__n8b9794607bbcacfe485db95b(e, i);
+		Render(e, i);
 	}
 
 	protected override void RemoveReferencesToDatasourceInternal(ColumnContainer fs)

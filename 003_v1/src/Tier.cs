@@ -5,5 +5,9 @@ internal enum Tier
 {
 	TierA,
 	TierB,
-	TierC
+	TierC,
+	None = TierA,
+	Primary = TierB,
+	Secondary = TierC,
+	Full = 3
 }

@@ -7,6 +7,7 @@ internal enum ExportFormat
     Csv,
     Json,
     Xml,
+    True = Csv,
 }
 internal struct Point
 {

@@ -443,11 +443,11 @@ internal class TextBlockWriter {
     internal TextBlockWriter(MetadataCache source) {
         this.source = source;
     }
-    internal virtual void OnStart() {
+    internal virtual void Prepare() {
     }
     protected virtual void OnFinish() {
     }
-    protected virtual void ReadBlock(IdentifierPath path) {
+    protected virtual void ReadCurrent(IdentifierPath path) {
         path.ClearChildren();
     }
     protected virtual bool HasNext() {
@@ -458,11 +458,11 @@ internal class TextBlockWriter {
     /// only receives paths with items.
     /// </summary>
     internal void WriteBlocks(IdentifierPathList list) {
-        OnStart();
+        Prepare();
         while (HasNext()) {
             IdentifierPath path = new IdentifierPath(Source);
             path.ClearChildren();
-            ReadBlock(path);
+            ReadCurrent(path);
             if (path.Count != 0) {
                 list.AddItem(path);
             } else {
@@ -497,14 +497,14 @@ internal class ColumnReader {
     internal ColumnReader(MetadataCache source) {
         this.source = source;
     }
-    internal virtual void OnStart() {
+    internal virtual void Initialize() {
     }
     protected virtual void OnFinish() {
     }
     protected virtual void ResetItem(IdentifierPath path) {
         path.ClearChildren();
     }
-    protected virtual bool HasNullable() {
+    protected virtual bool HasValue() {
         return false;
     }
     protected virtual bool IsNullable() {
@@ -578,7 +578,7 @@ internal class ColumnReader {
         return text;
     }
     internal void ReadColumns(ProcedureParameterCollection parameters) {
-        OnStart();
+        Initialize();
         parameters.BeginUpdate();
         try {
             // One path is reused for every row and released once at the end; rows whose path is an
@@ -639,7 +639,7 @@ internal class ColumnReader {
                         // The nullable reading is stored in IsOutput, the unique reading in
                         // IsNullable and the key reading in IsUnique; keep these pairings as they
                         // stand when changing either side.
-                        if (HasNullable()) {
+                        if (HasValue()) {
                             parameter.IsOutput = IsNullable();
                         }
                         if (HasUnique()) {
@@ -719,7 +719,7 @@ internal class ValueMappingColumnReader : ColumnReader {
     }
     internal ValueMappingColumnReader(MetadataCache source) : base(source) {
     }
-    protected virtual object GetNullableValue() {
+    protected virtual object GetValue() {
         return null;
     }
     protected virtual object GetUniqueValue() {
@@ -734,7 +734,7 @@ internal class ValueMappingColumnReader : ColumnReader {
     /// no value is read.
     /// </summary>
     protected override bool IsNullable() {
-        object value = GetNullableValue();
+        object value = GetValue();
         if (value == null) {
             return base.IsNullable();
         }

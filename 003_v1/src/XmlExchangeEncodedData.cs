@@ -102,7 +102,7 @@ internal sealed class FieldSyncState : RecordLoader
     /// {} give merged {a,b}, and extra becomes {a,b}. MergedFields is never cleared here, so
     /// calling this again keeps earlier entries.
     /// </summary>
-    internal override void ProcessRecursively()
+    internal override void BeforeLoad()
     {
         // Collects the unique fields of both lists and completes an empty list from them.
 
@@ -159,7 +159,7 @@ internal sealed class FieldSyncState : RecordLoader
     /// True when the current merged field came only from the extra list. FCurrent must have been
     /// advanced by HasMoreTypes before this is called, because at -1 the indexer throws.
     /// </summary>
-    protected override bool ForceCondition()
+    protected override bool ResolveIsRequired()
     {
         return aBaseFields.IndexOf(MergedFields[FCurrent]) == -1;
     }
@@ -172,7 +172,7 @@ internal sealed class FieldSyncState : RecordLoader
 
         if (lPath == null)
         {
-            throw new BuildException(SqlHelpers.TextResources.GetString(StringTable.GetString(23460), SqlHelpers.Culture));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.Culture));
         }
 
         if (lPath.Count > 1)
@@ -310,11 +310,11 @@ internal sealed class ProcedureParameter2 : XmlCollectionItem
         }
     }
 
-    internal override XmlElement GenerateXmlNode(XmlDocument document, string itemName)
+    internal override XmlElement SaveToXMLNode(XmlDocument document, string itemName)
     {
         // Sends this item's properties to XML code.
 
-        XmlElement resultNode = base.GenerateXmlNode(document, itemName);
+        XmlElement resultNode = base.SaveToXMLNode(document, itemName);
 
         resultNode.AppendChild(Name.ToXmlElement(document, SqlHelpers.XmlNameTag));
         if (!string.IsNullOrEmpty(TypeName))
@@ -876,6 +876,30 @@ internal sealed partial class ItemReferenceCollection : XmlSerializable
     {
         return Items.IndexOfName(name);
     }
+
+    private void SetReference(int index, IdentifierPath reference)
+    {
+        Items[index] = reference;
+        RequestUpdate();
+    }
+
+    /// <summary>Replaces the references with one for each name of the path.</summary>
+    internal void cbu(IdentifierPath path)
+    {
+        BeginUpdate();
+        try
+        {
+            ClearReferences();
+            for (int index = 0; index < path.Count; index++)
+            {
+                AddReferenceFromValue((QuotableIdentifier)path[index]);
+            }
+        }
+        finally
+        {
+            EndUpdate();
+        }
+    }
 }
 
 internal sealed class ValueMapping : XmlCollectionItem
@@ -1083,7 +1107,7 @@ internal sealed class ValueMapping : XmlCollectionItem
             // reverse the order of the parts.
             FTarget.InsertNamed(0, FMinValue.Bind(Context));
         }
-        // MaxValue is always inserted, even when empty, unlike MinValue. GenerateXmlNode matches
+        // MaxValue is always inserted, even when empty, unlike MinValue. SaveToXMLNode matches
         // this: it always writes MaxValue and writes MinValue only when it is set.
         FTarget.InsertNamed(0, FMaxValue.Bind(Context));
     }
@@ -1140,7 +1164,7 @@ internal sealed class ValueMapping : XmlCollectionItem
                 IdentifierPath lPath = Context.FindAggregateWithPrefix(value);
                 if (lPath == null)
                 {
-                    throw new BuildException(SqlHelpers.TextResources.GetString(StringTable.GetString(23460), SqlHelpers.Culture));
+                    throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.Culture));
                 }
                 FSource.Assign(lPath);
             }
@@ -1183,11 +1207,11 @@ internal sealed class ValueMapping : XmlCollectionItem
         return Target.SqlSchema;
     }
 
-    internal override XmlElement GenerateXmlNode(XmlDocument document, string itemName)
+    internal override XmlElement SaveToXMLNode(XmlDocument document, string itemName)
     {
         // Sends this item's properties to XML code.
 
-        XmlElement resultNode = base.GenerateXmlNode(document, itemName);
+        XmlElement resultNode = base.SaveToXMLNode(document, itemName);
 
         if (IsMarked)
         {

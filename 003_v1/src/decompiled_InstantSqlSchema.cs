@@ -207,7 +207,7 @@ internal sealed class MetadataComponent: Component
         catch (Exception e) {
             // Any failure is rethrown as a BuildException that carries both the query text and the
             // original message.
-            throw new BuildException(String.Format(SqlHelpers.TextResources.ayk(StringTable.cup(20036), SqlHelpers.asd), query, e.Message));
+            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20036), SqlHelpers.asd), query, e.Message));
         }
     }
     
@@ -222,9 +222,9 @@ internal sealed class MetadataComponent: Component
         // This always throws. A non-empty database gives a message naming it, and any other input
         // gives a general message.
         if (database != null && database.Count != 0)
-            throw new BuildException(String.Format(SqlHelpers.TextResources.ayk(StringTable.cup(20054), SqlHelpers.aqd), database.SqlName));
+            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20054), SqlHelpers.aqd), database.SqlName));
         
-        throw new BuildException(SqlHelpers.TextResources.ayk(StringTable.cup(20411), SqlHelpers.aqc));
+        throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20411), SqlHelpers.aqc));
     }
     
     internal void LoadFieldsForQuery(MetadataCache sqlContext, string query, ProcedureParameterCollection fieldList)
@@ -348,9 +348,9 @@ internal sealed class MetadataComponent: Component
         // The parameter name is built with the same dme and dmf wrapping that LoadColumnMetadata
         // uses for lookups. Changing one without the other breaks matching.
         metadataColumn.ParameterName = 
-            ((XmlSerializable)metadataColumn).Context.DatabaseSource.dme + 
+            ((XmlSerializable)metadataColumn).Context.DatabaseSource.QuoteBegin + 
             Convert.ToString(schemaRow[StringTable.cup(20450)]) + 
-            ((XmlSerializable)metadataColumn).Context.DatabaseSource.dmf;
+            ((XmlSerializable)metadataColumn).Context.DatabaseSource.QuoteEnd;
         // Type.GetType is called with throwOnError false and ignoreCase false. An unknown or
         // differently cased type name gives null rather than an exception, and that null is passed
         // on to ClrToDbType.
@@ -399,8 +399,8 @@ internal sealed class MetadataComponent: Component
                         // The schema name is wrapped in the data source's dme and dmf text. This
                         // gives the same form stored on existing fields, so the lookup below can
                         // match them.
-                        string columnName = String.Concat(sqlContext.DatabaseSource.dme,
-                            Convert.ToString(dataTable.Rows[i][StringTable.cup(20450)]), sqlContext.DatabaseSource.dmf);
+                        string columnName = String.Concat(sqlContext.DatabaseSource.QuoteBegin,
+                            Convert.ToString(dataTable.Rows[i][StringTable.cup(20450)]), sqlContext.DatabaseSource.QuoteEnd);
                         int index = metadataItem.Fields.FindIndexByName(columnName);
                         
                         ProcedureParameter metadataColumn;
@@ -672,7 +672,7 @@ internal class MetadataLoaderBase
         this.context = context;
     }
 
-    internal virtual void BeforeLoadMetadata()
+    internal virtual void BuildIndexes()
     {
     }
 
@@ -681,7 +681,7 @@ internal class MetadataLoaderBase
     /// filter leaves the matching value as it was, and that value is null after a finished
     /// LoadObjects.
     /// </summary>
-    protected virtual void CleanupLoadMetadataStrings()
+    protected virtual void Prepare()
     {
         if (!String.IsNullOrEmpty(nameFilter))
             this.nameValue = Context.FindTableWithPrefix(NormalizeName(nameFilter));
@@ -717,7 +717,7 @@ internal class MetadataLoaderBase
             database.Assign(databaseValue);
     }
 
-    protected virtual void SetTargetScope(IdentifierPath database, QuotableIdentifier schema, QuotableIdentifier name)
+    protected virtual void SetExcludeScope(IdentifierPath database, QuotableIdentifier schema, QuotableIdentifier name)
     { }
 
     /// <summary>
@@ -790,16 +790,16 @@ internal class MetadataLoaderBase
                 else 
                     defDatabase = null;
             
-            BeforeLoadMetadata();
+            BuildIndexes();
             // The base HasMoreScopes returns false, so this loop runs only when a subclass
             // supplies scopes.
             while (HasMoreScopes()) {
                 // Source name and schema are reset each pass so a scope that sets nothing is seen
                 // as empty. Their quoting follows the data source setting.
                 sourceName.Text = "";
-                sourceName.IsQuoted = Context.DatabaseSource.cug();
+                sourceName.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
                 sourceSchema.Text = "";
-                sourceSchema.IsQuoted = Context.DatabaseSource.cug();
+                sourceSchema.IsQuoted = Context.DatabaseSource.IsIdentCaseFolded();
                 
                 usedDatabaseList.ClearChildren();
                 targetDatabaseList.ClearChildren();
@@ -825,7 +825,7 @@ internal class MetadataLoaderBase
                         targetSchema.Text = "";
                         targetSchema.IsQuoted = true;
                         
-                        SetTargetScope(targetDatabaseList, targetSchema, targetName);
+                        SetExcludeScope(targetDatabaseList, targetSchema, targetName);
                         
                         // The target database uses the same fallback as the source: the scope
                         // value, then filterDatabase, then the default.
@@ -860,7 +860,7 @@ internal class MetadataLoaderBase
                                     mapping.Inputs.cbu(inputs);
                                     mapping.OutputItems.cbu(outputs);
                                     if (modified)
-                                        mapping.Inputs.cby();
+                                        mapping.Inputs.ClearReferences();
                                 }
                                 finally {
                                     // The schema engine is notified even when filter application

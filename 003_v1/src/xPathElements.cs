@@ -309,7 +309,7 @@ class ColumnReferenceNode : IdentifierPath
                 {
                     Datasource.Alias = alias;
                 }
-                l.ExecuteExtension(e, i);
+                l.Render(e, i);
             }
             finally
             {
@@ -670,7 +670,7 @@ class SortExpressionNode : ExtendableNode
         if (PostExpression != null)
         {
             e.Start();
-            PostExpression.ExecuteExtension(e, i);
+            PostExpression.Render(e, i);
         }
     }
     internal void WriteModifier(TextFormatter e, TransitionSettings i)
@@ -739,7 +739,7 @@ class TableReferenceNode : ColumnBase
         // and, after the token, its suffix.
         if (DatabaseObject.Datasource == null)
         {
-            DatabaseObject.ExecuteExtension(e, i);
+            DatabaseObject.Render(e, i);
         }
         else
         {
@@ -771,7 +771,7 @@ class AliasedExpressionNode : ColumnBase
         // other alias kind comes after the expression.
         if (Alias != null && (object)Alias is SimpleAliasedNode)
         {
-            Alias.ExecuteExtension(e, i);
+            Alias.Render(e, i);
             e.Start();
             e.WriteLine(StringTable.GetString(23140));
             e.Start();
@@ -781,7 +781,7 @@ class AliasedExpressionNode : ColumnBase
         if (Alias != null && !((object)Alias is SimpleAliasedNode))
         {
             e.Start();
-            Alias.ExecuteExtension(e, i);
+            Alias.Render(e, i);
         }
         // An implicit alias is added only when there is no explicit alias, an expression exists
         // and Bold is set. The expression's first operand must also be a column reference whose
@@ -816,7 +816,7 @@ class AliasedExpressionNode : ColumnBase
                 y.Alias = new QuotableIdentifier(Context, x.DisplayName);
             }
             e.Start();
-            y.ExecuteExtension(e, i);
+            y.Render(e, i);
         }
         finally
         {

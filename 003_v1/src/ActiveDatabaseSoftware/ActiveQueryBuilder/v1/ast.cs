@@ -448,12 +448,12 @@ internal sealed class SelectQuery : LiteralTextNode
 		{
 			// Padding around the separator keyword is chosen by the Speed options; without padding
 			// after it, AddTwo is used instead.
-			if (options.Speed.PadBefore)
+			if (options.Speed.Wrapped)
 				separator.AddNop();
 
 			separator.AddKeywordNow(StringTable.GetString(23542));
 
-			if (options.Speed.PadAfter)
+			if (options.Speed.Visible)
 				separator.AddNop();
 			else
 				separator.AddTwo();

@@ -1,0 +1,58 @@
+using System.Xml;
+
+/// <summary>
+/// A list of names, such as the schemas of a filter or a collection's sort order; the names are
+/// the QuotableIdentifier items of an IdentifierPath.
+/// </summary>
+internal sealed class SchemaList : IdentifierPath
+{
+    internal SchemaList(MetadataCache context) : base(context)
+    {
+    }
+
+    internal new QuotableIdentifier this[int index]
+    {
+        get { return (QuotableIdentifier)base[index]; }
+    }
+
+    internal XmlElement ace(XmlDocument document, string listName, string itemName)
+    {
+        return CreateXmlElement(document, listName, itemName);
+    }
+
+    internal void acf(XmlElement node, string itemName)
+    {
+        LoadFromXml(node, itemName);
+    }
+
+    /// <summary>Adds a name given as text.</summary>
+    internal void ach(string name)
+    {
+        QuotableIdentifier item = new QuotableIdentifier(Context);
+        item.Text = name;
+        AddNamed(item);
+    }
+
+    /// <summary>Whether the list holds a name equal to the given one, as the cache compares names.</summary>
+    internal bool acj(QuotableIdentifier name)
+    {
+        for (int index = 0; index < Count; index++)
+        {
+            if (Context.CompareNames(this[index], name) == 0)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal void pw()
+    {
+        ReleaseItems();
+    }
+
+    internal void qc()
+    {
+        ClearChildren();
+    }
+}
