@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Xml;
 
 /// <summary>
@@ -28,11 +29,20 @@ internal class XmlSerializable : UpdatableObject
     }
 
     /// <summary>
-    /// Makes an object of the given type through its (owner, context) constructor.
+    /// Makes an object of the given type through its (owner, context) constructor; what the
+    /// constructor throws comes out as it was thrown.
     /// </summary>
     internal static XmlSerializable Create(Type itemType, XmlSerializable owner, MetadataCache context)
     {
-        return (XmlSerializable)Activator.CreateInstance(itemType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { owner, context }, null);
+        try
+        {
+            return (XmlSerializable)Activator.CreateInstance(itemType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { owner, context }, null);
+        }
+        catch (TargetInvocationException e)
+        {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            throw;
+        }
     }
 
     /// <summary>
