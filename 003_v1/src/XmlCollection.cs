@@ -33,9 +33,14 @@ internal class XmlCollection : XmlSerializable
         return itemType.Name;
     }
 
+    /// <summary>Disposes the items without notifying anyone, since the owner goes with them.</summary>
     public override void Dispose()
     {
-        ClearItems();
+        foreach (XmlCollectionItem item in Items)
+        {
+            item.Dispose();
+        }
+        Items.Clear();
         base.Dispose();
     }
 
