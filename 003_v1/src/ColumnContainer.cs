@@ -43,7 +43,7 @@ internal class ColumnContainer : ExtendableNode
     /// Fills Fields with the fields of the metadata item the source was resolved to; a source not
     /// resolved keeps the fields it has.
     /// </summary>
-    internal virtual void CalcFieldList(ArrayList sources, ArrayList targets, bool calcAllFields)
+    internal void CalcFieldList(ArrayList sources, ArrayList targets, bool calcAllFields)
     {
         if (MetadataItem != null)
         {
@@ -77,7 +77,7 @@ internal class ColumnContainer : ExtendableNode
     }
 
     /// <summary>Writes what follows a qualified column of this source; nothing by default.</summary>
-    internal virtual void BuildColumnSuffix(TextFormatter formatter, TransitionSettings settings)
+    internal void BuildColumnSuffix(TextFormatter formatter, TransitionSettings settings)
     {
     }
 
