@@ -97,7 +97,7 @@ public sealed class AcmeTests : IDisposable
         List<string> seen;
 
         Assert.Equal(0u, Verify(out seen, Answer(DialogResult.Cancel), Answer(DialogResult.OK)));
-        Assert.Contains("Could not find Active Query Builder install information", seen[1]);
+        Assert.Contains("install information. \nThe installation seems to be corrupt.", seen[1]);
     }
 
     [Theory]
