@@ -137,14 +137,20 @@ public sealed class ToolboxTests : IDisposable
     }
 
     [Fact]
-    public void SilentShowsAndFillsTheProgressWindowAndPassesOverABadAssembly()
+    public void TheProgressWindowIsShownAndFilledOnlyWithoutSilent()
     {
-        Assert.Empty(Run(new[] { "/silent", "/vs2012", "/vs2013", "/install", "My Tab", Folder, "Missing.dll", "Tests.dll" }));
+        FieldInfo window = typeof(Program).GetField("_InstallProgressForm", BindingFlags.NonPublic | BindingFlags.Static);
+        window.SetValue(null, null);
+        Run(new[] { "/vs2012", "/vs2013", "/install", "My Tab", Folder, "Tests.dll" });
 
-        var form = (Form1)typeof(Program).GetField("_InstallProgressForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        var form = (Form1)window.GetValue(null);
         Assert.True(form.IsDisposed);
-        Assert.Equal(2 * 2 * 5, form.ToolboxProgressBar.Maximum);
+        Assert.Equal(2 * 1 * 5, form.ToolboxProgressBar.Maximum);
         Assert.Equal(form.ToolboxProgressBar.Maximum, form.ToolboxProgressBar.Value);
+
+        window.SetValue(null, null);
+        Assert.Empty(Run(new[] { "/silent", "/vs2012", "/vs2013", "/install", "My Tab", Folder, "Missing.dll", "Tests.dll" }));
+        Assert.Null(window.GetValue(null));
         Assert.NotNull(Installed("12.0", fullName));
     }
 

@@ -69,7 +69,9 @@ namespace ToolboxManager
 
             // Opens the subkey for writing, or creates it on the first run, so the same call works
             // on a fresh or an existing setup.
-            ProcessAssemblies(reg.OpenSubKey("ToolboxControlsInstaller", true) ?? reg.CreateSubKey("ToolboxControlsInstaller"));
+            using (reg)
+            using (RegistryKey tools = reg.OpenSubKey("ToolboxControlsInstaller", true) ?? reg.CreateSubKey("ToolboxControlsInstaller"))
+                ProcessAssemblies(tools);
             
             // The toolbox entries are written before the cache is touched, so the environment sees
             // the finished state when it rereads them.
@@ -183,6 +185,7 @@ namespace ToolboxManager
                 key.SetValue("CodeBase", this.assemblyPath);
 
                 ProcessAssemblyTypes(key, assembly);
+                key.Close();
             }
             else
             {
@@ -204,9 +207,9 @@ namespace ToolboxManager
                 {
                     // Each value in ItemCategories is named by a type's full name and holds the
                     // tab name as its data.
-                    key = reg.CreateSubKey("ItemCategories");
-                    if(key !=null)
-                        key.SetValue(type.FullName, this.toolboxTabName);
+                    using (key = reg.CreateSubKey("ItemCategories"))
+                        if(key !=null)
+                            key.SetValue(type.FullName, this.toolboxTabName);
                 }
             }
         }
@@ -219,9 +222,9 @@ namespace ToolboxManager
                 // on the registry entries alone.
                 case IDE.VS2012:
                 case IDE.VS2013:
-                    RegistryKey key = GetRegistryKey(vsVersion);
-                    if (key != null)
-                        key.SetValue("ConfigurationChanged", DateTime.Now.ToFileTime(), RegistryValueKind.QWord);
+                    using (RegistryKey key = GetRegistryKey(vsVersion))
+                        if (key != null)
+                            key.SetValue("ConfigurationChanged", DateTime.Now.ToFileTime(), RegistryValueKind.QWord);
                     break;
             }
         }

@@ -81,9 +81,9 @@ namespace ToolboxManager
             progressBarCount = assemblyFiles.Count * vsVersions.Count;
 
             installer = new Installer(silent);
-            // The progress window is tied to the silent flag. The form is created only when
-            // OperationStarted fires inside Process.
-            if (silent)
+            // The progress window is shown only without the silent flag. The form is created only
+            // when OperationStarted fires inside Process.
+            if (!silent)
             {
                 installer.OperationStarted += _Installer_OperationStarted;
                 installer.OperationCompleted += _Installer_OperationCompleted;
@@ -98,7 +98,7 @@ namespace ToolboxManager
             //main do operation added files
             installer.Process(uninstall, vsVersions, assemblyPath, toolboxTabName, assemblyFiles);
 
-            if (silent)
+            if (!silent)
             {
                 _InstallProgressForm.Hide();
 
