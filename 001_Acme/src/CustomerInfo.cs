@@ -223,6 +223,7 @@ public Int64 ComputeRange(Stream stream, Int64 offset, Int64 count)
 	catch(Exception ex)
 	{
 		System.Console.WriteLine(ex.ToString());
+		throw;
 	}
 	stream.Position = savedPosition;
 	return System.Convert.ToInt64(crc ^ initialValue);

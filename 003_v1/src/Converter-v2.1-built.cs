@@ -226,7 +226,7 @@ internal sealed class QueryResolver : TreeWalker
 		}
 		// A single identifier is tried as a caption lookup first. Multi-part names, and names that
 		// lookup misses, fall back to a path lookup.
-		if (source.ReferencedCommonTable == null)
+		if (source.ReferencedCommonTable == null && source.FromObj != null)
 		{
 			if (source.FromObj.Count == 1 && source.FromObj[0] is QuotableIdentifier)
 			{

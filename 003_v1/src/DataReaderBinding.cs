@@ -108,11 +108,12 @@ internal sealed class DataReaderBinding : DataTableBinding
 
     protected override bool HasNext()
     {
-        return Reader.Read();
+        return Reader != null && Reader.Read();
     }
 
     protected override void OnFinish()
     {
-        Reader.Close();
+        if (Reader != null)
+            Reader.Close();
     }
 }

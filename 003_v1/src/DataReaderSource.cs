@@ -89,7 +89,7 @@ internal sealed class DataReaderSource : DataTableSource
   }
 
   /// <summary>
-  /// Without a date column, no row passes. A null reader allows loading.
+  /// Without a date column, every row passes. A null reader allows loading.
   /// </summary>
   protected override bool AllowLoad()
   {
@@ -97,7 +97,7 @@ internal sealed class DataReaderSource : DataTableSource
       return true;
     if (DateIndex != -1)
       return Level >= Convert.ToInt32(Reader.GetValue(DateIndex));
-    return false;
+    return true;
   }
 
   protected override void SetDatabaseScope(IdentifierPath path, QuotableIdentifier name, QuotableIdentifier value)

@@ -260,6 +260,6 @@ internal class DataTableSource : MetadataLoaderBase
     base.OnBeforeObjectLoad(item, mapping);
     level = int.MinValue;
     if (orderIndex != -1)
-      lastOrder = orderIndex;
+      lastOrder = Convert.ToInt32(Table.Rows[rowIndex][orderIndex]);
   }
 }

@@ -883,9 +883,9 @@ internal sealed class HashIndex : IDisposable
         for (int i = 0; i < bucket.Count; i++)
         {
             LinkedDataItem entry = bucket[i];
-            // Case-insensitive by uppercasing both sides. A null Caption on a stored entry never
-            // reaches this point, because AddNameEntry skips empty captions.
-            if ((entry.GetType() == aclass || entry.GetType().IsSubclassOf(aclass)) && entry.Caption.ToUpper() == str)
+            // Case-insensitive by uppercasing both sides. Entries filed by link share the buckets,
+            // so a null Caption is skipped.
+            if ((entry.GetType() == aclass || entry.GetType().IsSubclassOf(aclass)) && entry.Caption != null && entry.Caption.ToUpper() == str)
             {
                 return entry;
             }
@@ -901,7 +901,7 @@ internal sealed class HashIndex : IDisposable
         for (int i = 0; i < bucket.Count; i++)
         {
             LinkedDataItem entry = bucket[i];
-            if (entry.Caption.ToUpper() == str)
+            if (entry.Caption != null && entry.Caption.ToUpper() == str)
             {
                 return entry;
             }

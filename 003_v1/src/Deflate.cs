@@ -154,7 +154,7 @@ internal sealed class Deflate
 					int chunk = Math.Min(count, this.storedRemaining);
 					// Reading raw bytes from the stream is valid here because AlignToByte emptied
 					// the bit buffer.
-					this.reader.FillBuffer(buffer, offset, chunk);
+					chunk = this.reader.FillBuffer(buffer, offset, chunk);
 					// Stored bytes also go into the window so later blocks can refer back to them.
 					this.window.Write(buffer, offset, chunk);
 					this.storedRemaining -= chunk;
@@ -425,11 +425,12 @@ internal sealed class Deflate
 			this.bitCount = (this.bitOffset = 0);
 			this.bitBuffer = 0u;
 		}
-		internal void FillBuffer(byte[] buffer, int offset, int count)
+		internal int FillBuffer(byte[] buffer, int offset, int count)
 		{
 			int num = this.stream.Read(buffer, offset, count);
 			// BitPosition advances by 8 for each byte actually read.
 			this.BitPosition += (long)(num << 3);
+			return num;
 		}
 	}
 	/// <summary>

@@ -43,8 +43,10 @@ internal class QueryNode : IDisposable
 
   public virtual void Dispose()
   {
-    // Children are disposed depth first through the same child-field list, so a node shared by two
-    // parents is disposed twice.
+    // Children are disposed depth first through the same child-field list. A node shared by two
+    // parents is disposed twice, and the second call does nothing.
+    if (!IsInitialized())
+      return;
     ArrayList list = new ArrayList();
 
     GetMyChildren(list);
@@ -611,14 +613,22 @@ internal class ExtendableNode : ExtenderBase
   internal void ExtendObject(object parameter)
   {
     // Works on a clone, so a check that fails leaves this node unchanged. When the check passes,
-    // the changes on the clone are copied back with Assign.
+    // the changes on the clone are copied back with Assign, which copies its children, so the
+    // clone is released either way.
     ExtendableNode iNode = CloneForContext(Context);
-    if (Extender != null)
+    try
     {
-      if (Extender.CanExtendTarget(iNode, parameter))
+      if (Extender != null)
+      {
+        if (Extender.CanExtendTarget(iNode, parameter))
+          Assign(iNode);
+      }
+      else if (CanExtend(iNode, parameter))
         Assign(iNode);
     }
-    else if (CanExtend(iNode, parameter))
-      Assign(iNode);
+    finally
+    {
+      iNode.Release();
+    }
   }
 }

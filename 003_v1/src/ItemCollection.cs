@@ -238,8 +238,8 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     }
 
     /// <summary>
-    /// Splits the key into name, schema part and target chain, then always creates and adds a new
-    /// item; it does not look up an existing one. When the key has no target chain, the collection
+    /// Splits the key into name, schema part and target chain, and returns the indexed item with
+    /// them, or else creates and adds a new one. When the key has no target chain, the collection
     /// Filter becomes the item link.
     /// </summary>
     public LinkedDataItem FindItemByKey(IdentifierPath key, Type type, bool required)
@@ -255,6 +255,13 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 target = SqlHelpers.PrepareInsertTarget(key);
                 try
                 {
+                    // LookupItem compares its first identifier with the item's Name.
+                    LinkedDataItem found = LookupItem(name, alias, SqlHelpers.IsEmptyChain(target) ? Filter : target, type);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+
                     if (!SqlHelpers.IsEmptyChain(target))
                     {
                         return CreateItem(alias, name, type, required, target);

@@ -541,8 +541,8 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 		secondaryLink.InsertNamed(0, name.Bind(Context));
 
-		// The database link is copied onto the merged path only when it has items; an empty one
-		// leaves any earlier copy in place.
+		// The database link is copied onto the merged path only when it has items; with an empty
+		// one the merged path keeps the value link's, which Assign copied above.
 		if (DBLink.Count > 0)
 		{
 			if (secondaryLink.DBLink != null)

@@ -165,8 +165,8 @@ internal class NodeList : ExtendableNode {
 	}
 
 	/// <summary>
-	/// Writes a separator only between items, never after the last one. The formatter block and
-	/// options.Visible go out before or after the separator node, depending on options.Wrapped.
+	/// Writes a separator only between items, never after the last one. options.Wrapped begins a
+	/// block before the separator node; options.Visible begins one after it, or else defers a break.
 	/// </summary>
 	internal void AcceptEach(TextFormatter formatter, TransitionSettings settings, ViewOptions options, ExtendableNode separator) {
 		for (int j = 0; j < Count; j++) {

@@ -112,8 +112,7 @@ internal abstract class PathNavigator {
     }
 
     /// <summary>
-    /// The test uses the navigator's current token, not the fetched one, so every node is dropped
-    /// or every node is kept.
+    /// The opposite of RemoveById: drops nodes whose following token has the id.
     /// </summary>
     protected bool RemoveCurrentId(RefNodeList nodes, int id) {
         int count = nodes.Count;
@@ -122,8 +121,8 @@ internal abstract class PathNavigator {
         }
         for (int i = nodes.Count - 1; i >= 0; i--) {
             RefNode node = (RefNode) nodes[i];
-            scanner.GetToken(node.Index + 1);
-            if (current.ParamPosition == id) {
+            QueryParameter token = scanner.GetToken(node.Index + 1);
+            if (token.ParamPosition == id) {
                 nodes.RemoveAndRelease(i);
             }
         }
@@ -247,12 +246,13 @@ internal abstract class PathNavigator {
     internal abstract Expression GetFilter();
 
     /// <summary>
-    /// Concatenates positions from root to node with no separator, so positions of more than one
-    /// digit can run together.
+    /// Joins positions from root to node with dots, so positions of more than one digit stay apart.
     /// </summary>
     internal static string BuildPath(RefNode node) {
         System.Text.StringBuilder builder = new System.Text.StringBuilder();
         while (node != null) {
+            if (builder.Length > 0)
+                builder.Insert(0, '.');
             builder.Insert(0, node.Position.ToString());
             node = node.Parent;
         }

@@ -97,8 +97,10 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
     public ProcedureParameter InsertAt(int e, ProcedureParameter i)
     {
         _modified = true;
-        // Only the position is used; the passed parameter is never copied into the new item.
-        return (ProcedureParameter) InsertNew(e);
+        // The new item at the position takes a copy of the passed parameter.
+        var item = (ProcedureParameter) InsertNew(e);
+        item.Assign(i);
+        return item;
     }
 
     internal int RemoveItem(ProcedureParameter e)
@@ -236,8 +238,8 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         var defaultMatchingRules = Context.DatabaseSource;
         if (defaultMatchingRules != null)
         {
-            // The lookup result is released in finally even when a match returns early. A null
-            // result there would throw NullReferenceException.
+            // The lookup result is released in finally even when a match returns early. A name it
+            // cannot resolve is null, and falls through to the fallback.
             var alias = Context.FindAggregateWithPrefix(e);
             try
             {
@@ -253,7 +255,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             }
             finally
             {
-                alias.ReleaseItems();
+                alias?.ReleaseItems();
             }
         }
 

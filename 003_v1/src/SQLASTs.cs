@@ -1064,6 +1064,7 @@ internal sealed class InExpression : LogicalExpression
     /// <internal />
     internal override void ExecuteExtensionCore(TextFormatter AFormatter, TransitionSettings AFormattingOptions)
     {
+	base.ExecuteExtensionCore(AFormatter, AFormattingOptions);
 	AFormatter.WriteLine(StringTable.cup(23448));
 	// When Items is null, the parentheses are still written, with nothing between them.
 	if (Items != null)

@@ -106,14 +106,15 @@ internal abstract class Scanner {
         } else {
             this.currentChar = cursor.ReadChar();
             this.line++;
+            bool lineFeed = this.currentChar == 10;
             // A line feed not followed by a carriage return becomes the new-line character, and a
-            // new line followed by a line feed consumes both. Each new line raises the line count
-            // and records where the next line starts.
-            if (this.currentChar == 10 && cursor.PeekChar() != 13) {
+            // carriage return followed by a line feed consumes both. Each new line raises the line
+            // count and records where the next line starts.
+            if (lineFeed && cursor.PeekChar() != 13) {
                 this.currentChar = SqlHelpers.NewLineChar;
             }
             if (this.currentChar == SqlHelpers.NewLineChar) {
-                if (cursor.PeekChar() == 10) {
+                if (!lineFeed && cursor.PeekChar() == 10) {
                     cursor.ReadChar();
                     this.line++;
                 }

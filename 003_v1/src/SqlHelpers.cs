@@ -1093,6 +1093,10 @@ static internal class SqlHelpers {
   DbType dbType = DbType.Object;
   if (!string.IsNullOrEmpty(text)) {
    try {
+    // Enum.Parse also takes numbers, which are ordinals here, so they go to the table below.
+    int number;
+    if (int.TryParse(text, out number))
+     throw new ArgumentException(text);
     dbType = (DbType)Enum.Parse(typeof(System.Data.DbType), text);
    }catch (ArgumentException) {
     Type type = Type.GetType(text, false, false);

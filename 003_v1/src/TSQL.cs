@@ -862,13 +862,13 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		IdentifierPath i = Context.FindAggregateWithPrefix(e);
 		try
 		{
-			return IndexOfItem(i);
+			// A name the lookup cannot resolve is in no list.
+			return i == null ? -1 : IndexOfItem(i);
 		}
 		finally
 		{
-			// The looked-up path is released after the search, so the lookup must not return null
-			// here.
-			i.ReleaseItems();
+			// The looked-up path is released after the search.
+			i?.ReleaseItems();
 		}
 	}
 

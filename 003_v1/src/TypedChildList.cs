@@ -139,7 +139,7 @@ internal class TypedChildList : ExtendableNode {
 	internal void ClearChildren() {
 		for (int i = 0; i < Count; i++)
 		{
-			this[i].Release();
+			this[i]?.Release();
 		}
 		Items.Clear();
 	}

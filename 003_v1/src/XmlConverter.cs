@@ -636,17 +636,16 @@ internal class ColumnReader {
                             // its own Has method reports it.
                             parameter.Scale = GetScale();
                         }
-                        // The nullable reading is stored in IsOutput, the unique reading in
-                        // IsNullable and the key reading in IsUnique; keep these pairings as they
-                        // stand when changing either side.
+                        // The three flags pair as in the schema row loaders: nullable, unique,
+                        // and the key reading in IsOutput.
                         if (HasValue()) {
-                            parameter.IsOutput = IsNullable();
+                            parameter.IsNullable = IsNullable();
                         }
                         if (HasUnique()) {
-                            parameter.IsNullable = IsUnique();
+                            parameter.IsUnique = IsUnique();
                         }
                         if (HasKey()) {
-                            parameter.IsUnique = IsKey();
+                            parameter.IsOutput = IsKey();
                         }
                     } finally {
                         parameter.EndUpdate();

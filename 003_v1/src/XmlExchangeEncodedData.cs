@@ -126,15 +126,14 @@ internal sealed class FieldSyncState : RecordLoader
             }
         }
 
-        // Only one of these two completions can add anything. When base is empty, merged holds
-        // exactly the extra fields, so nothing is added, and the same holds the other way round.
+        // An empty list is filled with the merged fields that it lacks.
         if (BaseFields.Count == 0)
         {
             for (int i = 0; i < MergedFields.Count; i++)
             {
                 string lField = (string)MergedFields[i];
 
-                if (ExtraFields.IndexOf(lField) == -1)
+                if (BaseFields.IndexOf(lField) == -1)
                 {
                     BaseFields.Add(lField);
                 }
@@ -147,7 +146,7 @@ internal sealed class FieldSyncState : RecordLoader
             {
                 string lField = (string)MergedFields[i];
 
-                if (BaseFields.IndexOf(lField) == -1)
+                if (ExtraFields.IndexOf(lField) == -1)
                 {
                     ExtraFields.Add(lField);
                 }
@@ -1424,8 +1423,7 @@ internal sealed class ValueMappingCollection : XmlCollection
 
     private void SetItem(int index, ValueMapping value)
     {
-        // This setter assigns to the indexer itself, so it calls itself again.
-        this[index] = value;
+        Items[index] = value;
     }
 
     protected override string GetXMLItemName()

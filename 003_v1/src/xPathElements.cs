@@ -351,16 +351,14 @@ class ColumnReferenceNode : IdentifierPath
         // not empty, Enabled is on and the value is non-empty.
         if (Datasource != null && Count > 0 && Column != null && e.Enabled && !string.IsNullOrEmpty(Column.DefaultValue))
         {
-            // Justify None always leaves the value unquoted. A value naming an existing table is
-            // also left bare unless Justify is Always. Every other case wraps it in the source's
-            // quote characters.
-            if (e.Justify == Category.None || (Context.IsExistingTable(Column.DefaultValue) && e.Justify != Category.Always))
+            // Justify None, or no database source to quote with, leaves the value unquoted. A
+            // value naming an existing table is also left bare unless Justify is Always. Every
+            // other case wraps it in the source's quote characters.
+            if (e.Justify == Category.None || Context.DatabaseSource == null || (Context.IsExistingTable(Column.DefaultValue) && e.Justify != Category.Always))
             {
                 e.WriteHeading(Column.DefaultValue);
                 return;
             }
-            // Context.DatabaseSource is used without a null check here, unlike in the join
-            // writers.
             e.WriteHeading(Context.DatabaseSource.QuoteBegin + Column.DefaultValue + Context.DatabaseSource.QuoteEnd);
             return;
         }
