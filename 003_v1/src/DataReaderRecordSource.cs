@@ -2,8 +2,8 @@ using System;
 using System.Data;
 
 /// <summary>
-/// A reader-backed version of DataTableRecordSource. The reader opened in BuildIndexes is not
-/// closed in the code shown here.
+/// A reader-backed version of DataTableRecordSource. The reader opened in BuildIndexes is closed
+/// when ShouldContinue reaches its end.
 /// </summary>
 internal sealed class DataReaderRecordSource : DataTableRecordSource
 {
@@ -66,6 +66,10 @@ internal sealed class DataReaderRecordSource : DataTableRecordSource
 
   protected override bool ShouldContinue()
   {
-    return (Reader != null && Reader.Read());
+    if (Reader != null && Reader.Read())
+      return true;
+    if (Reader != null)
+      Reader.Close();
+    return false;
   }
 }

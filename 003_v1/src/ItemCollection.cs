@@ -1283,8 +1283,8 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     /// <summary>
     /// Splits on ';' but rejoins pieces while inside a quoted identifier, using the source's open
     /// and close quote markers, so a ';' inside quotes stays part of one name. For example,
-    /// a;"b;c";d gives three entries: a, "b;c" and d. Entries are added to the existing sort order;
-    /// it is not cleared first. A null value throws on Split.
+    /// a;"b;c";d gives three entries: a, "b;c" and d. The entries replace the existing sort order.
+    /// A null value throws on Split.
     /// </summary>
     private void SetSortOrderText(string value)
     {
@@ -1292,8 +1292,8 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         {
             List<string> parts = new List<string>();
             bool quoted = false;
-            // A token that holds both the open and close marker closes within itself, so quoting
-            // does not carry over to the next token.
+            // A token that holds both the open and, after it, the close marker closes within
+            // itself, so quoting does not carry over to the next token.
             string[] tokens = value.Split(new char[] { ';' });
             for (int index = 0; index < tokens.Length; index++)
             {
@@ -1310,7 +1310,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                     if (tokens[index].IndexOf(Context.DatabaseSource.QuoteBegin) != -1)
                     {
                         quoted = true;
-                        if (tokens[index].IndexOf(Context.DatabaseSource.QuoteEnd) != -1)
+                        if (tokens[index].IndexOf(Context.DatabaseSource.QuoteEnd, tokens[index].IndexOf(Context.DatabaseSource.QuoteBegin) + Context.DatabaseSource.QuoteBegin.Length) != -1)
                         {
                             quoted = false;
                         }
@@ -1320,6 +1320,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 }
             }
 
+            sortOrder.qc();
             foreach (string part in parts)
             {
                 sortOrder.ach(part.Trim());

@@ -640,7 +640,8 @@ internal abstract class LinkedDataItem : XmlSerializable
 				IdentifierPath schemaName = Context.FindAggregateWithPrefix(e);
 				if (schemaName != null)
 				{
-					valueLink.Assign(schemaName);						
+					valueLink.Assign(schemaName);
+					schemaName.ReleaseItems();
 				}
 				else
 				{

@@ -951,9 +951,10 @@ internal sealed class MetadataCache : UpdatableObject {
         bool result;
         Scanner scanner = this.ReadSession;
         Monitor.Enter(scanner);
+        bool trimSpaces = scanner.TrimSpaces, readComments = scanner.ReadComments;
         try {
-            // These settings stay on the shared read scanner after this call, so later
-            // FindTableObject calls tokenize with them too.
+            // These settings are put back on the shared read scanner in finally, so later
+            // lookups tokenize as before.
             this.ReadSession.TrimSpaces = false;
             this.ReadSession.ReadComments = false;
             this.ReadSession.Tokenize(text);
@@ -974,6 +975,8 @@ internal sealed class MetadataCache : UpdatableObject {
                 root.Release();
             }
         } finally {
+            scanner.TrimSpaces = trimSpaces;
+            scanner.ReadComments = readComments;
             Monitor.Exit(scanner);
         }
         return result;

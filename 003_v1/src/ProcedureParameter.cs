@@ -617,18 +617,19 @@ internal sealed class ProcedureParameter : XmlCollectionItem
                 if (!flag)
                 {
                     // Each column is read in its own try block, so a column missing from the
-                    // schema table leaves only that field unchanged.
+                    // schema table, or a null cell, leaves only that field unchanged.
                     try
                     {
                         var value = Convert.ToString(dataRow[StringTable.GetString(20450)]);
                         var aliasItem = new IdentifierPath(Context);
                         aliasItem.AddNamedFirst(value, Context.DatabaseSource.IsIdentCaseFolded());
-                        if (Name != null)
-                        {
-                            Name.ReleaseItems();
-                        }
-
                         Name = aliasItem;
+                        // Name copies the parts into the parameter's own path, so the temporary
+                        // path is released after, and the parameter's path is kept.
+                        if (aliasItem != null)
+                        {
+                            aliasItem.ReleaseItems();
+                        }
                     }
                     catch (ArgumentException)
                     {
@@ -646,7 +647,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        Size = Convert.ToInt32(dataRow[StringTable.GetString(20478)]);
+                        if (dataRow[StringTable.GetString(20478)] != DBNull.Value)
+                            Size = Convert.ToInt32(dataRow[StringTable.GetString(20478)]);
                     }
                     catch (ArgumentException)
                     {
@@ -654,7 +656,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        Precision = Convert.ToInt32(dataRow[StringTable.GetString(20419)]);
+                        if (dataRow[StringTable.GetString(20419)] != DBNull.Value)
+                            Precision = Convert.ToInt32(dataRow[StringTable.GetString(20419)]);
                     }
                     catch (ArgumentException)
                     {
@@ -662,7 +665,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        Scale = Convert.ToInt32(dataRow[StringTable.GetString(20434)]);
+                        if (dataRow[StringTable.GetString(20434)] != DBNull.Value)
+                            Scale = Convert.ToInt32(dataRow[StringTable.GetString(20434)]);
                     }
                     catch (ArgumentException)
                     {
@@ -670,7 +674,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        IsNullable = Convert.ToInt32(dataRow[StringTable.GetString(20257)]) > 0;
+                        if (dataRow[StringTable.GetString(20257)] != DBNull.Value)
+                            IsNullable = Convert.ToInt32(dataRow[StringTable.GetString(20257)]) > 0;
                     }
                     catch (ArgumentException)
                     {
@@ -678,7 +683,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        IsUnique = Convert.ToInt32(dataRow[StringTable.GetString(20277)]) > 0;
+                        if (dataRow[StringTable.GetString(20277)] != DBNull.Value)
+                            IsUnique = Convert.ToInt32(dataRow[StringTable.GetString(20277)]) > 0;
                     }
                     catch (ArgumentException)
                     {
@@ -686,7 +692,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
                     try
                     {
-                        IsOutput = Convert.ToBoolean(dataRow[StringTable.GetString(20286)]);
+                        if (dataRow[StringTable.GetString(20286)] != DBNull.Value)
+                            IsOutput = Convert.ToBoolean(dataRow[StringTable.GetString(20286)]);
                     }
                     catch (ArgumentException)
                     {

@@ -116,6 +116,7 @@ internal class RecordLoader {
   {
     QuotableIdentifier schemaName = null;
     QuotableIdentifier objectName = null;
+    QuotableIdentifier emptySchema = null;
     this.filter = rules;
     this.session = items;
     this.session.BeginUpdate();
@@ -150,7 +151,7 @@ internal class RecordLoader {
           schemaName = new QuotableIdentifier(this.Context);
           objectName = new QuotableIdentifier(this.Context);
           LinkedDataItem item;
-          QuotableIdentifier emptySchema = this.Context.DatabaseSource.GetEmptySchemaName(this.Context);
+          emptySchema = this.Context.DatabaseSource.GetEmptySchemaName(this.Context);
           // The base HasMoreTypes returns false, so this loop runs only in a subclass that
           // overrides it.
           while (this.HasMoreTypes())
@@ -252,15 +253,15 @@ internal class RecordLoader {
                               catch
                                 {
                                 }
-                              // Clearing item hands ownership to the collection, so the finally
+                              // Clearing item hands ownership to the collection. The finally
                               // block only disposes items that were rejected or that failed before
-                              // being added.
+                              // being added, so one that throws after AddItem stays usable there.
                               item = null;
                             }
                         }
                       finally
                         {
-                          if (item != null)
+                          if (item != null && items.IndexOfItem(item) == -1)
                             {
                               item.Dispose();
                             }
@@ -268,9 +269,6 @@ internal class RecordLoader {
                     }
                 }
             }
-          // AfterLoad runs here and again in the finally below, so on a normal pass it is called
-          // twice. Overrides must tolerate repeated calls.
-          this.AfterLoad();
           SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref emptySchema);
           try
             {
@@ -289,6 +287,8 @@ internal class RecordLoader {
         {
           SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref objectName);
           SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref schemaName);
+          SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref emptySchema);
+          // AfterLoad runs once, here, whether or not loading threw.
           this.AfterLoad();
         }
     }

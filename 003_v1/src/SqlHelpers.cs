@@ -1189,6 +1189,7 @@ static internal class SqlHelpers {
   form.CancelButton = cancelButton;
   DialogResult result = form.ShowDialog();
   value = textBox.Text;
+  form.Dispose();
   return result;
  }
 

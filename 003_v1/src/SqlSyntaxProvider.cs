@@ -159,6 +159,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 			regInfo.SourceType = nodeClass;
 			regInfo.TargetType = extenderClass;
 			FNodeExtenderClasses.Add(regInfo);
+			FExtendersDictionary.Clear();
 		}
 		else
 			throw new BuildException("Class " + nodeClass + " already registered in Or_OverloadBaseif its present");
@@ -185,6 +186,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 			if (FNodeExtenderClasses[i].SourceType == nodeClass)
 			{
 				FNodeExtenderClasses.RemoveAt(i);
+				FExtendersDictionary.Clear();
 				break;
 			}
 		}
@@ -277,7 +279,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 	/// neither read nor written. With fromParent true, the registration for the nearest ancestor
 	/// wins. For example, if C derives from B and B from A, and both A and B are registered, B is
 	/// chosen (nest level 1 against 2). The result is cached per node type, including a null
-	/// result.
+	/// result, until a registration changes.
 	/// </summary>
 	internal virtual Type FindExtenderClass(Type nodeClass, bool fromParent)
 	{

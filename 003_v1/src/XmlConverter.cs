@@ -118,9 +118,10 @@ internal sealed class LocalizationManager {
                         form.Text = node.Attributes[StringTable.cup(20171)].Value;
                     }
                     foreach (System.Xml.XmlNode item in node.ChildNodes) {
-                        // Every child of a matched window node must carry the name attribute,
-                        // otherwise reading its value throws.
-                        controlName = item.Attributes[StringTable.cup(20174)].Value;
+                        // Every element child of a matched window node must carry the name
+                        // attribute, otherwise reading its value throws. Comments have none
+                        // and are skipped.
+                        controlName = item.Attributes != null ? item.Attributes[StringTable.cup(20174)].Value : null;
                         controlText = item.InnerText;
                         if (controlName != null && controlText != null) {
                             ApplyToControls(form.Controls, controlName, controlText);
@@ -223,7 +224,9 @@ internal sealed class LocalizationManager {
         if (stream == null) {
             return false;
         }
-        return LoadStream(stream);
+        using (stream) {
+            return LoadStream(stream);
+        }
     }
     internal bool LoadFile(string path) {
         System.IO.Stream stream = null;

@@ -779,9 +779,10 @@ internal sealed partial class ItemReferenceCollection : XmlSerializable
 
     internal int AddReferenceByName(string name)
     {
-        // If no object matches the name and lPath is null, the finally block throws
-        // NullReferenceException.
+        // A name that matches no object is reported as an invalid name.
         IdentifierPath lPath = Context.FindAggregateWithPrefix(name);
+        if (lPath == null)
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.Culture));
         try
         {
             return AddReference(lPath);

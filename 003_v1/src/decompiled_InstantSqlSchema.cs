@@ -888,19 +888,18 @@ internal class MetadataLoaderBase
                         mappings.RemoveItemAt(duplicateIndex);
                 }
             }
-
-            // The resolved filter values are disposed only when the loop completes. If an
-            // exception escapes, they stay set for the next call.
+        }
+        finally {
+            // The resolved filter values are disposed first, even if an exception escapes, so
+            // none stays set for the next call.
             SqlHelpers.DisposeAndClear<IdentifierPath>(ref excludeDatabaseValue);
             SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref excludeSchemaValue);
             SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref excludeNameValue);
             SqlHelpers.DisposeAndClear<IdentifierPath>(ref databaseValue);
             SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref schemaValue);
             SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref nameValue);
-        }
-        finally {
-            // OnLoadFinished runs first. The scratch identifiers are released next, and EndUpdate
-            // comes last to balance the BeginUpdate above.
+            // OnLoadFinished runs next. The scratch identifiers are released after it, and
+            // EndUpdate comes last to balance the BeginUpdate above.
             OnLoadFinished();
             usedDatabaseList.ReleaseItems();
             targetDatabaseList.ReleaseItems();

@@ -799,7 +799,7 @@ internal abstract class DeferredQuery : QueryBase
 
 	internal override int RemoveNodeItem(ExtendableNode item)
 	{
-		return 0;
+		return -1;
 	}
 
 	internal override void RemoveNodeAt(int index)
