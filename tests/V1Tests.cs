@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Reflection;
 using Xunit;
 
@@ -69,5 +70,56 @@ public class V1Tests
         formatter.WriteCased("SeLect");
 
         Assert.Equal(written, formatter.Result);
+    }
+
+    [Fact]
+    public void AReaderBindingWithNoSourceNameReadsNoRows()
+    {
+        MetadataCache cache = new MetadataCache(null);
+        cache.ConnectionSource = new MetadataComponent();
+        cache.ConnectionSource.IsOpen = true;
+        DataReaderBinding binding = new DataReaderBinding(cache);
+
+        binding.WriteBlocks(null);
+
+        Assert.Null(binding.Reader);
+        Assert.Equal(-1, binding.ColumnIndex);
+    }
+
+    /// <summary>Reads the whole text as one token, counting its lines.</summary>
+    sealed class LineCounter : Scanner
+    {
+        internal int Lines { get { return lineCount; } }
+        internal override void AddToken(QueryParameter token) { }
+        internal override void Initialize() { }
+        internal override string[] GetKeywords() { return new string[0]; }
+        internal override QueryParameter ReadToken()
+        {
+            while (currentChar != SqlHelpers.EndOfInput)
+                AdvanceChar();
+            return new QueryParameter { ParamPosition = SqlHelpers.EndOfTokens };
+        }
+    }
+
+    [Theory]
+    [InlineData("a\n\nb", 3)]
+    [InlineData("a\r\n\r\nb", 3)]
+    [InlineData("a\rb\n", 3)]
+    public void TheScannerCountsEveryLineBreak(string text, int lines)
+    {
+        LineCounter scanner = new LineCounter();
+
+        scanner.Tokenize(text);
+
+        Assert.Equal(lines, scanner.Lines);
+    }
+
+    [Theory]
+    [InlineData("String", DbType.String)]
+    [InlineData("System.Int32", DbType.Int32)]
+    [InlineData("2", DbType.Int16)]
+    public void ATypeIsReadByNameThenClrTypeThenOrdinal(string text, DbType type)
+    {
+        Assert.Equal(type, SqlHelpers.ParseDbType(text));
     }
 }
