@@ -255,19 +255,15 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 target = SqlHelpers.PrepareInsertTarget(key);
                 try
                 {
+                    IdentifierPath link = SqlHelpers.IsEmptyChain(target) ? Filter : target;
                     // LookupItem compares its first identifier with the item's Name.
-                    LinkedDataItem found = LookupItem(name, alias, SqlHelpers.IsEmptyChain(target) ? Filter : target, type);
+                    LinkedDataItem found = LookupItem(name, alias, link, type);
                     if (found != null)
                     {
                         return found;
                     }
 
-                    if (!SqlHelpers.IsEmptyChain(target))
-                    {
-                        return CreateItem(alias, name, type, required, target);
-                    }
-
-                    return CreateItem(alias, name, type, required, Filter);
+                    return CreateItem(alias, name, type, required, link);
                 }
                 finally
                 {

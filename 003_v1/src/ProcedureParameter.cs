@@ -626,10 +626,7 @@ internal sealed class ProcedureParameter : XmlCollectionItem
                         Name = aliasItem;
                         // Name copies the parts into the parameter's own path, so the temporary
                         // path is released after, and the parameter's path is kept.
-                        if (aliasItem != null)
-                        {
-                            aliasItem.ReleaseItems();
-                        }
+                        aliasItem.ReleaseItems();
                     }
                     catch (ArgumentException)
                     {

@@ -269,7 +269,6 @@ internal class RecordLoader {
                     }
                 }
             }
-          SqlHelpers.DisposeAndClear<QuotableIdentifier>(ref emptySchema);
           try
             {
               // Refresh failures are swallowed so that the identifiers are still disposed and
