@@ -150,10 +150,8 @@ namespace ToolboxManager
         {
             if (!Directory.Exists(ControlsFilePath))
             {
-                System.IO.Directory.CreateDirectory(ControlsFilePath);
+                Directory.CreateDirectory(ControlsFilePath);
             }
-
-            string x = Resources.WinFormsControls;
 
             // FileMode.Create overwrites any existing file. BinaryWriter writes a char array as
             // UTF-8 with no length prefix and no byte order mark.
@@ -161,7 +159,7 @@ namespace ToolboxManager
             {
                 using (BinaryWriter binWriter = new BinaryWriter(fs))
                 {
-                    binWriter.Write(x.ToCharArray());
+                    binWriter.Write(Resources.WinFormsControls.ToCharArray());
                 }
             }
         }
@@ -273,7 +271,7 @@ namespace ToolboxManager
                 var arg0 = a.ConstructorArguments[0];
                 if (!(arg0.Value is bool))
                     continue;
-                return (bool)a.ConstructorArguments[0].Value;
+                return (bool)arg0.Value;
             }
             return true;
         }
