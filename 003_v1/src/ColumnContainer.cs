@@ -28,17 +28,6 @@ internal class ColumnContainer : ExtendableNode
         }
     }
 
-    /// <summary>The metadata item the source was resolved to.</summary>
-    internal LinkedDataItem daa
-    {
-        get { return MetadataItem; }
-    }
-
-    internal ProcedureParameterCollection dab
-    {
-        get { return Fields; }
-    }
-
     /// <summary>
     /// Fills Fields with the fields of the metadata item the source was resolved to; a source not
     /// resolved keeps the fields it has.
@@ -81,14 +70,8 @@ internal class ColumnContainer : ExtendableNode
     {
     }
 
-    /// <summary>Releases the node, as when a metadata item drops its plan.</summary>
-    internal void abc()
-    {
-        Release();
-    }
-
     /// <summary>A copy of this source for another cache.</summary>
-    internal ColumnContainer abd(MetadataCache context)
+    internal ColumnContainer CloneTyped(MetadataCache context)
     {
         return (ColumnContainer)CloneForContext(context);
     }

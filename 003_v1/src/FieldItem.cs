@@ -9,7 +9,7 @@ internal sealed class FieldItem : LinkedDataItem
 
     internal override string GetXMLItemName()
     {
-        return SqlHelpers.amo;
+        return SqlHelpers.XmlFieldItemTag;
     }
 
     protected override void LoadFieldsInternal()

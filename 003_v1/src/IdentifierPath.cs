@@ -232,7 +232,7 @@ internal class IdentifierPath: NamedNodeList
 		// A name the lookup cannot resolve throws, and the path is left unchanged because clearing
 		// comes after this check.
 		if (i == null)
-			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
+			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
 		ClearChildren();
 		Assign(i);
 	}
@@ -571,9 +571,9 @@ internal sealed class DatasourceReference: IdentifierPath
 	{
 		// When the data source has a linked item, its name is rebuilt from a link set instead of
 		// from this path's own items.
-		if (Context.QueryContext != null && Datasource != null && Datasource.daa != null)
+		if (Context.QueryContext != null && Datasource != null && Datasource.MetadataItem != null)
 		{
-			LinkedDataItem x = Datasource.daa;
+			LinkedDataItem x = Datasource.MetadataItem;
 			IdentifierPath y = x.CreateLinkSet(true, true, true, e.WrapMode);
 			try
 			{
@@ -650,7 +650,7 @@ internal sealed class DatasourceReference: IdentifierPath
 								// With wrap mode zero the schema is left out only when the flag is
 								// set and the sort order holds this schema; otherwise it is always
 								// written.
-								if (!fs || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.acj((QuotableIdentifier) l))
+								if (!fs || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) l))
 									EmitSchemaPart(e, i, l);
 							}
 							else
@@ -882,7 +882,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	{
 		DatasourceReference i = Context.FindReferenceWithPrefix(e);
 		if (i == null)
-			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
+			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
 		return AddItem(i);
 	}
 
@@ -941,7 +941,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		}
 		catch (System.Exception x)
 		{
-			throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), x.Message), x);
+			throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.XmlLoadErrorText), x.Message), x);
 		}
 	}
 
@@ -949,7 +949,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	{
 		System.Xml.XmlElement @as = e.CreateElement(i);
 		for (int by = 0; by < Count; by++)
-			@as.AppendChild((System.Xml.XmlNode) this[by].CreateXmlElement(e, l, SqlHelpers.amu));
+			@as.AppendChild((System.Xml.XmlNode) this[by].CreateXmlElement(e, l, SqlHelpers.XmlPathItemTag));
 		return @as;
 	}
 
@@ -964,7 +964,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 				if (x.Name != i)
 					break;
 				IdentifierPath y = new IdentifierPath(Context);
-				y.LoadFromXml(x, SqlHelpers.amu);
+				y.LoadFromXml(x, SqlHelpers.XmlPathItemTag);
 				AddItem(y);
 				break;
 			}

@@ -103,7 +103,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         ClearItems();
         filter.ReleaseItems();
         filter = null;
-        sortOrder.pw();
+        sortOrder.ReleaseItems();
         sortOrder = null;
         groups.Dispose();
         groups = null;
@@ -147,7 +147,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     private string GetXml()
     {
         XmlDocument document = new XmlDocument();
-        document.AppendChild(SaveToXMLNode(document, SqlHelpers.amj));
+        document.AppendChild(SaveToXMLNode(document, SqlHelpers.XmlMetadataTag));
         return document.OuterXml;
     }
 
@@ -160,7 +160,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     {
         if (Context.DatabaseSource == null)
         {
-            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.aps));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.MissingProviderText));
         }
     }
 
@@ -168,7 +168,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     {
         if (Context.ConnectionSource == null)
         {
-            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.apt));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.NoConnectionSourceText));
         }
     }
 
@@ -305,7 +305,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         MetadataSynonym item = (MetadataSynonym) FindItemByKey(key, typeof(MetadataSynonym), required);
         if (!SqlHelpers.IsEmptyChain(link))
         {
-            item.dkn = link;
+            item.ObjectLink = link;
         }
 
         return item;
@@ -450,17 +450,17 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             element.SetAttribute(StringTable.cup(20302), StringTable.cup(20324), StringTable.cup(19616));
             if (!SqlHelpers.IsEmptyChain(Filter))
             {
-                element.AppendChild(Filter.CreateXmlElement(document, SqlHelpers.amk, SqlHelpers.amu));
+                element.AppendChild(Filter.CreateXmlElement(document, SqlHelpers.XmlFilterTag, SqlHelpers.XmlPathItemTag));
             }
 
             if (SortOrder.Count != 0)
             {
-                element.AppendChild(SortOrder.ace(document, SqlHelpers.aml, SqlHelpers.amu));
+                element.AppendChild(SortOrder.CreateXmlElement(document, SqlHelpers.XmlSortOrderTag, SqlHelpers.XmlPathItemTag));
             }
 
             if (Groups.Count > 0)
             {
-                element.AppendChild(Groups.SerializeItems(document, SqlHelpers.amm, SqlHelpers.amn));
+                element.AppendChild(Groups.SerializeItems(document, SqlHelpers.XmlGroupsTag, SqlHelpers.XmlGroupTag));
             }
 
             {
@@ -493,30 +493,30 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
     /// </summary>
     public void LoadFromXml(XmlElement element)
     {
-        if (element.Name != SqlHelpers.amj)
+        if (element.Name != SqlHelpers.XmlMetadataTag)
         {
-            throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19609), SqlHelpers.asf), SqlHelpers.amj));
+            throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19609), SqlHelpers.InvalidRootElementText), SqlHelpers.XmlMetadataTag));
         }
 
         BeginUpdate();
         try
         {
-            XmlElement child = SqlHelpers.FindXmlElement(SqlHelpers.amk, element);
+            XmlElement child = SqlHelpers.FindXmlElement(SqlHelpers.XmlFilterTag, element);
             if (child != null)
             {
-                Filter.LoadFromXml(child, SqlHelpers.amu);
+                Filter.LoadFromXml(child, SqlHelpers.XmlPathItemTag);
             }
 
-            child = SqlHelpers.FindXmlElement(SqlHelpers.aml, element);
+            child = SqlHelpers.FindXmlElement(SqlHelpers.XmlSortOrderTag, element);
             if (child != null)
             {
-                SortOrder.acf(child, SqlHelpers.amu);
+                SortOrder.LoadFromXml(child, SqlHelpers.XmlPathItemTag);
             }
 
-            child = SqlHelpers.FindXmlElement(SqlHelpers.amm, element);
+            child = SqlHelpers.FindXmlElement(SqlHelpers.XmlGroupsTag, element);
             if (child != null)
             {
-                Groups.LoadItems(child, SqlHelpers.amn);
+                Groups.LoadItems(child, SqlHelpers.XmlGroupTag);
             }
 
             LinkedDataItem item;
@@ -537,19 +537,19 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 }
 
                 Type itemType;
-                if (child.Name == SqlHelpers.amo)
+                if (child.Name == SqlHelpers.XmlFieldItemTag)
                 {
                     itemType = typeof(FieldItem);
                 }
-                else if (child.Name == SqlHelpers.amp)
+                else if (child.Name == SqlHelpers.XmlLinkItemTag)
                 {
                     itemType = typeof(LinkItem);
                 }
-                else if (child.Name == SqlHelpers.amr)
+                else if (child.Name == SqlHelpers.XmlSynonymTag)
                 {
                     itemType = typeof(MetadataSynonym);
                 }
-                else if (child.Name == SqlHelpers.amq)
+                else if (child.Name == SqlHelpers.XmlProcedureTag)
                 {
                     itemType = typeof(ProcedureField);
                 }
@@ -657,7 +657,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         {
             isPopulating = false;
             filter.ClearChildren();
-            sortOrder.qc();
+            sortOrder.ClearChildren();
             for (int index = Count - 1; index >= 0; --index)
             {
                 ProcessItemChange(Items[index], Level.Deleted);
@@ -1147,7 +1147,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             }
             catch (Exception ex)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.XmlLoadErrorText), ex.Message), ex);
             }
         }
         finally
@@ -1187,11 +1187,11 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             }
             catch (FileNotFoundException notFound)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19699), SqlHelpers.asg), notFound.Message), notFound);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(19699), SqlHelpers.FileNotFoundText), notFound.Message), notFound);
             }
             catch (Exception ex)
             {
-                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.ase), ex.Message), ex);
+                throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.XmlLoadErrorText), ex.Message), ex);
             }
         }
         finally
@@ -1205,7 +1205,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
         XmlDocument document = new XmlDocument();
         XmlProcessingInstruction declaration = document.CreateProcessingInstruction(StringTable.cup(19659), StringTable.cup(19671));
         document.AppendChild(declaration);
-        document.AppendChild(SaveToXMLNode(document, SqlHelpers.amj));
+        document.AppendChild(SaveToXMLNode(document, SqlHelpers.XmlMetadataTag));
         document.Save(path);
     }
 
@@ -1316,10 +1316,10 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
                 }
             }
 
-            sortOrder.qc();
+            sortOrder.ClearChildren();
             foreach (string part in parts)
             {
-                sortOrder.ach(part.Trim());
+                sortOrder.AddName(part.Trim());
             }
         }
     }

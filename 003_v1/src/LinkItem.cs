@@ -9,7 +9,7 @@ internal sealed class LinkItem : LinkedDataItem
 
     internal override string GetXMLItemName()
     {
-        return SqlHelpers.amp;
+        return SqlHelpers.XmlLinkItemTag;
     }
 
     protected override void LoadFieldsInternal()

@@ -361,7 +361,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 		
 		if (plan != null)
 		{
-			plan.abc();
+			plan.Release();
 			plan = null;
 		}
 		
@@ -619,7 +619,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				}
 				else
 				{
-					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
+					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
 				}
 			}
 			else
@@ -645,7 +645,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				}
 				else
 				{
-					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.aph));
+					throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
 				}
 			}
 			else
@@ -721,44 +721,44 @@ internal abstract class LinkedDataItem : XmlSerializable
 		
 		if (DBLink.Count > 0)
 		{
-			resultNode.AppendChild(DBLink.CreateXmlElement(w, SqlHelpers.ams, SqlHelpers.amu));
+			resultNode.AppendChild(DBLink.CreateXmlElement(w, SqlHelpers.XmlDBLinkTag, SqlHelpers.XmlPathItemTag));
 		}
 		
 		if (ValueLink.Count > 0)
 		{
-			resultNode.AppendChild(ValueLink.CreateXmlElement(w, SqlHelpers.amt, SqlHelpers.amu));
+			resultNode.AppendChild(ValueLink.CreateXmlElement(w, SqlHelpers.XmlValueLinkTag, SqlHelpers.XmlPathItemTag));
 		}
 		
 		if (!Alias.IsEmpty())
 		{
-			resultNode.AppendChild(Alias.ToXmlElement(w, SqlHelpers.amx));
+			resultNode.AppendChild(Alias.ToXmlElement(w, SqlHelpers.XmlAliasTag));
 		}
 
-		resultNode.AppendChild(Name.ToXmlElement(w, SqlHelpers.amy));
+		resultNode.AppendChild(Name.ToXmlElement(w, SqlHelpers.XmlItemNameTag));
 
 		if (!string.IsNullOrEmpty(Caption))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.anv, Caption));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlCaptionTag, Caption));
 		}
 
 		// The expression is written only when it produced a plan, so an expression that
 		// FindConstraint could not turn into a plan is not saved.
 		if (HasPlan())
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.amz, Expression));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlItemExpressionTag, Expression));
 		}
 
-		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.ana, IsRequired));
-		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.anb, IsDefault));
+		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlIsRequiredTag, IsRequired));
+		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlIsDefaultTag, IsDefault));
 
 		if (!string.IsNullOrEmpty(Format))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.anc, Format));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlFormatTag, Format));
 		}
 
 		if (!string.IsNullOrEmpty(Tooltip))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.ane, Tooltip));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlTooltipTag, Tooltip));
 		}
 
 		// Saving can trigger a field load from metadata when the list is unmodified and Parent2 is
@@ -773,12 +773,12 @@ internal abstract class LinkedDataItem : XmlSerializable
 		// and left out of the XML.
 		if (Fields.Modified)
 		{
-			resultNode.AppendChild(Fields.SaveToXMLNode(w, SqlHelpers.anf));
+			resultNode.AppendChild(Fields.SaveToXMLNode(w, SqlHelpers.XmlFieldsTag));
 		}
 
 		if (Relations.Count > 0)
 		{
-			resultNode.AppendChild(Relations.SaveToXMLNode(w, SqlHelpers.anx));
+			resultNode.AppendChild(Relations.SaveToXMLNode(w, SqlHelpers.XmlRelationsTag));
 		}
 		
 		return resultNode;
@@ -786,26 +786,26 @@ internal abstract class LinkedDataItem : XmlSerializable
 	
 	internal virtual void LoadFromXMLNode(System.Xml.XmlElement node)
 	{
-		System.Xml.XmlElement xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.ams, node);
+		System.Xml.XmlElement xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlDBLinkTag, node);
 		if (xmlNode != null)
 		{
-			DBLink.LoadFromXml(xmlNode, SqlHelpers.amu);
+			DBLink.LoadFromXml(xmlNode, SqlHelpers.XmlPathItemTag);
 		}
 
-		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.amt, node);
+		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlValueLinkTag, node);
 		if (xmlNode != null)
 		{
-			ValueLink.LoadFromXml(xmlNode, SqlHelpers.amu);
+			ValueLink.LoadFromXml(xmlNode, SqlHelpers.XmlPathItemTag);
 		}
 
-		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.amx, node);
+		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlAliasTag, node);
 		if (xmlNode != null)
 		{
 			Alias.ReadXml(xmlNode);
 		}
 
 		// Object node
-		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.amy, node);
+		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlItemNameTag, node);
 		if (xmlNode != null)
 		{
 			Name.ReadXml(xmlNode);
@@ -816,19 +816,19 @@ internal abstract class LinkedDataItem : XmlSerializable
 		UpdateLinks();
 		
 		System.Object presetObject;
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.anv);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlCaptionTag);
 		if (presetObject != null)
 		{
 			Caption = presetObject.ToString();
 		}
 
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.amz);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlItemExpressionTag);
 		if (presetObject != null)
 		{
 			Expression = presetObject.ToString();
 		}
 
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.ana);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlIsRequiredTag);
 		if (presetObject != null)
 		{
 			// Only an exact match with the stored true text sets the flag; any other text gives
@@ -836,25 +836,25 @@ internal abstract class LinkedDataItem : XmlSerializable
 			isRequired = presetObject.ToString() == StringTable.cup(23070);
 		}
 
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.anb);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlIsDefaultTag);
 		if (presetObject != null)
 		{
 			isDefault = presetObject.ToString() == StringTable.cup(23070);
 		}
 
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.anc);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlFormatTag);
 		if (presetObject != null)
 		{
 			format = (string) presetObject;
 		}
 
-		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.ane);
+		presetObject = SqlHelpers.GetXmlElementText(node, SqlHelpers.XmlTooltipTag);
 		if (presetObject != null)
 		{
 			tooltip = (string) presetObject;
 		}
 		
-		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.anf, node);
+		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlFieldsTag, node);
 		if (xmlNode != null)
 		{
 			Fields.LoadFromXml(xmlNode);
@@ -867,7 +867,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 			Fields.ClearItems();
 		}
 
-		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.anx, node);
+		xmlNode = SqlHelpers.FindXmlElement(SqlHelpers.XmlRelationsTag, node);
 		if (xmlNode != null)
 		{
 			Relations.LoadFromXml(xmlNode);
@@ -904,12 +904,12 @@ internal abstract class LinkedDataItem : XmlSerializable
 				// so the two objects never share a plan.
 				if (plan != null)
 				{
-					plan.abc();
+					plan.Release();
 				}
 
 				if (((LinkedDataItem)source).HasPlan())
 				{
-					plan = ((LinkedDataItem)source).Plan.abd(Context);
+					plan = ((LinkedDataItem)source).Plan.CloneTyped(Context);
 				}
 				else
 				{
@@ -1003,7 +1003,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				
 				// The alias is left out only at the primary tier, with no database link, with the
 				// value link left out, and when the sort order accepts the alias.
-				if (DBLink.Count == 0 && x == Tier.Primary && j && Parent2.SortOrder.acj(Alias))
+				if (DBLink.Count == 0 && x == Tier.Primary && j && Parent2.SortOrder.ContainsName(Alias))
 				{
 					generateObjectAlias = false;
 				}
@@ -1088,7 +1088,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 
 				if (plan != null)
 				{
-					plan.abc();
+					plan.Release();
 					plan = null;
 				}
 
@@ -1099,7 +1099,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				expression = string.Empty;
 				if (plan != null)
 				{
-					plan.abc();
+					plan.Release();
 					plan = null;
 				}
 			}
@@ -1145,7 +1145,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				
 					Plan.PrepareAndFixupRecursive(sqlClauses, sqlFields);
 				
-					Fields = Plan.dab;
+					Fields = Plan.Fields;
 				
 					// Walks backwards so RemoveItemAt does not shift the indices still to be
 					// visited.
@@ -1171,13 +1171,13 @@ internal abstract class LinkedDataItem : XmlSerializable
 							}
 							else
 							{
-								throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.apt));
+								throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20228), SqlHelpers.NoConnectionSourceText));
 							}
 						}
 					}
 					else
 					{
-						throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.aps));
+						throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(24183), SqlHelpers.MissingProviderText));
 					}
 				}
 				

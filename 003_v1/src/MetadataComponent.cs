@@ -207,7 +207,7 @@ internal sealed class MetadataComponent: Component
         catch (Exception e) {
             // Any failure is rethrown as a BuildException that carries both the query text and the
             // original message.
-            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20036), SqlHelpers.asd), query, e.Message));
+            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20036), SqlHelpers.QueryFailedText), query, e.Message));
         }
     }
     
@@ -222,9 +222,9 @@ internal sealed class MetadataComponent: Component
         // This always throws. A non-empty database gives a message naming it, and any other input
         // gives a general message.
         if (database != null && database.Count != 0)
-            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20054), SqlHelpers.aqd), database.SqlName));
+            throw new BuildException(String.Format(SqlHelpers.TextResources.GetText(StringTable.cup(20054), SqlHelpers.DatabaseNotLoadedText), database.SqlName));
         
-        throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20411), SqlHelpers.aqc));
+        throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(20411), SqlHelpers.ObjectsNotLoadedText));
     }
     
     internal void LoadFieldsForQuery(MetadataCache sqlContext, string query, ProcedureParameterCollection fieldList)
@@ -332,7 +332,7 @@ internal sealed class MetadataComponent: Component
     
     internal void GetDefaultSchemaNames(MetadataCache sqlContext, SchemaList defaultSchemaNames)
     {
-        defaultSchemaNames.qc();
+        defaultSchemaNames.ClearChildren();
     }
     
     internal void LoadMetadataRelations(MetadataCache sqlContext, ItemCollection metadataContainer,
@@ -530,7 +530,7 @@ internal sealed class MetadataComponent: Component
 
     internal void GetSchemaList(MetadataCache sqlContext, SchemaList schemaList, IdentifierPath fromDatabase)
     {
-        schemaList.qc();
+        schemaList.ClearChildren();
     }
 }
 
@@ -857,8 +857,8 @@ internal class MetadataLoaderBase
                                     // that case cby is called on the mapping inputs after the
                                     // copy.
                                     modified = modified || SqlHelpers.IsEmptyChain(inputs);
-                                    mapping.Inputs.cbu(inputs);
-                                    mapping.OutputItems.cbu(outputs);
+                                    mapping.Inputs.AssignPath(inputs);
+                                    mapping.OutputItems.AssignPath(outputs);
                                     if (modified)
                                         mapping.Inputs.ClearReferences();
                                 }

@@ -1,6 +1,6 @@
 /// <summary>
-/// A synonym in the metadata: another name for an object, given by its database link (dkj, also
-/// set as dkn), schema (dkk) and name (dkl).
+/// A synonym in the metadata: another name for an object, given by its database link, schema and
+/// name.
 /// </summary>
 internal sealed class MetadataSynonym : LinkedDataItem
 {
@@ -15,29 +15,24 @@ internal sealed class MetadataSynonym : LinkedDataItem
         name = new QuotableIdentifier(Context);
     }
 
-    internal IdentifierPath dkj
-    {
-        get { return link; }
-    }
-
-    internal QuotableIdentifier dkk
+    internal QuotableIdentifier ObjectSchema
     {
         get { return schema; }
     }
 
-    internal QuotableIdentifier dkl
+    internal QuotableIdentifier ObjectName
     {
         get { return name; }
     }
 
-    internal IdentifierPath dkn
+    internal IdentifierPath ObjectLink
     {
         get { return link; }
         set { link.Assign(value); }
     }
 
     /// <summary>Reports that the referenced object's names were changed.</summary>
-    internal void cjp()
+    internal void OnNamesChanged()
     {
         RequestUpdate();
     }
@@ -55,15 +50,15 @@ internal sealed class MetadataSynonym : LinkedDataItem
         base.Assign(source);
         if (source is MetadataSynonym)
         {
-            link.Assign(((MetadataSynonym)source).dkj);
-            schema.Assign(((MetadataSynonym)source).dkk);
-            name.Assign(((MetadataSynonym)source).dkl);
+            link.Assign(((MetadataSynonym)source).ObjectLink);
+            schema.Assign(((MetadataSynonym)source).ObjectSchema);
+            name.Assign(((MetadataSynonym)source).ObjectName);
         }
     }
 
     internal override string GetXMLItemName()
     {
-        return SqlHelpers.amr;
+        return SqlHelpers.XmlSynonymTag;
     }
 
     protected override void LoadFieldsInternal()

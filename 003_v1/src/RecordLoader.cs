@@ -179,7 +179,7 @@ internal class RecordLoader {
                             {
                               if (this.SchemaFilter.Count > 0)
                                 {
-                                  isRequired = this.SchemaFilter.acj(schemaName);
+                                  isRequired = this.SchemaFilter.ContainsName(schemaName);
                                 }
                             }
                         }
@@ -218,27 +218,27 @@ internal class RecordLoader {
                               if (item is MetadataSynonym)
                                 {
                                   MetadataSynonym synonym = ((MetadataSynonym)item);
-                                  this.ResetOperands(synonym.dkj, synonym.dkk, synonym.dkl);
-                                  if (!synonym.dkk.IsEmpty())
+                                  this.ResetOperands(synonym.ObjectLink, synonym.ObjectSchema, synonym.ObjectName);
+                                  if (!synonym.ObjectSchema.IsEmpty())
                                     {
                                       if (emptySchema != null)
                                         {
-                                          if (this.Context.AreNamesEqual(emptySchema, synonym.dkk))
+                                          if (this.Context.AreNamesEqual(emptySchema, synonym.ObjectSchema))
                                             {
-                                              synonym.dkk.Reset();
+                                              synonym.ObjectSchema.Reset();
                                             }
                                         }
                                     }
-                                  synonym.cjp();
+                                  synonym.OnNamesChanged();
                                   if (!item.IsRequired)
                                     {
                                       if (this.Context.DatabaseSource.IsSupportSchemas())
                                         {
-                                          if (!synonym.dkk.IsEmpty())
+                                          if (!synonym.ObjectSchema.IsEmpty())
                                             {
                                               if (this.SchemaFilter.Count > 0)
                                                 {
-                                                  item.IsRequired = this.SchemaFilter.acj(synonym.dkk);
+                                                  item.IsRequired = this.SchemaFilter.ContainsName(synonym.ObjectSchema);
                                                 }
                                             }
                                         }

@@ -94,7 +94,7 @@ internal sealed class RefNode
         // count negative and never hands it back a second time.
         if (result == 0)
         {
-            SqlHelpers.ame.ReleaseNode(this);
+            SqlHelpers.RefNodeFactory.ReleaseNode(this);
         }
         return result;
     }

@@ -1,5 +1,3 @@
-using System.Xml;
-
 /// <summary>
 /// A list of names, such as the schemas of a filter or a collection's sort order; the names are
 /// the QuotableIdentifier items of an IdentifierPath.
@@ -15,18 +13,8 @@ internal sealed class SchemaList : IdentifierPath
         get { return (QuotableIdentifier)base[index]; }
     }
 
-    internal XmlElement ace(XmlDocument document, string listName, string itemName)
-    {
-        return CreateXmlElement(document, listName, itemName);
-    }
-
-    internal void acf(XmlElement node, string itemName)
-    {
-        LoadFromXml(node, itemName);
-    }
-
     /// <summary>Adds a name given as text.</summary>
-    internal void ach(string name)
+    internal void AddName(string name)
     {
         QuotableIdentifier item = new QuotableIdentifier(Context);
         item.Text = name;
@@ -34,7 +22,7 @@ internal sealed class SchemaList : IdentifierPath
     }
 
     /// <summary>Whether the list holds a name equal to the given one, as the cache compares names.</summary>
-    internal bool acj(QuotableIdentifier name)
+    internal bool ContainsName(QuotableIdentifier name)
     {
         for (int index = 0; index < Count; index++)
         {
@@ -44,15 +32,5 @@ internal sealed class SchemaList : IdentifierPath
             }
         }
         return false;
-    }
-
-    internal void pw()
-    {
-        ReleaseItems();
-    }
-
-    internal void qc()
-    {
-        ClearChildren();
     }
 }

@@ -500,7 +500,7 @@ internal sealed class ReaderRowSource : TableRowSource
     {
         if (!Context.ConnectionSource.IsOpen)
         {
-            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(19575), SqlHelpers.aqb));
+            throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(19575), SqlHelpers.ConnectionClosedText));
         }
 
         string sql = CommandText;

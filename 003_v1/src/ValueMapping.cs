@@ -884,7 +884,7 @@ internal sealed partial class ItemReferenceCollection : XmlSerializable
     }
 
     /// <summary>Replaces the references with one for each name of the path.</summary>
-    internal void cbu(IdentifierPath path)
+    internal void AssignPath(IdentifierPath path)
     {
         BeginUpdate();
         try
