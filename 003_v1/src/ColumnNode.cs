@@ -1,7 +1,7 @@
 /// <summary>
 /// Node whose text is written as a formatter line.
 /// </summary>
-internal sealed class ColumnNode : TextNode2 {
+internal sealed class ColumnNode : TextNodeBase {
     public ColumnNode(MetadataCache cache) : base(cache) {
     }
 

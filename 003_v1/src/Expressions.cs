@@ -11,7 +11,7 @@ internal sealed class RoutineCall : Expression
     internal Role JoinType;
 
     /// <internal />
-    internal ExpressionList2 Params;
+    internal ExpressionNodeList Params;
 
     /// <internal />
     internal RoutineCall(MetadataCache AOwner) : base(AOwner)
@@ -46,10 +46,10 @@ internal sealed class RoutineCall : Expression
 	IdentifierPath LLink = SqlHelpers.PrepareInsertTarget(Name);
 	try
 	{
-	    TextNode2 LSchema = SqlHelpers.GetSchemaColumn(Name);
+	    TextNodeBase LSchema = SqlHelpers.GetSchemaColumn(Name);
 	    try
 	    {
-		TextNode2 LFirst = SqlHelpers.GetFirstColumn(Name);
+		TextNodeBase LFirst = SqlHelpers.GetFirstColumn(Name);
 		try
 		{
 		    // The link prefix is written only when the chain is non-empty. It also needs either
@@ -186,7 +186,7 @@ internal class ExpressionList : Expression
     }
 
     /// <internal />
-    internal void Dispose2()
+    internal void ReleaseWithItems()
     {
 	Release();
 	Items.Clear();
@@ -406,9 +406,9 @@ internal class ExpressionSequence : TypedExpressionList
 	// move all items of Source
 	while (Source.Count > 0)
 	{
-	    // With SaveAlias set, each moved item is wrapped in a UnaryExpression2.
+	    // With SaveAlias set, each moved item is wrapped in a NegationExpression.
 	    if (SaveAlias)
-		AppendExpression(new UnaryExpression2(Context, Source.TakeExpressionAt(0)));
+		AppendExpression(new NegationExpression(Context, Source.TakeExpressionAt(0)));
 	    else
 		AppendExpression(Source.TakeExpressionAt(0));
 	}
@@ -1042,7 +1042,7 @@ internal sealed class PatternExpression : LogicalExpression
 internal sealed class InExpression : LogicalExpression
 {
     /// <internal />
-    internal ExpressionList2 Items;
+    internal ExpressionNodeList Items;
 
     /// <internal />
     internal InExpression(MetadataCache AOwner) : base(AOwner)

@@ -11,7 +11,7 @@ using ActiveDatabaseSoftware.ActiveQueryBuilder;
 internal sealed class FieldReference : UnaryExpression
 {
 	
-	public TextNode2 FieldName;
+	public TextNodeBase FieldName;
 	
 	internal FieldReference(MetadataCache cache) : base(cache)
 	{

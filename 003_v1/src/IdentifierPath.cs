@@ -241,7 +241,7 @@ internal class IdentifierPath: NamedNodeList
 	{
 		System.Xml.XmlElement ew = e.CreateElement(i);
 		for (int ir = 0; ir < Count; ir++)
-			ew.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNode2) Items[ir]).ToXmlElement(e, l));
+			ew.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[ir]).ToXmlElement(e, l));
 		return ew;
 	}
 
@@ -316,22 +316,22 @@ internal class IdentifierPath: NamedNodeList
 		}
 	}
 
-	internal void AppendItem(TextNode2 e)
+	internal void AppendItem(TextNodeBase e)
 	{
 		AddNamed(e);
 	}
 
-	internal void PrependItem(TextNode2 e)
+	internal void PrependItem(TextNodeBase e)
 	{
 		InsertNamed(0, e);
 	}
 
-	public TextNode2 GetLast()
+	public TextNodeBase GetLast()
 	{
 		return DetachNamedAt(Count - 1);
 	}
 
-	public TextNode2 GetFirst()
+	public TextNodeBase GetFirst()
 	{
 		return DetachNamedAt(0);
 	}
@@ -363,7 +363,7 @@ internal class IdentifierPath: NamedNodeList
 			return x;
 		while (i >= 0 && l >= 0)
 		{
-			x = Context.CompareNamedObjects((TextNode2) Items[i], e[l]) == 0;
+			x = Context.CompareNamedObjects((TextNodeBase) Items[i], e[l]) == 0;
 			if (!x)
 				return x;
 			i--;
@@ -415,7 +415,7 @@ internal class IdentifierPath: NamedNodeList
 		// index zero.
 		for (int l = Count - 1; l >= 0; l--)
 		{
-			TextNode2 x = this[l];
+			TextNodeBase x = this[l];
 			TextFormatter y = e;
 			TransitionSettings @as = i;
 			x.Render(y, @as);
@@ -522,7 +522,7 @@ internal sealed class DatasourceReference: IdentifierPath
 		e.WriteLine(StringTable.cup(23484));
 	}
 
-	private void EmitSchemaPart(TextFormatter e, TransitionSettings i, TextNode2 l)
+	private void EmitSchemaPart(TextFormatter e, TransitionSettings i, TextNodeBase l)
 	{
 		l.Render(e, i);
 		e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
@@ -579,7 +579,7 @@ internal sealed class DatasourceReference: IdentifierPath
 			{
 				// The first item of the link set is detached so it can be written last, after the
 				// prefix parts, and it is cleared in the finally block even if writing throws.
-				TextNode2 first = y.GetFirst();
+				TextNodeBase first = y.GetFirst();
 				try
 				{
 					if (!SqlHelpers.IsEmptyChain(y))
@@ -619,10 +619,10 @@ internal sealed class DatasourceReference: IdentifierPath
 				by.Assign(this);
 				// The first item is detached before the schema, so the object name comes off first
 				// and the schema next; what is left in the copy is the database part.
-				TextNode2 name = by.GetFirst();
+				TextNodeBase name = by.GetFirst();
 				try
 				{
-					TextNode2 l = Context.DatabaseSource.IsSupportSchemas() ? by.GetFirst() : (TextNode2) null;
+					TextNodeBase l = Context.DatabaseSource.IsSupportSchemas() ? by.GetFirst() : (TextNodeBase) null;
 					try
 					{
 						// The flag is set when the database part was left out because it matches
@@ -661,13 +661,13 @@ internal sealed class DatasourceReference: IdentifierPath
 					{
 						// Every detached part and the temporary copy are disposed in finally
 						// blocks, so a throw while writing frees them too.
-						SqlHelpers.DisposeAndClear<TextNode2>(ref l);
+						SqlHelpers.DisposeAndClear<TextNodeBase>(ref l);
 					}
 					name.Render(e, i);
 				}
 				finally
 				{
-					SqlHelpers.DisposeAndClear<TextNode2>(ref name);
+					SqlHelpers.DisposeAndClear<TextNodeBase>(ref name);
 				}
 			}
 			finally

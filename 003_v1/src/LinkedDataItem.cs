@@ -3,7 +3,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 	#region Class Properties
 	
 	private ItemCollection parent;
-	public ItemCollection Parent2
+	public ItemCollection ParentCollection
 	{
 		get
 		{
@@ -11,9 +11,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 	}
 
-	public ItemCollection2 primaryOwner = null;
+	public HashBucket primaryOwner = null;
 	
-	public ItemCollection2 secondaryOwner = null;
+	public HashBucket secondaryOwner = null;
 	
 	private IdentifierPath dbLink; 
 	internal IdentifierPath DBLink
@@ -485,13 +485,13 @@ internal abstract class LinkedDataItem : XmlSerializable
 		if (caption != e)
 		{
 			caption = e;
-			if (Parent2 != null)
+			if (ParentCollection != null)
 			{
-				Parent2.itemIndex.ReindexName(this);
+				ParentCollection.itemIndex.ReindexName(this);
 			}
-			if (Parent2 != null)
+			if (ParentCollection != null)
 			{
-				Parent2.MarkDirty();
+				ParentCollection.MarkDirty();
 			}
 			RequestUpdate();
 		}
@@ -551,13 +551,13 @@ internal abstract class LinkedDataItem : XmlSerializable
 			}
 			secondaryLink.DBLink = DBLink.CloneFor(Context);
 		}
-		if (Parent2 != null)
+		if (ParentCollection != null)
 		{
-			Parent2.itemIndex.Reindex(this);
+			ParentCollection.itemIndex.Reindex(this);
 		}
-		if (Parent2 != null)
+		if (ParentCollection != null)
 		{
-			Parent2.MarkDirty();
+			ParentCollection.MarkDirty();
 		}
 	}
 
@@ -761,10 +761,10 @@ internal abstract class LinkedDataItem : XmlSerializable
 			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlTooltipTag, Tooltip));
 		}
 
-		// Saving can trigger a field load from metadata when the list is unmodified and Parent2 is
-		// unlocked; this needs Parent2 to be set, and the load may throw without a database or
+		// Saving can trigger a field load from metadata when the list is unmodified and ParentCollection is
+		// unlocked; this needs ParentCollection to be set, and the load may throw without a database or
 		// connection source.
-		if (!Fields.Modified && !Parent2.IsLocked)
+		if (!Fields.Modified && !ParentCollection.IsLocked)
 		{
 			ReloadAllFields();
 		}
@@ -976,7 +976,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 					// is set, it is always included.
 					if (x == Tier.Primary || x == Tier.Secondary)
 					{
-						j = Context.IsSameObjectName(ValueLink, Parent2.Filter);
+						j = Context.IsSameObjectName(ValueLink, ParentCollection.Filter);
 					}
 					else
 					{
@@ -1003,7 +1003,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				
 				// The alias is left out only at the primary tier, with no database link, with the
 				// value link left out, and when the sort order accepts the alias.
-				if (DBLink.Count == 0 && x == Tier.Primary && j && Parent2.SortOrder.ContainsName(Alias))
+				if (DBLink.Count == 0 && x == Tier.Primary && j && ParentCollection.SortOrder.ContainsName(Alias))
 				{
 					generateObjectAlias = false;
 				}
@@ -1132,7 +1132,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 			BeginUpdate();
 			try 
 			{
-				ItemCollection queryBuilder = Parent2;
+				ItemCollection queryBuilder = ParentCollection;
 			
 				LinkedDataItem subset = this;
 

@@ -317,10 +317,10 @@ internal sealed class DefaultItemComparer : System.Collections.Generic.IComparer
             second = y.Caption;
         }
         if (string.IsNullOrEmpty(first)) {
-            first = ((TextNode2)x.Name).Text;
+            first = ((TextNodeBase)x.Name).Text;
         }
         if (string.IsNullOrEmpty(second)) {
-            second = ((TextNode2)y.Name).Text;
+            second = ((TextNodeBase)y.Name).Text;
         }
         return string.Compare(first, second, true);
     }
@@ -354,10 +354,10 @@ internal sealed class ExtendedItemComparer : System.Collections.Generic.ICompare
             second = y.Caption;
         }
         if (string.IsNullOrEmpty(first)) {
-            first = ((TextNode2)x.Name).Text;
+            first = ((TextNodeBase)x.Name).Text;
         }
         if (string.IsNullOrEmpty(second)) {
-            second = ((TextNode2)y.Name).Text;
+            second = ((TextNodeBase)y.Name).Text;
         }
         return string.Compare(first, second, true);
     }
@@ -391,10 +391,10 @@ internal sealed class PriorityItemComparer : System.Collections.Generic.ICompare
             second = y.Caption;
         }
         if (string.IsNullOrEmpty(first)) {
-            first = ((TextNode2)x.Name).Text;
+            first = ((TextNodeBase)x.Name).Text;
         }
         if (string.IsNullOrEmpty(second)) {
-            second = ((TextNode2)y.Name).Text;
+            second = ((TextNodeBase)y.Name).Text;
         }
         return string.Compare(first, second, true);
     }
@@ -600,7 +600,7 @@ internal class ColumnReader {
                     // only a new parameter receives the name.
                     int index = parameters.IndexOfName(path);
                     if (index == -1) {
-                        parameter = parameters.AddNew2();
+                        parameter = parameters.AddParameter();
                     } else {
                         parameter = parameters[index];
                     }

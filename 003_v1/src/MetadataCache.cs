@@ -29,24 +29,24 @@ internal sealed class MetadataCache : UpdatableObject {
     private IdentifierPathList oneParamAggregateNames;
     private IdentifierPathList starAggregateNames;
     private bool refreshPending;
-    private EventHandler updated2;
-    internal event EventHandler Updated2 {
+    private EventHandler dialectChanged;
+    internal event EventHandler DialectChanged {
         add {
-            EventHandler eventHandler = updated2;
+            EventHandler eventHandler = dialectChanged;
             EventHandler eventHandler2;
             do {
                 eventHandler2 = eventHandler;
                 EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange<EventHandler>(ref updated2, value2, eventHandler2);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref dialectChanged, value2, eventHandler2);
             } while (eventHandler != eventHandler2);
         }
         remove {
-            EventHandler eventHandler = updated2;
+            EventHandler eventHandler = dialectChanged;
             EventHandler eventHandler2;
             do {
                 eventHandler2 = eventHandler;
                 EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange<EventHandler>(ref updated2, value2, eventHandler2);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref dialectChanged, value2, eventHandler2);
             } while (eventHandler != eventHandler2);
         }
     }
@@ -1041,7 +1041,7 @@ internal sealed class MetadataCache : UpdatableObject {
     /// When both sides are identifiers, the dialect rules apply. Other text nodes are compared
     /// ignoring case.
     /// </summary>
-    internal int CompareNamedObjects(TextNode2 left, TextNode2 right) {
+    internal int CompareNamedObjects(TextNodeBase left, TextNodeBase right) {
         if ((left as QuotableIdentifier) != null && right is QuotableIdentifier) {
             return this.CompareNames((QuotableIdentifier)left, (QuotableIdentifier)right);
         }
@@ -1068,8 +1068,8 @@ internal sealed class MetadataCache : UpdatableObject {
                 } else {
                     result = 0;
                     for (int index = leftItems.Count - 1; index >= 0; index--) {
-                        TextNode2 leftItem = (TextNode2)leftItems[index];
-                        TextNode2 rightItem = (TextNode2)rightItems[index];
+                        TextNodeBase leftItem = (TextNodeBase)leftItems[index];
+                        TextNodeBase rightItem = (TextNodeBase)rightItems[index];
                         result = this.CompareNamedObjects(leftItem, rightItem);
                         if (result != 0) {
                             break;
@@ -1101,8 +1101,8 @@ internal sealed class MetadataCache : UpdatableObject {
                 } else {
                     result = 0;
                     for (int index = leftItems.Count - 1; index >= 0; index--) {
-                        TextNode2 leftItem = (TextNode2)leftItems[index];
-                        TextNode2 rightItem = (TextNode2)rightItems[index];
+                        TextNodeBase leftItem = (TextNodeBase)leftItems[index];
+                        TextNodeBase rightItem = (TextNodeBase)rightItems[index];
                         result = this.CompareNamedObjects(leftItem, rightItem);
                         if (result != 0) {
                             break;
@@ -1149,7 +1149,7 @@ internal sealed class MetadataCache : UpdatableObject {
     }
     /// <summary>
     /// Runs when an update batch finishes. Parsers and scanners are dropped only when the dialect
-    /// changed, so the next lookup builds them again from the new provider; Updated2 fires only in
+    /// changed, so the next lookup builds them again from the new provider; DialectChanged fires only in
     /// that case, but every subscriber is told on each update.
     /// </summary>
     protected override void DoUpdated() {
@@ -1158,8 +1158,8 @@ internal sealed class MetadataCache : UpdatableObject {
             this.writeScanner = null;
             this.readNavigator = null;
             this.writeNavigator = null;
-            if (this.updated2 != null) {
-                this.updated2(this, EventArgs.Empty);
+            if (this.dialectChanged != null) {
+                this.dialectChanged(this, EventArgs.Empty);
             }
         }
         // Cleared whether or not a refresh ran, so one dialect change resets the parsers once

@@ -411,7 +411,7 @@ internal sealed class MetadataComponent: Component
                             FillMetadataColumn(dataTable.Rows[i], metadataColumn);
                         }
                         else {
-                            metadataColumn = metadataItem.Fields.AddNew2();
+                            metadataColumn = metadataItem.Fields.AddParameter();
                             FillMetadataColumn(dataTable.Rows[i], metadataColumn);
                         }
                     }

@@ -1,10 +1,10 @@
 /// <summary>
-/// List of TextNode2 items that can be searched by text or through context name comparison.
+/// List of TextNodeBase items that can be searched by text or through context name comparison.
 /// </summary>
 internal class NamedNodeList : NodeList {
-	internal TextNode2 this[int index] {
+	internal TextNodeBase this[int index] {
 		get {
-			return (TextNode2)Items[index];
+			return (TextNodeBase)Items[index];
 		}
 		set {
 			Items[index] = (ExtendableNode)value;
@@ -15,23 +15,23 @@ internal class NamedNodeList : NodeList {
 		ElementType = typeof(ExtendableNode);
 	}
 
-	internal int AddNamed(TextNode2 node) {
+	internal int AddNamed(TextNodeBase node) {
 		return AddChild(node);
 	}
 
-	internal int RemoveNamed(TextNode2 node) {
+	internal int RemoveNamed(TextNodeBase node) {
 		return RemoveChild(node);
 	}
 
-	public TextNode2 DetachNamed(TextNode2 node) {
-		return (TextNode2)DetachChild(node);
+	public TextNodeBase DetachNamed(TextNodeBase node) {
+		return (TextNodeBase)DetachChild(node);
 	}
 
-	internal TextNode2 DetachNamedAt(int index) {
-		return (TextNode2)DetachChildAt(index);
+	internal TextNodeBase DetachNamedAt(int index) {
+		return (TextNodeBase)DetachChildAt(index);
 	}
 
-	internal void InsertNamed(int index, TextNode2 node) {
+	internal void InsertNamed(int index, TextNodeBase node) {
 		InsertChild(index, node);
 	}
 
@@ -52,7 +52,7 @@ internal class NamedNodeList : NodeList {
 	/// <summary>
 	/// Equality here is decided by Context.CompareNamedObjects, not by reference.
 	/// </summary>
-	internal int IndexOfNode(TextNode2 node) {
+	internal int IndexOfNode(TextNodeBase node) {
 		for (int i = 0; i < Count; i++)
 		{
 			if (Context.CompareNamedObjects(node, this[i]) == 0)

@@ -1,7 +1,7 @@
 /// <summary>
 /// Node whose text is written as formatter code.
 /// </summary>
-internal sealed class OperatorNode : TextNode2 {
+internal sealed class OperatorNode : TextNodeBase {
     public OperatorNode(MetadataCache cache) : base(cache) {
     }
 

@@ -103,7 +103,7 @@ internal sealed class ParameterSpec : Expression
 	
 	public ColumnNode Symbol;
 	
-	public TextNode2 Name;
+	public TextNodeBase Name;
 	
 	internal ParameterSpec(MetadataCache cache) : base(cache)
 	{

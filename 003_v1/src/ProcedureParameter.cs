@@ -308,7 +308,7 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         }
     }
 
-    internal void BindFrom(TextNode2 e)
+    internal void BindFrom(TextNodeBase e)
     {
         _name.ClearChildren();
         // Replaces the whole name with one cloned part, so the source node is not shared.

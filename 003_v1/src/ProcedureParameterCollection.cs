@@ -61,7 +61,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         base.Assign(source);
         if (source is ProcedureParameterCollection)
         {
-            // The source's Modified flag is copied first, but AddNew2 then sets it to true again
+            // The source's Modified flag is copied first, but AddParameter then sets it to true again
             // for every copied item, so the result is modified unless the source is empty.
             _modified = ((ProcedureParameterCollection) source).Modified;
             BeginUpdate();
@@ -70,7 +70,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
                 ClearItems();
                 for (var i = 0; i < ((ProcedureParameterCollection) source).Count; i++)
                 {
-                    var parameter = AddNew2();
+                    var parameter = AddParameter();
                     parameter.Assign(((ProcedureParameterCollection) source)[i]);
                 }
 
@@ -83,7 +83,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         }
     }
 
-    internal ProcedureParameter AddNew2()
+    internal ProcedureParameter AddParameter()
     {
         _modified = true;
         return (ProcedureParameter) AddNew();
@@ -116,7 +116,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         ProcedureParameter parameter;
         try
         {
-            parameter = AddNew2();
+            parameter = AddParameter();
             parameter.BeginUpdate();
             try
             {
@@ -169,7 +169,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         ProcedureParameter parameter;
         try
         {
-            parameter = AddNew2();
+            parameter = AddParameter();
             parameter.BeginUpdate();
             try
             {
@@ -217,7 +217,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return parameter;
     }
 
-    public ProcedureParameter AddFromItem(TextNode2 e)
+    public ProcedureParameter AddFromItem(TextNodeBase e)
     {
         if (e is QuotableIdentifier)
         {

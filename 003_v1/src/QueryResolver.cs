@@ -52,7 +52,7 @@ internal sealed class QueryResolver : TreeWalker
 				int index = column.Datasource.Fields.IndexOfName(column);
 				if (index != -1)
 				{
-					parameter = query.SelectBuffer.AddNew2();
+					parameter = query.SelectBuffer.AddParameter();
 					parameter.Assign(column.Datasource.Fields[index]);
 				}
 				else
@@ -92,7 +92,7 @@ internal sealed class QueryResolver : TreeWalker
 			{
 				continue;
 			}
-			ProcedureParameter parameter = query.SelectBuffer.AddNew2();
+			ProcedureParameter parameter = query.SelectBuffer.AddParameter();
 			parameter.Assign(container.Fields[index]);
 		}
 	}
@@ -171,7 +171,7 @@ internal sealed class QueryResolver : TreeWalker
 			}
 			else
 			{
-				parameter = table.SqlBuffer.AddNew2();
+				parameter = table.SqlBuffer.AddParameter();
 			}
 			parameter.Bind(table.ColumnNamesList[index]);
 		}
@@ -198,7 +198,7 @@ internal sealed class QueryResolver : TreeWalker
 			}
 			else
 			{
-				parameter = container.Fields.AddNew2();
+				parameter = container.Fields.AddParameter();
 			}
 			parameter.Bind(names[index]);
 		}
@@ -681,7 +681,7 @@ internal sealed class QueryResolver : TreeWalker
 			{
 				return (CommonTable)node;
 			}
-			if (!(node is SelectQuery) && !(node is NodeList2))
+			if (!(node is SelectQuery) && !(node is LiteralNodeList))
 			{
 				return null;
 			}
@@ -1042,7 +1042,7 @@ internal sealed class QueryResolver : TreeWalker
 
 internal class AliasedNode : ExtendableNode
 {
-	public TextNode2 Alias;
+	public TextNodeBase Alias;
 
 	internal AliasedNode(MetadataCache cache) : base(cache)
 	{

@@ -2,7 +2,7 @@
 /// Identifier text that remembers whether it was quoted in the source and whether it names a table
 /// the metadata cache knows.
 /// </summary>
-internal sealed class QuotableIdentifier : TextNode2 {
+internal sealed class QuotableIdentifier : TextNodeBase {
     private bool quoted;
     private bool knownName;
 

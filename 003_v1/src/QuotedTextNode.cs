@@ -1,7 +1,7 @@
 /// <summary>
 /// Renders its text raw instead of as a heading. NodeList's Name helpers add it.
 /// </summary>
-internal sealed class QuotedTextNode : TextNode2 {
+internal sealed class QuotedTextNode : TextNodeBase {
 	public QuotedTextNode(MetadataCache cache) : base(cache) {
 	}
 

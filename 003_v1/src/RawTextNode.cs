@@ -1,7 +1,7 @@
 /// <summary>
 /// Node whose text is written through the formatter's cased output.
 /// </summary>
-internal sealed class RawTextNode : TextNode2 {
+internal sealed class RawTextNode : TextNodeBase {
     public RawTextNode(MetadataCache cache) : base(cache) {
     }
 

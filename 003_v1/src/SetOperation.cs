@@ -11,7 +11,7 @@ using ActiveDatabaseSoftware.ActiveQueryBuilder;
 internal sealed class SetOperation : DistinctAggregate
 {
 	
-	internal ExpressionList2 SetItems;
+	internal ExpressionNodeList SetItems;
 	
 	internal SetOperation(MetadataCache cache) : base(cache)
 	{

@@ -246,7 +246,7 @@ static internal class SqlHelpers {
  /// <summary>
  /// Walks the tree and rewrites a matching comparison. The comparison needs a complex left side, an
  /// ExpressionBuilder on the right holding a single RawTextNode, and a specific operator symbol. It
- /// is rewritten to its left operand, wrapped in a UnaryExpression2 for one of the two recognised
+ /// is rewritten to its left operand, wrapped in a NegationExpression for one of the two recognised
  /// texts. The left operand is detached from the comparison, so the comparison no longer owns it.
  /// </summary>
  internal static Expression SimplifyNegation(Expression expression) {
@@ -261,8 +261,8 @@ static internal class SqlHelpers {
    }
    return expression;
   }
-  if (expression is UnaryExpression2) {
-   UnaryExpression2 unary = (UnaryExpression2)expression;
+  if (expression is NegationExpression) {
+   NegationExpression unary = (NegationExpression)expression;
    unary.LExpression = SimplifyNegation(unary.LExpression);
    return expression;
   }
@@ -287,7 +287,7 @@ static internal class SqlHelpers {
   Expression operand = comparison.LExpression;
   comparison.LExpression = null;
   if (negate)
-   operand = new UnaryExpression2(operand.Context, operand);
+   operand = new NegationExpression(operand.Context, operand);
   return operand;
  }
  internal static bool SameReferenceTarget(Expression first, Expression second) {
@@ -309,25 +309,25 @@ static internal class SqlHelpers {
  private static bool TryFindNestedUnary(Expression expression, out Expression inner) {
   while (expression != null && expression is NotExpression)
    expression = ((NotExpression)expression).LExpression;
-  bool found = expression != null && expression is UnaryExpression2 && ((UnaryExpression2)expression).LExpression != null;
+  bool found = expression != null && expression is NegationExpression && ((NegationExpression)expression).LExpression != null;
   if (!found) {
    inner = null;
    return false;
   }
-  inner = ((UnaryExpression2)expression).LExpression;
+  inner = ((NegationExpression)expression).LExpression;
   while (inner != null && inner is NotExpression)
    inner = ((NotExpression)inner).LExpression;
-  return inner is UnaryExpression2;
+  return inner is NegationExpression;
  }
  /// <summary>
- /// Each pass removes one pair of directly nested UnaryExpression2 nodes, looking through
+ /// Each pass removes one pair of directly nested NegationExpression nodes, looking through
  /// NotExpression wrappers. Three stacked nodes end as one, and four end as none. The operand is
  /// detached before the outer node is released, so it is no longer a child of the released node.
  /// </summary>
  private static Expression CollapseNestedUnary(Expression expression) {
   Expression inner;
   while (TryFindNestedUnary(expression, out inner)) {
-   UnaryExpression2 unary = (UnaryExpression2)inner;
+   NegationExpression unary = (NegationExpression)inner;
    Expression operand = unary.LExpression;
    unary.LExpression = null;
    expression.Release();
@@ -338,25 +338,25 @@ static internal class SqlHelpers {
  private static bool TryFindUnarySequence(Expression expression, out Expression inner) {
   while (expression != null && expression is NotExpression)
    expression = ((NotExpression)expression).LExpression;
-  bool found = expression != null && expression is UnaryExpression2 && ((UnaryExpression2)expression).LExpression != null;
+  bool found = expression != null && expression is NegationExpression && ((NegationExpression)expression).LExpression != null;
   if (!found) {
    inner = null;
    return false;
   }
-  inner = ((UnaryExpression2)expression).LExpression;
+  inner = ((NegationExpression)expression).LExpression;
   while (inner != null && inner is NotExpression)
    inner = ((NotExpression)inner).LExpression;
   return inner is ExpressionSequence;
  }
  /// <summary>
- /// Replaces a UnaryExpression2 over a sequence with a sequence of the other kind: ArgumentList
- /// becomes ExpressionSequence2, and any other sequence becomes ArgumentList. The unary node is
+ /// Replaces a NegationExpression over a sequence with a sequence of the other kind: ArgumentList
+ /// becomes DisjunctionSequence, and any other sequence becomes ArgumentList. The unary node is
  /// released, so callers must drop their reference to it.
  /// </summary>
- private static ExpressionSequence InvertSequence(UnaryExpression2 unary, ExpressionSequence sequence) {
+ private static ExpressionSequence InvertSequence(NegationExpression unary, ExpressionSequence sequence) {
   ExpressionSequence result;
   if (sequence is ArgumentList)
-   result = new ExpressionSequence2(sequence.Context);
+   result = new DisjunctionSequence(sequence.Context);
   else
    result = new ArgumentList(sequence.Context);
   result.CopyFrom(sequence, true);
@@ -401,12 +401,12 @@ static internal class SqlHelpers {
  }
  /// <summary>
  /// Strips NotExpression wrappers from each item, except items whose core is an
- /// ExpressionSequence2; those are left wrapped.
+ /// DisjunctionSequence; those are left wrapped.
  /// </summary>
- internal static void CollapseDisjunctions(ArgumentList list) {
+ internal static void CollapseConjunctions(ArgumentList list) {
   for (int index = 0; index < list.Count; index++) {
    Expression item = list[index];
-   if (UnwrapFirstOperand(item) is ExpressionSequence2)
+   if (UnwrapFirstOperand(item) is DisjunctionSequence)
     continue;
    Expression stripped = RemoveLeftmost(item);
    if ((object)item != (object)stripped)
@@ -414,21 +414,21 @@ static internal class SqlHelpers {
   }
  }
  /// <summary>
- /// Unlike disjunctions, every item is stripped here, and stripped ArgumentList children are
+ /// Unlike conjunctions, every item is stripped here, and stripped ArgumentList children are
  /// processed one level further down.
  /// </summary>
- internal static void CollapseConjunctions(ExpressionSequence2 sequence) {
+ internal static void CollapseDisjunctions(DisjunctionSequence sequence) {
   for (int index = 0; index < sequence.Count; index++) {
    Expression item = sequence[index];
    Expression stripped = RemoveLeftmost(item);
    if ((object)item != (object)stripped)
     sequence[index] = stripped;
    if (stripped is ArgumentList)
-    CollapseDisjunctions((ArgumentList)stripped);
+    CollapseConjunctions((ArgumentList)stripped);
   }
  }
  /// <summary>
- /// Only a node that is, under any NotExpression wrappers, a UnaryExpression2 or a sequence is
+ /// Only a node that is, under any NotExpression wrappers, a NegationExpression or a sequence is
  /// rewritten; anything else is returned as passed in. The result can be a different node, or null
  /// when a sequence ends up empty, so callers must use the return value.
  /// </summary>
@@ -436,14 +436,14 @@ static internal class SqlHelpers {
   Expression result = expression;
   while (result != null && result is NotExpression)
    result = ((NotExpression)result).LExpression;
-  if (!(result is UnaryExpression2) && !(result is ExpressionSequence))
+  if (!(result is NegationExpression) && !(result is ExpressionSequence))
    return expression;
-  // Stacked UnaryExpression2 pairs are removed first, so the sequence check below sees the
+  // Stacked NegationExpression pairs are removed first, so the sequence check below sees the
   // innermost operand.
   result = CollapseNestedUnary(expression);
   Expression sequence;
   if (TryFindUnarySequence(result, out sequence))
-   result = InvertSequence((UnaryExpression2)result, (ExpressionSequence)sequence);
+   result = InvertSequence((NegationExpression)result, (ExpressionSequence)sequence);
   if (result is ExpressionSequence) {
    FlattenSequence((ExpressionSequence)result);
    if (((ExpressionSequence)result).Count == 0) {
@@ -451,10 +451,10 @@ static internal class SqlHelpers {
     result = null;
    }
   }
-  if (result is ExpressionSequence2)
-   CollapseConjunctions((ExpressionSequence2)result);
+  if (result is DisjunctionSequence)
+   CollapseDisjunctions((DisjunctionSequence)result);
   else if (result is ArgumentList)
-   CollapseDisjunctions((ArgumentList)result);
+   CollapseConjunctions((ArgumentList)result);
   return result;
  }
  /// <summary>
@@ -862,7 +862,7 @@ static internal class SqlHelpers {
  internal static string QuoteIdentifier(string name, string openQuote, string closeQuote) {
   return openQuote + name.Replace(closeQuote, closeQuote + closeQuote) + closeQuote;
  }
- internal static int CompareNames(TextNode2 first, TextNode2 second) {
+ internal static int CompareNames(TextNodeBase first, TextNodeBase second) {
   return string.Compare(first.Text, second.Text, true);
  }
  /// <summary>
@@ -992,7 +992,7 @@ static internal class SqlHelpers {
    return text.Substring(1, text.Length - 2).Replace(StringTable.Get(20157), StringTable.Get(20158));
   return text;
  }
- internal static TextNode2 GetFirstColumn(IdentifierPath path) {
+ internal static TextNodeBase GetFirstColumn(IdentifierPath path) {
   if (IsEmptyChain(path))
    return null;
   if (!path[0].IsEmpty())
@@ -1003,7 +1003,7 @@ static internal class SqlHelpers {
  /// Throws BuildException when the context has no DatabaseSource, even for an empty path. The
  /// second item is returned only when schemas are supported.
  /// </summary>
- internal static TextNode2 GetSchemaColumn(IdentifierPath path) {
+ internal static TextNodeBase GetSchemaColumn(IdentifierPath path) {
   SqlSyntaxProvider provider = ((QueryNode)path).Context.DatabaseSource;
   if (provider == null)
    throw new BuildException(TextResources.GetText(StringTable.Get(24183), MissingProviderText));
@@ -1040,9 +1040,9 @@ static internal class SqlHelpers {
  internal static IdentifierPathList BuildCommandBatch(IdentifierPath path) {
   MetadataCache context = ((QueryNode)path).Context;
   IdentifierPathList result = new IdentifierPathList(context);
-  TextNode2 name = GetFirstColumn(path);
+  TextNodeBase name = GetFirstColumn(path);
   try {
-   TextNode2 schema = GetSchemaColumn(path);
+   TextNodeBase schema = GetSchemaColumn(path);
    try {
     IdentifierPath prefix = PrepareInsertTarget(path);
     try {

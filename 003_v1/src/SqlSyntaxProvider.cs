@@ -465,7 +465,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 		{
 			for (int k = 0; k < l2.Count; k++)
 			{
-				res = Column.Context.CompareNamedObjects((TextNode2)l1[k], (TextNode2)l2[k]) == 0;
+				res = Column.Context.CompareNamedObjects((TextNodeBase)l1[k], (TextNodeBase)l2[k]) == 0;
 				if (!res)
 					break;
 			}

@@ -712,7 +712,7 @@ internal sealed class ReaderRowSource : TableRowSource
 internal sealed class HashIndex : IDisposable
 {
     private uint _bucketsSize;
-    private List<ItemCollection2> _buckets;
+    private List<HashBucket> _buckets;
 
     /// <summary>
     /// The bucket count is fixed for the index's lifetime. Every hash is reduced modulo it, so it
@@ -721,7 +721,7 @@ internal sealed class HashIndex : IDisposable
     public HashIndex(uint bucketsSize)
     {
         _bucketsSize = bucketsSize;
-        _buckets = new List<ItemCollection2>();
+        _buckets = new List<HashBucket>();
         SqlHelpers.ResizeList(_buckets, (int)_bucketsSize, false);
     }
 
@@ -730,7 +730,7 @@ internal sealed class HashIndex : IDisposable
     /// </summary>
     public void Dispose()
     {
-        foreach (ItemCollection2 item in _buckets)
+        foreach (HashBucket item in _buckets)
         {
             if (item != null)
             {
@@ -789,33 +789,33 @@ internal sealed class HashIndex : IDisposable
     /// 10 = 1. Buckets are created lazily on first touch, so even a failed Find leaves an empty
     /// bucket behind.
     /// </summary>
-    private ItemCollection2 LookUpBucket(uint hashIndex)
+    private HashBucket LookUpBucket(uint hashIndex)
     {
         var index = hashIndex % _bucketsSize;
 
         if (_buckets[(int)index] == null)
-            _buckets[(int)index] = new ItemCollection2(this);
+            _buckets[(int)index] = new HashBucket(this);
         return _buckets[(int)index];
     }
 
-    private ItemCollection2 LookUpBucket(IdentifierPath path)
+    private HashBucket LookUpBucket(IdentifierPath path)
     {
         return LookUpBucket(ObjectNameHashCode(path));
     }
 
-    private ItemCollection2 LookUpBucket(IdentifierPath path, QuotableIdentifier second, QuotableIdentifier first)
+    private HashBucket LookUpBucket(IdentifierPath path, QuotableIdentifier second, QuotableIdentifier first)
     {
         return LookUpBucket(ObjectNameHashCode(path, second, first));
     }
 
-    private ItemCollection2 LookUpBucket(string fieldName)
+    private HashBucket LookUpBucket(string fieldName)
     {
         return LookUpBucket(ObjectNameHashCode(fieldName.ToUpper()));
     }
 
     public LinkedDataItem FindTyped(QuotableIdentifier first, QuotableIdentifier second, IdentifierPath path, Type aclass)
     {
-        ItemCollection2 bucket = LookUpBucket(path, second, first);
+        HashBucket bucket = LookUpBucket(path, second, first);
 
         for (var index = 0; index < bucket.Count; index++)
         {
@@ -832,7 +832,7 @@ internal sealed class HashIndex : IDisposable
 
     public LinkedDataItem FindMatch(QuotableIdentifier first, QuotableIdentifier second, IdentifierPath path)
     {
-        ItemCollection2 bucket = LookUpBucket(path, second, first);
+        HashBucket bucket = LookUpBucket(path, second, first);
 
         for (int i = 0; i < bucket.Count; i++)
         {
@@ -847,7 +847,7 @@ internal sealed class HashIndex : IDisposable
 
     public LinkedDataItem FindTypedByList(IdentifierPath path, Type aclass)
     {
-        ItemCollection2 bucket = LookUpBucket(path);
+        HashBucket bucket = LookUpBucket(path);
 
         for (int i = 0; i < bucket.Count; i++)
         {
@@ -862,7 +862,7 @@ internal sealed class HashIndex : IDisposable
 
     public LinkedDataItem FindByList(IdentifierPath path)
     {
-        ItemCollection2 bucket = LookUpBucket(path);
+        HashBucket bucket = LookUpBucket(path);
 
         for (int i = 0; i < bucket.Count; i++)
         {
@@ -877,7 +877,7 @@ internal sealed class HashIndex : IDisposable
 
     public LinkedDataItem FindTypedByName(string fieldName, Type aclass)
     {
-        ItemCollection2 bucket = LookUpBucket(fieldName);
+        HashBucket bucket = LookUpBucket(fieldName);
 
         string str = fieldName.ToUpper();
         for (int i = 0; i < bucket.Count; i++)
@@ -895,7 +895,7 @@ internal sealed class HashIndex : IDisposable
 
     public LinkedDataItem FindByName(string fieldName)
     {
-        ItemCollection2 bucket = LookUpBucket(fieldName);
+        HashBucket bucket = LookUpBucket(fieldName);
 
         string str = fieldName.ToUpper();
         for (int i = 0; i < bucket.Count; i++)
@@ -915,12 +915,12 @@ internal sealed class HashIndex : IDisposable
     /// </summary>
     internal void AddToIndex(LinkedDataItem entry)
     {
-        if (entry.Parent2.IndexOfItem(entry) == -1)
+        if (entry.ParentCollection.IndexOfItem(entry) == -1)
             return;
 
         // Items are filed by SecondaryLink but found by path or by first. These must hash alike,
         // or FindMatch and FindByList will miss entries.
-        ItemCollection2 bucket = LookUpBucket(entry.SecondaryLink);
+        HashBucket bucket = LookUpBucket(entry.SecondaryLink);
         bucket.AddItem(entry);
         // The primary and secondary owners are tracked separately, so one entry can sit in two
         // buckets at once: once by link, once by caption.
@@ -953,12 +953,12 @@ internal sealed class HashIndex : IDisposable
     {
         if (String.IsNullOrEmpty(entry.Caption))
             return;
-        if (entry.Parent2.IndexOfItem(entry) == -1)
+        if (entry.ParentCollection.IndexOfItem(entry) == -1)
             return;
 
         // The caption is hashed uppercase, matching the uppercase comparison in FindByName and
         // FindTypedByName.
-        ItemCollection2 bucket = LookUpBucket(entry.Caption);
+        HashBucket bucket = LookUpBucket(entry.Caption);
         bucket.AddItem(entry);
         entry.secondaryOwner = bucket;
     }
@@ -988,7 +988,7 @@ internal sealed class HashIndex : IDisposable
     {
         for (int i = 0; i < _buckets.Count; i++)
         {
-            ItemCollection2 bucket = _buckets[i];
+            HashBucket bucket = _buckets[i];
 
             if (bucket != null)
                 bucket.ClearItems();

@@ -1,7 +1,7 @@
 /// <summary>
 /// Node whose text is written as a formatter item.
 /// </summary>
-internal sealed class TermNode : TextNode2 {
+internal sealed class TermNode : TextNodeBase {
     public TermNode(MetadataCache cache) : base(cache) {
     }
 

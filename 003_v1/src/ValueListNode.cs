@@ -7,7 +7,7 @@ using ActiveDatabaseSoftware.ActiveQueryBuilder;
 internal sealed class ValueListNode : Expression
 {
 	
-	internal ExpressionList2 Items;
+	internal ExpressionNodeList Items;
 	
 	internal ValueListNode(MetadataCache cache) : base(cache)
 	{

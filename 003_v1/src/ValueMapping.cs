@@ -5,7 +5,7 @@ using System.Data;
 using System.Text;
 using System.Xml;
 
-internal sealed class ItemCollection2 : IDisposable
+internal sealed class HashBucket : IDisposable
 {
     // A list of linked data items.
 
@@ -24,7 +24,7 @@ internal sealed class ItemCollection2 : IDisposable
 
     internal List<LinkedDataItem> Items = new List<LinkedDataItem>();
 
-    public ItemCollection2(HashIndex AIndex)
+    public HashBucket(HashIndex AIndex)
     {
         _index = AIndex;
     }
@@ -203,7 +203,7 @@ internal sealed class FieldSyncState : RecordLoader
     #endregion
 }
 
-internal sealed class ProcedureParameter2 : XmlCollectionItem
+internal sealed class StoredProcedureParameter : XmlCollectionItem
 {
     // A parameter of a stored procedure.
 
@@ -271,7 +271,7 @@ internal sealed class ProcedureParameter2 : XmlCollectionItem
         set { FDefaultValue = value; }
     }
 
-    public ProcedureParameter2(XmlSerializable AOwner, MetadataCache owner)
+    public StoredProcedureParameter(XmlSerializable AOwner, MetadataCache owner)
         : base(AOwner, owner)
     {
         FName = new QuotableIdentifier(Context);
@@ -291,15 +291,15 @@ internal sealed class ProcedureParameter2 : XmlCollectionItem
         {
             base.Assign(source);
 
-            FName.Assign(((ProcedureParameter2)source).Name);
-            FTypeName = ((ProcedureParameter2)source).TypeName;
-            FDataType = ((ProcedureParameter2)source).DataType;
-            FSize = ((ProcedureParameter2)source).Size;
-            FPrecision = ((ProcedureParameter2)source).Precision;
-            FScale = ((ProcedureParameter2)source).Scale;
-            FDirection = ((ProcedureParameter2)source).Direction;
-            FSourceColumn = ((ProcedureParameter2)source).SourceColumn;
-            FDefaultValue = ((ProcedureParameter2)source).DefaultValue;
+            FName.Assign(((StoredProcedureParameter)source).Name);
+            FTypeName = ((StoredProcedureParameter)source).TypeName;
+            FDataType = ((StoredProcedureParameter)source).DataType;
+            FSize = ((StoredProcedureParameter)source).Size;
+            FPrecision = ((StoredProcedureParameter)source).Precision;
+            FScale = ((StoredProcedureParameter)source).Scale;
+            FDirection = ((StoredProcedureParameter)source).Direction;
+            FSourceColumn = ((StoredProcedureParameter)source).SourceColumn;
+            FDefaultValue = ((StoredProcedureParameter)source).DefaultValue;
 
             RequestUpdate();
         }
@@ -475,7 +475,7 @@ internal sealed class ProcedureParameter2 : XmlCollectionItem
     }
 }
 
-internal sealed class ProcedureParameterCollection2 : XmlCollection
+internal sealed class StoredProcedureParameterCollection : XmlCollection
 {
     // A list of parameters used by a stored procedure.
 
@@ -486,20 +486,20 @@ internal sealed class ProcedureParameterCollection2 : XmlCollection
     }
 
     [System.Runtime.CompilerServices.IndexerName("Parameter")]
-    internal ProcedureParameter2 this[int index]
+    internal StoredProcedureParameter this[int index]
     {
         get { return GetParameter(index); }
     }
 
     private bool fIsDirty;
 
-    public ProcedureParameterCollection2(XmlSerializable AOwner, MetadataCache owner)
-        : base(AOwner, owner, typeof(ProcedureParameter2))
+    public StoredProcedureParameterCollection(XmlSerializable AOwner, MetadataCache owner)
+        : base(AOwner, owner, typeof(StoredProcedureParameter))
     { }
 
-    private ProcedureParameter2 GetParameter(int index)
+    private StoredProcedureParameter GetParameter(int index)
     {
-        return (ProcedureParameter2)Items[index];
+        return (StoredProcedureParameter)Items[index];
     }
 
     protected override string GetXMLItemName()
@@ -517,9 +517,9 @@ internal sealed class ProcedureParameterCollection2 : XmlCollection
         {
             base.Assign(source);
 
-            if (source is ProcedureParameterCollection2)
+            if (source is StoredProcedureParameterCollection)
             {
-                fIsDirty = ((ProcedureParameterCollection2)source).IsDirty;
+                fIsDirty = ((StoredProcedureParameterCollection)source).IsDirty;
                 RequestUpdate();
             }
         }
@@ -529,25 +529,25 @@ internal sealed class ProcedureParameterCollection2 : XmlCollection
         }
     }
 
-    internal ProcedureParameter2 CreateParameter()
+    internal StoredProcedureParameter CreateParameter()
     {
         // Adding or inserting a parameter marks the list as changed. Removing one does not.
         fIsDirty = true;
-        return (ProcedureParameter2)AddNew();
+        return (StoredProcedureParameter)AddNew();
     }
 
-    internal int IndexOfParameter(ProcedureParameter2 parameter)
+    internal int IndexOfParameter(StoredProcedureParameter parameter)
     {
         return IndexOfItem(parameter);
     }
 
-    internal ProcedureParameter2 GetParameterAt(int index)
+    internal StoredProcedureParameter GetParameterAt(int index)
     {
         fIsDirty = true;
-        return (ProcedureParameter2)InsertNew(index);
+        return (StoredProcedureParameter)InsertNew(index);
     }
 
-    internal int RemoveParameter(ProcedureParameter2 parameter)
+    internal int RemoveParameter(StoredProcedureParameter parameter)
     {
         return RemoveItem(parameter);
     }
@@ -557,9 +557,9 @@ internal sealed class ProcedureField : LinkedDataItem
 {
     // A stored procedure together with its parameters.
 
-    private ProcedureParameterCollection2 FParameters;
+    private StoredProcedureParameterCollection FParameters;
 
-    public ProcedureParameterCollection2 Parameters
+    public StoredProcedureParameterCollection Parameters
     {
         get { return FParameters; }
         set { SetParameters(value); }
@@ -568,7 +568,7 @@ internal sealed class ProcedureField : LinkedDataItem
     public ProcedureField(XmlSerializable AOwner, MetadataCache owner)
         : base(AOwner, owner)
     {
-        FParameters = new ProcedureParameterCollection2(this, Context);
+        FParameters = new StoredProcedureParameterCollection(this, Context);
     }
 
     public override void Dispose()
@@ -618,7 +618,7 @@ internal sealed class ProcedureField : LinkedDataItem
         return Context.DatabaseSource.GetQueryToLoadFieldsForProcedure(fieldName, SecondaryLink.SqlDatabase, "");
     }
 
-    private void SetParameters(ProcedureParameterCollection2 value)
+    private void SetParameters(StoredProcedureParameterCollection value)
     {
         // Setting the list to itself is skipped. Otherwise the contents are copied into the list
         // this object owns, so the caller's list is never kept.
@@ -1194,12 +1194,12 @@ internal sealed class ValueMapping : XmlCollectionItem
 
     private string GetMaxValueKey()
     {
-        return ((TextNode2)MaxValue).Text;
+        return ((TextNodeBase)MaxValue).Text;
     }
 
     private string GetMinValueKey()
     {
-        return ((TextNode2)MinValue).Text;
+        return ((TextNodeBase)MinValue).Text;
     }
 
     private string GetTargetKey()

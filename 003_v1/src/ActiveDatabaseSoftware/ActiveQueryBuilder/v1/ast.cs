@@ -6,7 +6,7 @@ using ActiveDatabaseSoftware.ActiveQueryBuilder.v1;
 /// <summary>
 /// Contains various expressions including columns and nested queries.
 /// </summary>
-internal class NodeList2 : LiteralTextNode
+internal class LiteralNodeList : LiteralTextNode
 {
 	/// <summary>
 	/// Returns number of list subitems.
@@ -33,9 +33,9 @@ internal class NodeList2 : LiteralTextNode
 	private ArrayList items = new ArrayList();
 
 	/// <summary>
-	/// Initializes a new instance of the NodeList2 class.
+	/// Initializes a new instance of the LiteralNodeList class.
 	/// </summary>
-	internal NodeList2(MetadataCache parsingContext) : base(parsingContext)
+	internal LiteralNodeList(MetadataCache parsingContext) : base(parsingContext)
 	{
 	}
 
@@ -63,14 +63,14 @@ internal class NodeList2 : LiteralTextNode
 	{
 		base.Assign(source);
 
-		if (source is NodeList2)
+		if (source is LiteralNodeList)
 		{
 			// remove all nested elements
 			Clear();
 
 			// copy items from the source
-			for (int index = 0; index < ((NodeList2) source).Count; index++)
-				AddNode((LiteralTextNode) ((NodeList2) source)[index].CloneForContext(Context));
+			for (int index = 0; index < ((LiteralNodeList) source).Count; index++)
+				AddNode((LiteralTextNode) ((LiteralNodeList) source)[index].CloneForContext(Context));
 		}
 	}
 
@@ -83,8 +83,8 @@ internal class NodeList2 : LiteralTextNode
 		base.GetMyChildren(children);
 
 		// Children from base fields come first; this list's items are inserted right after the
-		// fields of NodeList2 type, so the reflected field order stays ahead of list items.
-		int position = CountChildFieldsOfType(typeof(NodeList2));
+		// fields of LiteralNodeList type, so the reflected field order stays ahead of list items.
+		int position = CountChildFieldsOfType(typeof(LiteralNodeList));
 
 		// Inserting at a fixed position in reverse order leaves the items in their original order,
 		// e.g. items A, B, C at position 2 end up as A at 2, B at 3, C at 4.
@@ -99,12 +99,12 @@ internal class NodeList2 : LiteralTextNode
 	{
 		// A nested list is enclosed in brackets so its items stay grouped apart from the items of
 		// the outer list.
-		if (node is NodeList2)
+		if (node is LiteralNodeList)
 			output.WriteLine(StringTable.GetString(23448));
 
 		node.Render(output, options);
 
-		if (node is NodeList2)
+		if (node is LiteralNodeList)
 			output.WriteLine(StringTable.GetString(23540));
 	}
 
@@ -217,9 +217,9 @@ internal class NodeList2 : LiteralTextNode
 		for (int index = 0; index < Count; index++)
 		{
 			LiteralTextNode nodeItem = this[index];
-			if (nodeItem is NodeList2)
+			if (nodeItem is LiteralNodeList)
 			{
-				result = ((NodeList2) nodeItem).FindSelectNode();
+				result = ((LiteralNodeList) nodeItem).FindSelectNode();
 				if (result != null)
 					return result;
 			}
@@ -235,7 +235,7 @@ internal class NodeList2 : LiteralTextNode
 /// <summary>
 /// Represents a query with an optional WITH clause and ORDER BY clause.
 /// </summary>
-internal class QueryBase : NodeList2
+internal class QueryBase : LiteralNodeList
 {
 	internal RecursiveCte WithClause;
 	internal ClauseList OrderBy;
@@ -376,12 +376,12 @@ internal sealed class SelectQuery : LiteralTextNode
 
 	internal SelectQuery(MetadataCache parsingContext) : base(parsingContext)
 	{
-		// The buffer is created with the node, so it is never null, and Release2 disposes it
+		// The buffer is created with the node, so it is never null, and ReleaseWithBuffer disposes it
 		// before releasing the node.
 		SelectBuffer = new ProcedureParameterCollection(null, parsingContext);
 	}
 
-	internal void Release2()
+	internal void ReleaseWithBuffer()
 	{
 		SelectBuffer.Dispose();
 		Release();
@@ -970,12 +970,12 @@ internal sealed class CommonTable : ExtendableNode
 
 	internal CommonTable(MetadataCache parsingContext) : base(parsingContext)
 	{
-		// The buffer is created with the node and disposed in Release3 before the node is
+		// The buffer is created with the node and disposed in ReleaseWithBuffer before the node is
 		// released.
 		SqlBuffer = new ProcedureParameterCollection(null, Context);
 	}
 
-	internal void Release3()
+	internal void ReleaseWithBuffer()
 	{
 		SqlBuffer.Dispose();
 		Release();

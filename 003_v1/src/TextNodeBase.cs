@@ -1,7 +1,7 @@
 /// <summary>
 /// Text-bearing node that renders its text as a heading. Text starts as an empty string.
 /// </summary>
-internal class TextNode2 : ExtendableNode {
+internal class TextNodeBase : ExtendableNode {
 	private string text = "";
 
 	internal string Text {
@@ -13,10 +13,10 @@ internal class TextNode2 : ExtendableNode {
 		}
 	}
 
-	public TextNode2(MetadataCache cache) : base(cache) {
+	public TextNodeBase(MetadataCache cache) : base(cache) {
 	}
 
-	public TextNode2(MetadataCache cache, string value) : base(cache) {
+	public TextNodeBase(MetadataCache cache, string value) : base(cache) {
 		Text = value;
 	}
 
@@ -34,14 +34,14 @@ internal class TextNode2 : ExtendableNode {
 	/// </summary>
 	internal override void Assign(object source) {
 		base.Assign(source);
-		if (source is TextNode2)
+		if (source is TextNodeBase)
 		{
-			text = ((TextNode2)source).Text;
+			text = ((TextNodeBase)source).Text;
 		}
 	}
 
-	internal TextNode2 CloneText(MetadataCache cache) {
-		return (TextNode2)CloneForContext(cache);
+	internal TextNodeBase CloneText(MetadataCache cache) {
+		return (TextNodeBase)CloneForContext(cache);
 	}
 
 	internal bool IsEmpty() {

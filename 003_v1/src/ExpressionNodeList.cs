@@ -3,10 +3,10 @@ using System.Windows.Forms;
 
 using ActiveDatabaseSoftware.ActiveQueryBuilder;
 
-internal class ExpressionList2 : NodeList
+internal class ExpressionNodeList : NodeList
 {
 	
-	internal ExpressionList2(MetadataCache cache) : base(cache)
+	internal ExpressionNodeList(MetadataCache cache) : base(cache)
 	{
 	}
 	

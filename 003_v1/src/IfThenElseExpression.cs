@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using ActiveDatabaseSoftware.ActiveQueryBuilder;
 
-internal sealed class ConditionalExpression2 : Expression
+internal sealed class IfThenElseExpression : Expression
 {
 	
 	internal Expression Condition;
@@ -13,7 +13,7 @@ internal sealed class ConditionalExpression2 : Expression
 	
 	internal Expression ElseExpression;
 	
-	internal ConditionalExpression2(MetadataCache cache) : base(cache)
+	internal IfThenElseExpression(MetadataCache cache) : base(cache)
 	{
 	}
 	

@@ -7,19 +7,19 @@ using ActiveDatabaseSoftware.ActiveQueryBuilder;
 /// <summary>
 /// Rendering is delegated entirely to Items; nothing is added around it.
 /// </summary>
-internal sealed class ArgumentList2 : Expression
+internal sealed class NodeListExpression : Expression
 {
 	
 	public NodeList Items;
 	
-	internal ArgumentList2(MetadataCache cache) : base(cache)
+	internal NodeListExpression(MetadataCache cache) : base(cache)
 	{
 	}
 	
 	protected override void GetASTFields(FieldInfoBuffer fields)
 	{
 		base.GetASTFields(fields);
-		fields.AddField(typeof(ArgumentList2).GetField(StringTable.GetString(23422), SqlHelpers.ReflectionFlags));
+		fields.AddField(typeof(NodeListExpression).GetField(StringTable.GetString(23422), SqlHelpers.ReflectionFlags));
 	}
 	
 	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)

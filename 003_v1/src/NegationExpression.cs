@@ -3,14 +3,14 @@ using System.Windows.Forms;
 
 using ActiveDatabaseSoftware.ActiveQueryBuilder;
 
-internal sealed class UnaryExpression2 : UnaryExpression
+internal sealed class NegationExpression : UnaryExpression
 {
 	
-	internal UnaryExpression2(MetadataCache cache) : base(cache)
+	internal NegationExpression(MetadataCache cache) : base(cache)
 	{
 	}
 	
-	internal UnaryExpression2(MetadataCache cache, Expression operand) : base(cache, operand)
+	internal NegationExpression(MetadataCache cache, Expression operand) : base(cache, operand)
 	{
 	}
 	

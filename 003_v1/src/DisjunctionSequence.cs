@@ -3,10 +3,10 @@ using System.Windows.Forms;
 
 using ActiveDatabaseSoftware.ActiveQueryBuilder;
 
-internal sealed class ExpressionSequence2 : ExpressionSequence
+internal sealed class DisjunctionSequence : ExpressionSequence
 {
 	
-	internal ExpressionSequence2(MetadataCache cache) : base(cache)
+	internal DisjunctionSequence(MetadataCache cache) : base(cache)
 	{
 	}
 	
