@@ -1,7 +1,7 @@
 class KeywordNodeBase : ClauseNode
 {
     internal bool OuterKeywordPending;
-    internal KeywordNodeBase(MetadataCache e) : base(e)
+    internal KeywordNodeBase(MetadataCache cache) : base(cache)
     {
     }
     internal override void Assign(object source)
@@ -13,35 +13,35 @@ class KeywordNodeBase : ClauseNode
         }
     }
 
-    protected void WriteJoinKeywords(TextFormatter e, TransitionSettings i)
+    protected void WriteJoinKeywords(TextFormatter formatter, TransitionSettings settings)
     {
         // The keyword is written in two cases. One is when OuterKeywordPending is set and
         // TopMargin is anything but Auto. The other is when the database source makes the keyword
         // mandatory in links, or TopMargin is Always. If Context.DatabaseSource is null, only the
         // Always setting can force it.
-        if (!OuterKeywordPending || e.TopMargin == Choice.Auto)
+        if (!OuterKeywordPending || formatter.TopMargin == Choice.Auto)
         {
             // A null DatabaseSource counts as "not mandatory", so the call is never made on a
             // missing source.
             bool mandatory = Context.DatabaseSource != null && Context.DatabaseSource.IsOuterKeywordInLinksMandatory();
-            if (!mandatory && e.TopMargin != Choice.Always)
+            if (!mandatory && formatter.TopMargin != Choice.Always)
                 return;
         }
-        e.WriteCased(StringTable.GetString(22960));
-        e.Start();
+        formatter.WriteCased(StringTable.GetString(22960));
+        formatter.Start();
     }
 }
 class OuterKeywordRenderer : KeywordNodeBase
 {
-    internal OuterKeywordRenderer(MetadataCache e) : base(e)
+    internal OuterKeywordRenderer(MetadataCache cache) : base(cache)
     {
     }
-    internal override void Render(TextFormatter e, TransitionSettings i)
+    internal override void Render(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteCased(StringTable.GetString(22974));
-        e.Start();
-        WriteJoinKeywords(e, i);
-        e.WriteCased(StringTable.GetString(22965));
+        formatter.WriteCased(StringTable.GetString(22974));
+        formatter.Start();
+        WriteJoinKeywords(formatter, settings);
+        formatter.WriteCased(StringTable.GetString(22965));
     }
     internal override bool IsOuterJoinRequired()
     {
@@ -55,7 +55,7 @@ class OuterKeywordRenderer : KeywordNodeBase
 class InnerKeywordRenderer : ClauseNode
 {
     internal bool InnerJoinEnabled;
-    internal InnerKeywordRenderer(MetadataCache e) : base(e)
+    internal InnerKeywordRenderer(MetadataCache cache) : base(cache)
     {
         InnerJoinEnabled = true;
     }
@@ -67,37 +67,37 @@ class InnerKeywordRenderer : ClauseNode
             InnerJoinEnabled = ((InnerKeywordRenderer)source).InnerJoinEnabled;
         }
     }
-    internal override void Render(TextFormatter e, TransitionSettings i)
+    internal override void Render(TextFormatter formatter, TransitionSettings settings)
     {
         bool write = true;
         // InnerJoinEnabled works like OuterKeywordPending does for the outer variants. With it
         // cleared or BottomMargin set to Auto, the keyword depends only on the source's rule or on
         // Always.
-        if (!InnerJoinEnabled || e.BottomMargin == Choice.Auto)
+        if (!InnerJoinEnabled || formatter.BottomMargin == Choice.Auto)
         {
             bool mandatory = Context.DatabaseSource != null && Context.DatabaseSource.IsInnerKeywordInLinksMandatory();
-            write = mandatory || e.BottomMargin == Choice.Always;
+            write = mandatory || formatter.BottomMargin == Choice.Always;
         }
         if (write)
         {
-            e.WriteCased(StringTable.GetString(22917));
-            e.Start();
+            formatter.WriteCased(StringTable.GetString(22917));
+            formatter.Start();
         }
         // The closing keyword is written even when the optional keyword was skipped.
-        e.WriteCased(StringTable.GetString(22965));
+        formatter.WriteCased(StringTable.GetString(22965));
     }
 }
 class OuterJoinRenderer : KeywordNodeBase
 {
-    internal OuterJoinRenderer(MetadataCache e) : base(e)
+    internal OuterJoinRenderer(MetadataCache cache) : base(cache)
     {
     }
-    internal override void Render(TextFormatter e, TransitionSettings i)
+    internal override void Render(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteCased(StringTable.GetString(22915));
-        e.Start();
-        WriteJoinKeywords(e, i);
-        e.WriteCased(StringTable.GetString(22965));
+        formatter.WriteCased(StringTable.GetString(22915));
+        formatter.Start();
+        WriteJoinKeywords(formatter, settings);
+        formatter.WriteCased(StringTable.GetString(22965));
     }
     internal override bool IsOuterJoinRequired()
     {
@@ -106,15 +106,15 @@ class OuterJoinRenderer : KeywordNodeBase
 }
 class InnerJoinRenderer : KeywordNodeBase
 {
-    internal InnerJoinRenderer(MetadataCache e) : base(e)
+    internal InnerJoinRenderer(MetadataCache cache) : base(cache)
     {
     }
-    internal override void Render(TextFormatter e, TransitionSettings i)
+    internal override void Render(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteCased(StringTable.GetString(22926));
-        e.Start();
-        WriteJoinKeywords(e, i);
-        e.WriteCased(StringTable.GetString(22965));
+        formatter.WriteCased(StringTable.GetString(22926));
+        formatter.Start();
+        WriteJoinKeywords(formatter, settings);
+        formatter.WriteCased(StringTable.GetString(22965));
     }
     internal override bool IsInnerJoinRequired()
     {
@@ -124,7 +124,7 @@ class InnerJoinRenderer : KeywordNodeBase
 class ColumnIndexNode : ExtendableNode
 {
     internal int ColumnIndex;
-    internal ColumnIndexNode(MetadataCache e) : base(e)
+    internal ColumnIndexNode(MetadataCache cache) : base(cache)
     {
     }
     internal override void Assign(object source)
@@ -135,22 +135,22 @@ class ColumnIndexNode : ExtendableNode
             ColumnIndex = ((ColumnIndexNode)source).ColumnIndex;
         }
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        e.Write(i.Enabled);
-        e.WriteCased(StringTable.GetString(22932));
-        e.Start();
+        formatter.Write(settings.Enabled);
+        formatter.WriteCased(StringTable.GetString(22932));
+        formatter.Start();
         // AddWidth and RemoveWidth bracket the number, so the width from i.Mode applies only to
         // it.
-        e.AddWidth(i.Mode);
-        e.WriteItem(ColumnIndex.ToString());
-        e.RemoveWidth();
+        formatter.AddWidth(settings.Mode);
+        formatter.WriteItem(ColumnIndex.ToString());
+        formatter.RemoveWidth();
     }
 }
 class SecondaryIndexNode : ColumnIndexNode
 {
     internal int RowIndex;
-    internal SecondaryIndexNode(MetadataCache e) : base(e)
+    internal SecondaryIndexNode(MetadataCache cache) : base(cache)
     {
     }
     internal override void Assign(object source)
@@ -164,40 +164,40 @@ class SecondaryIndexNode : ColumnIndexNode
     /// <summary>
     /// Two indexes are written as row, separator, column, inside one width scope.
     /// </summary>
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        e.Write(i.Enabled);
-        e.WriteCased(StringTable.GetString(22932));
-        e.Start();
-        e.AddWidth(i.Mode);
-        e.WriteItem(RowIndex.ToString());
-        e.WriteLine(StringTable.GetString(23542));
-        e.Start();
-        e.WriteItem(ColumnIndex.ToString());
-        e.RemoveWidth();
+        formatter.Write(settings.Enabled);
+        formatter.WriteCased(StringTable.GetString(22932));
+        formatter.Start();
+        formatter.AddWidth(settings.Mode);
+        formatter.WriteItem(RowIndex.ToString());
+        formatter.WriteLine(StringTable.GetString(23542));
+        formatter.Start();
+        formatter.WriteItem(ColumnIndex.ToString());
+        formatter.RemoveWidth();
     }
 }
 class FinalIndexNode : SecondaryIndexNode
 {
-    internal FinalIndexNode(MetadataCache e) : base(e)
+    internal FinalIndexNode(MetadataCache cache) : base(cache)
     {
     }
     /// <summary>
     /// The order here is column first, then a keyword, then row. This is the reverse of
     /// SecondaryIndexNode, which writes row then column.
     /// </summary>
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        e.Write(i.Enabled);
-        e.WriteCased(StringTable.GetString(22932));
-        e.Start();
-        e.AddWidth(i.Mode);
-        e.WriteItem(ColumnIndex.ToString());
-        e.Start();
-        e.WriteCased(StringTable.GetString(22930));
-        e.Start();
-        e.WriteItem(RowIndex.ToString());
-        e.RemoveWidth();
+        formatter.Write(settings.Enabled);
+        formatter.WriteCased(StringTable.GetString(22932));
+        formatter.Start();
+        formatter.AddWidth(settings.Mode);
+        formatter.WriteItem(ColumnIndex.ToString());
+        formatter.Start();
+        formatter.WriteCased(StringTable.GetString(22930));
+        formatter.Start();
+        formatter.WriteItem(RowIndex.ToString());
+        formatter.RemoveWidth();
     }
 }
 class ColumnReferenceNode : IdentifierPath
@@ -216,7 +216,7 @@ class ColumnReferenceNode : IdentifierPath
             SetColumn(value);
         }
     }
-    internal ColumnReferenceNode(MetadataCache e) : base(e)
+    internal ColumnReferenceNode(MetadataCache cache) : base(cache)
     {
     }
     internal void Reset()
@@ -268,32 +268,32 @@ class ColumnReferenceNode : IdentifierPath
             Column = ((ColumnReferenceNode)source).Column;
         }
     }
-    internal override void GetReferencedColumns(System.Collections.ArrayList l)
+    internal override void GetReferencedColumns(System.Collections.ArrayList list)
     {
-        base.GetReferencedColumns(l);
+        base.GetReferencedColumns(list);
         // The node is added once. A second call with the same list does not duplicate it.
-        if (l.IndexOf(this) == -1)
+        if (list.IndexOf(this) == -1)
         {
-            l.Add(this);
+            list.Add(this);
         }
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
         // Three paths exist. With no datasource, the base path writer runs. With a bound column
         // and Bold set, the binding expression is written in place of the name. Otherwise the text
         // is prefix, separator, column list and suffix.
         if (Datasource == null)
         {
-            base.ExecuteExtensionCore(e, i);
+            base.ExecuteExtensionCore(formatter, settings);
         }
-        else if (Column != null && e.Bold && Column.HasBinding())
+        else if (Column != null && formatter.Bold && Column.HasBinding())
         {
             // The binding is cloned, so fixup changes the copy and never the column's own Binding.
             // The clone is released in the outer finally.
-            Expression l = Column.Binding.CloneTyped(Context);
+            Expression expression = Column.Binding.CloneTyped(Context);
             try
             {
-                System.Collections.ArrayList x = new System.Collections.ArrayList();
+                System.Collections.ArrayList list = new System.Collections.ArrayList();
                 System.Collections.ArrayList y = new System.Collections.ArrayList();
                 y.Add(Datasource);
                 ObjectAliasWriter alias = Datasource.Alias;
@@ -303,75 +303,75 @@ class ColumnReferenceNode : IdentifierPath
                 try
                 {
                     Datasource.Alias = null;
-                    l.PrepareAndFixupRecursive(x, y);
+                    expression.PrepareAndFixupRecursive(list, y);
                 }
                 finally
                 {
                     Datasource.Alias = alias;
                 }
-                l.Render(e, i);
+                expression.Render(formatter, settings);
             }
             finally
             {
-                l.Release();
+                expression.Release();
             }
         }
         else
         {
             // The separator follows the prefix only when BuildColumnPrefix reports that it wrote
             // one.
-            if (Datasource.BuildColumnPrefix(e, i))
+            if (Datasource.BuildColumnPrefix(formatter, settings))
             {
-                e.WriteLine(StringTable.GetString(23484));
+                formatter.WriteLine(StringTable.GetString(23484));
             }
-            EmitColumnList(e, i);
-            Datasource.BuildColumnSuffix(e, i);
+            EmitColumnList(formatter, settings);
+            Datasource.BuildColumnSuffix(formatter, settings);
         }
         // The marker after an aliased reference is written on every path, including the binding
         // path.
         if (IsAliased)
         {
-            e.WriteLine(StringTable.GetString(22939));
+            formatter.WriteLine(StringTable.GetString(22939));
         }
     }
-    internal override void GetReferencedDatasources(System.Collections.ArrayList l)
+    internal override void GetReferencedDatasources(System.Collections.ArrayList list)
     {
-        base.GetReferencedDatasources(l);
+        base.GetReferencedDatasources(list);
         if (Datasource == null)
             return;
-        if (l.IndexOf(Datasource) == -1)
+        if (list.IndexOf(Datasource) == -1)
         {
-            l.Add(Datasource);
+            list.Add(Datasource);
         }
     }
 
-    internal override void EmitColumnList(TextFormatter e, TransitionSettings i)
+    internal override void EmitColumnList(TextFormatter formatter, TransitionSettings settings)
     {
         // The column's DefaultValue replaces the path only when a datasource is set, the path is
         // not empty, Enabled is on and the value is non-empty.
-        if (Datasource != null && Count > 0 && Column != null && e.Enabled && !string.IsNullOrEmpty(Column.DefaultValue))
+        if (Datasource != null && Count > 0 && Column != null && formatter.Enabled && !string.IsNullOrEmpty(Column.DefaultValue))
         {
             // Justify None, or no database source to quote with, leaves the value unquoted. A
             // value naming an existing table is also left bare unless Justify is Always. Every
             // other case wraps it in the source's quote characters.
-            if (e.Justify == Category.None || Context.DatabaseSource == null || (Context.IsExistingTable(Column.DefaultValue) && e.Justify != Category.Always))
+            if (formatter.Justify == Category.None || Context.DatabaseSource == null || (Context.IsExistingTable(Column.DefaultValue) && formatter.Justify != Category.Always))
             {
-                e.WriteHeading(Column.DefaultValue);
+                formatter.WriteHeading(Column.DefaultValue);
                 return;
             }
-            e.WriteHeading(Context.DatabaseSource.QuoteBegin + Column.DefaultValue + Context.DatabaseSource.QuoteEnd);
+            formatter.WriteHeading(Context.DatabaseSource.QuoteBegin + Column.DefaultValue + Context.DatabaseSource.QuoteEnd);
             return;
         }
-        base.EmitColumnList(e, i);
+        base.EmitColumnList(formatter, settings);
     }
-    void SetColumn(ProcedureParameter e)
+    void SetColumn(ProcedureParameter parameter)
     {
         // Setting the same instance again is a no-op, so the owned copy is never disposed and
         // rebuilt from itself.
-        if (ReferenceEquals(column, e))
+        if (ReferenceEquals(column, parameter))
             return;
         // Null disposes the owned copy and clears the field.
-        if (e == null)
+        if (parameter == null)
         {
             SqlHelpers.DisposeAndClear<ProcedureParameter>(ref column);
             return;
@@ -383,10 +383,10 @@ class ColumnReferenceNode : IdentifierPath
         {
             column = new ProcedureParameter(null, Context);
         }
-        column.Assign(e);
+        column.Assign(parameter);
     }
 
-    internal override void CollectItems(System.Collections.ArrayList e)
+    internal override void CollectItems(System.Collections.ArrayList list)
     {
         // Prefix items are collected before the path's own items, matching the order they are
         // written in.
@@ -394,14 +394,14 @@ class ColumnReferenceNode : IdentifierPath
         {
             if (Datasource.Alias != null)
             {
-                e.Add(Datasource.Alias.Alias);
+                list.Add(Datasource.Alias.Alias);
             }
             else if ((object)Datasource is FromSource)
             {
-                ((FromSource)(object)Datasource).FromObj.CollectItems(e);
+                ((FromSource)(object)Datasource).FromObj.CollectItems(list);
             }
         }
-        base.CollectItems(e);
+        base.CollectItems(list);
     }
     protected override bool ReplaceReferencesToDatasource(ColumnContainer fsFrom, ColumnContainer fsTo)
     {
@@ -427,43 +427,43 @@ partial class ColumnList : IdentifierPathList
             SetItem(index, value);
         }
     }
-    internal ColumnList(MetadataCache e) : base(e)
+    internal ColumnList(MetadataCache cache) : base(cache)
     {
     }
     ColumnReferenceNode GetItem(int e)
     {
         return (ColumnReferenceNode)(object)base[e];
     }
-    internal void AddRangeItems(ColumnList e)
+    internal void AddRangeItems(ColumnList columns)
     {
-        CopyFrom(e);
+        CopyFrom(columns);
     }
-    internal int IndexOfItem(ColumnReferenceNode e)
+    internal int IndexOfItem(ColumnReferenceNode column)
     {
-        return AddItem(e);
+        return AddItem(column);
     }
-    internal ColumnReferenceNode FindItem(ColumnReferenceNode e)
+    internal ColumnReferenceNode FindItem(ColumnReferenceNode column)
     {
-        return (ColumnReferenceNode)(object)RemoveItem(e);
+        return (ColumnReferenceNode)(object)RemoveItem(column);
     }
-    internal int LastIndexOfItem(ColumnReferenceNode e)
+    internal int LastIndexOfItem(ColumnReferenceNode column)
     {
-        return RemoveAndRelease(e);
+        return RemoveAndRelease(column);
     }
-    internal void InsertItem(int e, ColumnReferenceNode i)
+    internal void InsertItem(int e, ColumnReferenceNode column)
     {
-        base.InsertItem(e, i);
+        base.InsertItem(e, column);
     }
-    IdentifierPath GetSourceName(ColumnContainer e)
+    IdentifierPath GetSourceName(ColumnContainer container)
     {
-        FromSource i = (object)e as FromSource;
+        FromSource i = (object)container as FromSource;
         if (i != null)
         {
             return i.FromObj;
         }
-        if ((object)e is NamedSourceNode)
+        if ((object)container is NamedSourceNode)
         {
-            return ((NamedSourceNode)(object)e).Name;
+            return ((NamedSourceNode)(object)container).Name;
         }
         // Datasource kinds other than FromSource and NamedSourceNode have no name, so they never
         // match by name.
@@ -475,22 +475,22 @@ partial class ColumnList : IdentifierPathList
     /// Context.IsSameObjectName. Entries or arguments without a datasource can match only through
     /// the first test. The first matching index wins, and -1 means no match.
     /// </summary>
-    internal int FindMatchingIndex(ColumnReferenceNode e)
+    internal int FindMatchingIndex(ColumnReferenceNode column)
     {
         for (int i = 0; i < Count; i++)
         {
             ColumnReferenceNode x = this[i];
-            if ((object)x.Datasource == (object)e.Datasource && Context.IsSameObjectName(x, e))
+            if ((object)x.Datasource == (object)column.Datasource && Context.IsSameObjectName(x, column))
             {
                 return i;
             }
-            if (!Context.IsSameObjectName(x, e) || x.Datasource == null || e.Datasource == null)
+            if (!Context.IsSameObjectName(x, column) || x.Datasource == null || column.Datasource == null)
             {
                 continue;
             }
-            IdentifierPath y = GetSourceName(x.Datasource);
-            IdentifierPath other = GetSourceName(e.Datasource);
-            if (y != null && other != null && Context.IsSameObjectName(y, other))
+            IdentifierPath path = GetSourceName(x.Datasource);
+            IdentifierPath other = GetSourceName(column.Datasource);
+            if (path != null && other != null && Context.IsSameObjectName(path, other))
             {
                 return i;
             }
@@ -501,7 +501,7 @@ partial class ColumnList : IdentifierPathList
 class LimitNode : ExtendableNode
 {
     internal int Level;
-    internal LimitNode(MetadataCache e) : base(e)
+    internal LimitNode(MetadataCache cache) : base(cache)
     {
     }
     internal override void Assign(object source)
@@ -512,27 +512,27 @@ class LimitNode : ExtendableNode
             Level = ((LimitNode)source).Level;
         }
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
         // Base extension output comes before the limit keyword and its number.
-        base.ExecuteExtensionCore(e, i);
-        e.Write(i.Enabled);
-        e.WriteCased(StringTable.GetString(22930));
+        base.ExecuteExtensionCore(formatter, settings);
+        formatter.Write(settings.Enabled);
+        formatter.WriteCased(StringTable.GetString(22930));
         // The pending level is set before the number is written.
-        e.SetPendingLevel(3);
-        e.AddWidth(i.Mode);
-        e.WriteItem(Level.ToString());
-        e.RemoveWidth();
+        formatter.SetPendingLevel(3);
+        formatter.AddWidth(settings.Mode);
+        formatter.WriteItem(Level.ToString());
+        formatter.RemoveWidth();
     }
 }
 class TextNode : ExtendableNode
 {
     internal string Text;
 
-    internal TextNode(MetadataCache e) : base(e)
+    internal TextNode(MetadataCache cache) : base(cache)
     {
     }
-    internal TextNode(MetadataCache e, string i) : base(e)
+    internal TextNode(MetadataCache cache, string i) : base(cache)
     {
         this.Text = i;
     }
@@ -544,15 +544,15 @@ class TextNode : ExtendableNode
             Text = ((TextNode)source).Text;
         }
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteLine(this.Text);
+        formatter.WriteLine(this.Text);
     }
 }
 class ClauseList : NodeList
 {
     internal bool IsGrouped;
-    internal ClauseList(MetadataCache e) : base(e)
+    internal ClauseList(MetadataCache cache) : base(cache)
     {
     }
     new internal SortExpressionNode this[int index]
@@ -582,21 +582,21 @@ class ClauseList : NodeList
     {
         this.Items[e] = i;
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        WriteWithFilter(e, i, null);
+        WriteWithFilter(formatter, settings, null);
     }
-    internal void WriteGroupClause(TextFormatter e, TransitionSettings i)
+    internal void WriteGroupClause(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteCased(StringTable.GetString(23015));
+        formatter.WriteCased(StringTable.GetString(23015));
         // The extra keyword sits between the first and last keyword only when IsGrouped is set.
         if (IsGrouped)
         {
-            e.Start();
-            e.WriteCased(StringTable.GetString(23021));
+            formatter.Start();
+            formatter.WriteCased(StringTable.GetString(23021));
         }
-        e.Start();
-        e.WriteCased(StringTable.GetString(22946));
+        formatter.Start();
+        formatter.WriteCased(StringTable.GetString(22946));
     }
     /// <summary>
     /// The separator list holds an optional leading item when the options are Wrapped, then the
@@ -604,7 +604,7 @@ class ClauseList : NodeList
     /// the behaviour is that of neither flag. The temporary list is released in the finally block
     /// even if writing fails.
     /// </summary>
-    internal void WriteWithFilter(TextFormatter e, TransitionSettings i, ViewOptions l)
+    internal void WriteWithFilter(TextFormatter formatter, TransitionSettings settings, ViewOptions l)
     {
         NodeList x = new NodeList(this.Context);
         try
@@ -622,7 +622,7 @@ class ClauseList : NodeList
             {
                 x.AddTwo();
             }
-            AcceptWithSeparator(e, i, x);
+            AcceptWithSeparator(formatter, settings, x);
         }
         finally
         {
@@ -637,14 +637,14 @@ class SortExpressionNode : ExtendableNode
     public NodeList PostExpression;
     internal Style Kind;
 
-    internal SortExpressionNode(MetadataCache e) : base(e)
+    internal SortExpressionNode(MetadataCache cache) : base(cache)
     {
     }
-    protected override void GetASTFields(FieldInfoBuffer l)
+    protected override void GetASTFields(FieldInfoBuffer fields)
     {
-        base.GetASTFields(l);
-        l.AddField(typeof(SortExpressionNode).GetField(StringTable.GetString(23028), SqlHelpers.ReflectionFlags));
-        l.AddField(typeof(SortExpressionNode).GetField(StringTable.GetString(23033), SqlHelpers.ReflectionFlags));
+        base.GetASTFields(fields);
+        fields.AddField(typeof(SortExpressionNode).GetField(StringTable.GetString(23028), SqlHelpers.ReflectionFlags));
+        fields.AddField(typeof(SortExpressionNode).GetField(StringTable.GetString(23033), SqlHelpers.ReflectionFlags));
     }
     internal override void Assign(object source)
     {
@@ -660,75 +660,75 @@ class SortExpressionNode : ExtendableNode
     /// The output order is expression, then modifier, then the two-keyword kind, then any
     /// PostExpression, each separated by Start.
     /// </summary>
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        ApplyExtender(Expression, e, i);
-        WriteModifier(e, i);
-        WriteKind(e, i);
+        ApplyExtender(Expression, formatter, settings);
+        WriteModifier(formatter, settings);
+        WriteKind(formatter, settings);
         if (PostExpression != null)
         {
-            e.Start();
-            PostExpression.Render(e, i);
+            formatter.Start();
+            PostExpression.Render(formatter, settings);
         }
     }
-    internal void WriteModifier(TextFormatter e, TransitionSettings i)
+    internal void WriteModifier(TextFormatter formatter, TransitionSettings settings)
     {
         if (Mode != Alignment.None)
         {
-            e.Start();
-            e.WriteCased(StringTable.GetString(22990));
+            formatter.Start();
+            formatter.WriteCased(StringTable.GetString(22990));
         }
     }
 
-    internal void WriteKind(TextFormatter e, TransitionSettings i)
+    internal void WriteKind(TextFormatter formatter, TransitionSettings settings)
     {
         // Kinds other than First and Last add nothing.
         switch (Kind)
         {
             case Style.First:
-                e.Start();
-                e.WriteCased(StringTable.GetString(22997));
-                e.Start();
-                e.WriteCased(StringTable.GetString(22995));
+                formatter.Start();
+                formatter.WriteCased(StringTable.GetString(22997));
+                formatter.Start();
+                formatter.WriteCased(StringTable.GetString(22995));
                 break;
             case Style.Last:
-                e.Start();
-                e.WriteCased(StringTable.GetString(22997));
-                e.Start();
-                e.WriteCased(StringTable.GetString(23001));
+                formatter.Start();
+                formatter.WriteCased(StringTable.GetString(22997));
+                formatter.Start();
+                formatter.WriteCased(StringTable.GetString(23001));
                 break;
         }
     }
 }
 class ColumnBase : ExtendableNode
 {
-    internal ColumnBase(MetadataCache e) : base(e)
+    internal ColumnBase(MetadataCache cache) : base(cache)
     {
     }
 }
 class WildcardNode : ColumnBase
 {
-    internal WildcardNode(MetadataCache e) : base(e)
+    internal WildcardNode(MetadataCache cache) : base(cache)
     {
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteLine(StringTable.GetString(23530));
+        formatter.WriteLine(StringTable.GetString(23530));
     }
 }
 class TableReferenceNode : ColumnBase
 {
     internal DatasourceReference DatabaseObject;
 
-    internal TableReferenceNode(MetadataCache e) : base(e)
+    internal TableReferenceNode(MetadataCache cache) : base(cache)
     {
     }
-    protected override void GetASTFields(FieldInfoBuffer l)
+    protected override void GetASTFields(FieldInfoBuffer fields)
     {
-        base.GetASTFields(l);
-        l.AddField(typeof(TableReferenceNode).GetField(StringTable.GetString(22820), SqlHelpers.ReflectionFlags));
+        base.GetASTFields(fields);
+        fields.AddField(typeof(TableReferenceNode).GetField(StringTable.GetString(22820), SqlHelpers.ReflectionFlags));
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
         // Without a DatabaseObject nothing is written, not even the trailing token.
         if (DatabaseObject == null)
@@ -737,16 +737,16 @@ class TableReferenceNode : ColumnBase
         // and, after the token, its suffix.
         if (DatabaseObject.Datasource == null)
         {
-            DatabaseObject.Render(e, i);
+            DatabaseObject.Render(formatter, settings);
         }
         else
         {
-            DatabaseObject.Datasource.BuildColumnPrefix(e, i);
+            DatabaseObject.Datasource.BuildColumnPrefix(formatter, settings);
         }
-        e.WriteLine(StringTable.GetString(22700));
+        formatter.WriteLine(StringTable.GetString(22700));
         if (DatabaseObject.Datasource != null)
         {
-            DatabaseObject.Datasource.BuildColumnSuffix(e, i);
+            DatabaseObject.Datasource.BuildColumnSuffix(formatter, settings);
         }
     }
 }
@@ -754,48 +754,48 @@ class AliasedExpressionNode : ColumnBase
 {
     internal AliasedNode Alias;
     internal Expression Expression;
-    internal AliasedExpressionNode(MetadataCache e) : base(e)
+    internal AliasedExpressionNode(MetadataCache cache) : base(cache)
     {
     }
-    protected override void GetASTFields(FieldInfoBuffer l)
+    protected override void GetASTFields(FieldInfoBuffer fields)
     {
-        base.GetASTFields(l);
-        l.AddField(typeof(AliasedExpressionNode).GetField(StringTable.GetString(23111), SqlHelpers.ReflectionFlags));
-        l.AddField(typeof(AliasedExpressionNode).GetField(StringTable.GetString(23028), SqlHelpers.ReflectionFlags));
+        base.GetASTFields(fields);
+        fields.AddField(typeof(AliasedExpressionNode).GetField(StringTable.GetString(23111), SqlHelpers.ReflectionFlags));
+        fields.AddField(typeof(AliasedExpressionNode).GetField(StringTable.GetString(23028), SqlHelpers.ReflectionFlags));
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
         // A SimpleAliasedNode is written before the expression, followed by a joining token. Any
         // other alias kind comes after the expression.
         if (Alias != null && (object)Alias is SimpleAliasedNode)
         {
-            Alias.Render(e, i);
-            e.Start();
-            e.WriteLine(StringTable.GetString(23140));
-            e.Start();
+            Alias.Render(formatter, settings);
+            formatter.Start();
+            formatter.WriteLine(StringTable.GetString(23140));
+            formatter.Start();
         }
 
-        ApplyExtender(Expression, e, i);
+        ApplyExtender(Expression, formatter, settings);
         if (Alias != null && !((object)Alias is SimpleAliasedNode))
         {
-            e.Start();
-            Alias.Render(e, i);
+            formatter.Start();
+            Alias.Render(formatter, settings);
         }
         // An implicit alias is added only when there is no explicit alias, an expression exists
         // and Bold is set. The expression's first operand must also be a column reference whose
         // column has a binding. This matches the case where ColumnReferenceNode writes the binding
         // instead of the name, which would otherwise lose the column's name in the output.
-        if (Alias != null || Expression == null || !e.Bold)
+        if (Alias != null || Expression == null || !formatter.Bold)
             return;
 
         ColumnReference operand = (object)SqlHelpers.UnwrapFirstOperand(Expression) as ColumnReference;
         if (operand == null)
             return;
-        ColumnReferenceNode l = operand.Column;
-        if (l == null)
+        ColumnReferenceNode column = operand.Column;
+        if (column == null)
             return;
-        ProcedureParameter x = l.Column;
-        if (x == null || !x.HasBinding())
+        ProcedureParameter parameter = column.Column;
+        if (parameter == null || !parameter.HasBinding())
             return;
 
         // The temporary alias writer is released even if writing it throws.
@@ -805,16 +805,16 @@ class AliasedExpressionNode : ColumnBase
             y.IsAliased = true;
             // A quoted first name part is cloned so its quoting is kept. Otherwise the display
             // name is wrapped as a new identifier.
-            if ((object)x.Name[0] is QuotableIdentifier)
+            if ((object)parameter.Name[0] is QuotableIdentifier)
             {
-                y.Alias = x.Name[0].CloneText(Context);
+                y.Alias = parameter.Name[0].CloneText(Context);
             }
             else
             {
-                y.Alias = new QuotableIdentifier(Context, x.DisplayName);
+                y.Alias = new QuotableIdentifier(Context, parameter.DisplayName);
             }
-            e.Start();
-            y.Render(e, i);
+            formatter.Start();
+            y.Render(formatter, settings);
         }
         finally
         {
@@ -824,7 +824,7 @@ class AliasedExpressionNode : ColumnBase
 }
 class EntryList : NodeList
 {
-    internal EntryList(MetadataCache e) : base(e)
+    internal EntryList(MetadataCache cache) : base(cache)
     {
     }
     new internal ColumnBase this[int index]
@@ -838,16 +838,16 @@ class EntryList : NodeList
     {
         return (ColumnBase)(this.Items[e]);
     }
-    internal int IndexOfEntry(ColumnBase e)
+    internal int IndexOfEntry(ColumnBase column)
     {
-        return AddChild(e);
+        return AddChild(column);
     }
-    internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+    internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
         NodeList l = new NodeList(this.Context);
         l.AddKeywordNow(StringTable.GetString(23542));
         l.AddTwo();
-        AcceptWithSeparator(e, i, l);
+        AcceptWithSeparator(formatter, settings, l);
         l.ReleaseItems();
     }
 }
@@ -878,7 +878,7 @@ class LiteralTextNode : ExtendableNode
         }
     }
 
-    internal LiteralTextNode(MetadataCache e) : base(e)
+    internal LiteralTextNode(MetadataCache cache) : base(cache)
     {
         text = StringTable.GetString(22837);
     }
@@ -887,18 +887,18 @@ class LiteralTextNode : ExtendableNode
     /// The formatter is reset before writing and restored with Begin in the finally block. Result
     /// is read after Begin, so the shared formatter is left usable even when WriteTo throws.
     /// </summary>
-    internal string ToText(TextFormatter e)
+    internal string ToText(TextFormatter formatter)
     {
-        e.Reset();
+        formatter.Reset();
         try
         {
-            this.WriteTo(e, e.Header);
+            this.WriteTo(formatter, formatter.Header);
         }
         finally
         {
-            e.Begin();
+            formatter.Begin();
         }
-        return e.Result;
+        return formatter.Result;
     }
     internal override void Assign(object source)
     {
@@ -909,14 +909,14 @@ class LiteralTextNode : ExtendableNode
             quoted = ((LiteralTextNode)source).IsQuoted;
         }
     }
-    internal void WriteTo(TextFormatter e, TransitionSettings i)
+    internal void WriteTo(TextFormatter formatter, TransitionSettings settings)
     {
-        e.WriteCased(this.Text);
+        formatter.WriteCased(this.Text);
         // The extra keyword follows the text only when IsQuoted is set.
         if (this.IsQuoted)
         {
-            e.Start();
-            e.WriteCased(StringTable.GetString(23399));
+            formatter.Start();
+            formatter.WriteCased(StringTable.GetString(23399));
         }
     }
 }

@@ -31,7 +31,7 @@ internal sealed class DataReaderBinding : DataTableBinding
         }
     }
 
-    public DataReaderBinding(MetadataCache e) : base(e)
+    public DataReaderBinding(MetadataCache cache) : base(cache)
     {
     }
 
@@ -95,14 +95,14 @@ internal sealed class DataReaderBinding : DataTableBinding
         }
     }
 
-    protected override void ReadCurrent(IdentifierPath e)
+    protected override void ReadCurrent(IdentifierPath path)
     {
         // Unlike the base class, this does not call base.ReadCurrent.
         if (ColumnIndex != -1)
         {
             // Convert.ToString turns DBNull into an empty string, so null cells come through as
             // empty text.
-            e.AddNamedFirst(NormalizeText(Convert.ToString(Reader.GetValue(ColumnIndex))), base.Source.DatabaseSource.IsIdentCaseFolded());
+            path.AddNamedFirst(NormalizeText(Convert.ToString(Reader.GetValue(ColumnIndex))), base.Source.DatabaseSource.IsIdentCaseFolded());
         }
     }
 

@@ -57,7 +57,7 @@ internal class DataTableBinding : TextBlockWriter
     /// </summary>
     private int _rowIndex = -1;
 
-    public DataTableBinding(MetadataCache e) : base(e)
+    public DataTableBinding(MetadataCache cache) : base(cache)
     {
     }
 
@@ -75,14 +75,14 @@ internal class DataTableBinding : TextBlockWriter
         }
     }
 
-    protected override void ReadCurrent(IdentifierPath e)
+    protected override void ReadCurrent(IdentifierPath path)
     {
-        base.ReadCurrent(e);
+        base.ReadCurrent(path);
         if (ColumnIndex != -1)
         {
             // The cast needs a string cell; a DBNull or non-string value throws
             // InvalidCastException here.
-            e.AddNamedFirst(NormalizeText((string) Table.Rows[_rowIndex][ColumnIndex]), base.Source.DatabaseSource.IsIdentCaseFolded());
+            path.AddNamedFirst(NormalizeText((string) Table.Rows[_rowIndex][ColumnIndex]), base.Source.DatabaseSource.IsIdentCaseFolded());
         }
     }
 

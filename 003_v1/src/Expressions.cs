@@ -428,10 +428,10 @@ internal class ExpressionSequence : TypedExpressionList
 	if (Count > 0)
 	{
 	    // extract value
-	    Expression j = TakeExpressionAt(0);
-	    j = j.CreateRelation(out AExpr);
+	    Expression expression = TakeExpressionAt(0);
+	    expression = expression.CreateRelation(out AExpr);
 	    // insert value
-	    InsertAt(0, j);
+	    InsertAt(0, expression);
 	}
 	else
 	{

@@ -14,7 +14,7 @@ internal sealed class AsKeywordAliasWriter: AliasedNode
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal AsKeywordAliasWriter(MetadataCache e) : base(e)
+	internal AsKeywordAliasWriter(MetadataCache cache) : base(cache)
 	{
 
 	}
@@ -28,19 +28,19 @@ internal sealed class AsKeywordAliasWriter: AliasedNode
 			IsAliased = ((AsKeywordAliasWriter) source).IsAliased;
 	}
 
-	internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
 	{
 		if (Context.DatabaseSource != null)
 		{
 			// AS is written when the database source demands it, when the formatter's left margin
 			// is 2, or when it is 0 and this alias was written with AS.
-			if (Context.DatabaseSource.IsAsKeywordInExpressionAliasMandatory() || (int) e.LeftMargin == 2 || ((int) e.LeftMargin == 0 && IsAliased))
+			if (Context.DatabaseSource.IsAsKeywordInExpressionAliasMandatory() || (int) formatter.LeftMargin == 2 || ((int) formatter.LeftMargin == 0 && IsAliased))
 			{
-				e.WriteCased(StringTable.cup(23117));
-				e.Start();
+				formatter.WriteCased(StringTable.cup(23117));
+				formatter.Start();
 			}
 		}
-		base.ExecuteExtensionCore(e, i);
+		base.ExecuteExtensionCore(formatter, settings);
 	}
 }
 
@@ -55,7 +55,7 @@ internal sealed class ObjectAliasWriter: ExtendableNode
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal ObjectAliasWriter(MetadataCache e) : base(e)
+	internal ObjectAliasWriter(MetadataCache cache) : base(cache)
 	{
 
 	}
@@ -69,28 +69,28 @@ internal sealed class ObjectAliasWriter: ExtendableNode
 			HasAlias = ((ObjectAliasWriter) source).HasAlias;
 	}
 
-	protected override void GetASTFields(FieldInfoBuffer l)
+	protected override void GetASTFields(FieldInfoBuffer fields)
 	{
-		base.GetASTFields(l);
-		l.AddField(typeof(ObjectAliasWriter).GetField(StringTable.cup(23111), SqlHelpers.ReflectionFlags));
+		base.GetASTFields(fields);
+		fields.AddField(typeof(ObjectAliasWriter).GetField(StringTable.cup(23111), SqlHelpers.ReflectionFlags));
 	}
 
-	internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
 	{
 		// Same rule as for expression aliases, but driven by the right margin and the object-alias
 		// requirement; unlike the expression alias, the database source is not checked for null
 		// here.
-		if (Context.DatabaseSource.IsAsKeywordInObjectAliasMandatory() || (int) e.RightMargin == 2 || ((int) e.RightMargin == 0 && HasAlias))
+		if (Context.DatabaseSource.IsAsKeywordInObjectAliasMandatory() || (int) formatter.RightMargin == 2 || ((int) formatter.RightMargin == 0 && HasAlias))
 		{
-			e.WriteCased(StringTable.cup(23117));
-			e.Start();
+			formatter.WriteCased(StringTable.cup(23117));
+			formatter.Start();
 		}
-		ApplyExtender(Alias, e, i);
+		ApplyExtender(Alias, formatter, settings);
 	}
 
-	internal void WriteAlias(TextFormatter e, TransitionSettings i)
+	internal void WriteAlias(TextFormatter formatter, TransitionSettings settings)
 	{
-		ApplyExtender(Alias, e, i);
+		ApplyExtender(Alias, formatter, settings);
 	}
 }
 
@@ -105,31 +105,31 @@ internal sealed class ConditionalExpression: ExtendableNode
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal ConditionalExpression(MetadataCache e) : base(e)
+	internal ConditionalExpression(MetadataCache cache) : base(cache)
 	{
 
 	}
 
 	////////////////////////////////////////////////////////////////////////
 	//Methods
-	protected override void GetASTFields(FieldInfoBuffer l)
+	protected override void GetASTFields(FieldInfoBuffer fields)
 	{
-		base.GetASTFields(l);
-		l.AddField(typeof(ConditionalExpression).GetField(StringTable.cup(23118), SqlHelpers.ReflectionFlags));
-		l.AddField(typeof(ConditionalExpression).GetField(StringTable.cup(23125), SqlHelpers.ReflectionFlags));
+		base.GetASTFields(fields);
+		fields.AddField(typeof(ConditionalExpression).GetField(StringTable.cup(23118), SqlHelpers.ReflectionFlags));
+		fields.AddField(typeof(ConditionalExpression).GetField(StringTable.cup(23125), SqlHelpers.ReflectionFlags));
 	}
 
-	internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
 	{
 		// The keyword, the test, the second keyword and the result are written in this order with
 		// spacing between them.
-		e.WriteCased(StringTable.cup(23122));
-		e.Start();
-		ApplyExtender(Test, e, i);
-		e.Start();
-		e.WriteCased(StringTable.cup(23129));
-		e.Start();
-		ApplyExtender(Result, e, i);
+		formatter.WriteCased(StringTable.cup(23122));
+		formatter.Start();
+		ApplyExtender(Test, formatter, settings);
+		formatter.Start();
+		formatter.WriteCased(StringTable.cup(23129));
+		formatter.Start();
+		ApplyExtender(Result, formatter, settings);
 	}
 }
 
@@ -183,7 +183,7 @@ internal class IdentifierPath: NamedNodeList
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal IdentifierPath(MetadataCache e) : base(e)
+	internal IdentifierPath(MetadataCache cache) : base(cache)
 	{
 
 	}
@@ -228,51 +228,51 @@ internal class IdentifierPath: NamedNodeList
 
 	internal void AssignFromLookup(string e)
 	{
-		IdentifierPath i = Context.FindAggregateWithPrefix(e);
+		IdentifierPath path = Context.FindAggregateWithPrefix(e);
 		// A name the lookup cannot resolve throws, and the path is left unchanged because clearing
 		// comes after this check.
-		if (i == null)
+		if (path == null)
 			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
 		ClearChildren();
-		Assign(i);
+		Assign(path);
 	}
 
-	internal System.Xml.XmlElement CreateXmlElement(System.Xml.XmlDocument e, string i, string l)
+	internal System.Xml.XmlElement CreateXmlElement(System.Xml.XmlDocument document, string i, string l)
 	{
-		System.Xml.XmlElement ew = e.CreateElement(i);
+		System.Xml.XmlElement ew = document.CreateElement(i);
 		for (int ir = 0; ir < Count; ir++)
-			ew.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[ir]).ToXmlElement(e, l));
+			ew.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[ir]).ToXmlElement(document, l));
 		return ew;
 	}
 
-	internal void LoadFromXml(System.Xml.XmlElement e, string i)
+	internal void LoadFromXml(System.Xml.XmlElement node, string i)
 	{
 		ClearChildren();
 		// Child nodes that are not elements, or whose name differs from the given item name, are
 		// skipped; the path is cleared first, so unmatched XML leaves it empty.
-		for (int l = 0; l < e.ChildNodes.Count; l++)
+		for (int l = 0; l < node.ChildNodes.Count; l++)
 		{
-			System.Xml.XmlElement ew = e.ChildNodes[l] as System.Xml.XmlElement;
+			System.Xml.XmlElement ew = node.ChildNodes[l] as System.Xml.XmlElement;
 			while (ew != null)
 			{
 				if (ew.Name != i)
 					break;
-				QuotableIdentifier x = new QuotableIdentifier(Context);
-				x.ReadXml(ew);
-				AddNamed(x);
+				QuotableIdentifier name = new QuotableIdentifier(Context);
+				name.ReadXml(ew);
+				AddNamed(name);
 				break;
 			}
 		}
 	}
 
-	internal IdentifierPath CloneFor(MetadataCache e)
+	internal IdentifierPath CloneFor(MetadataCache cache)
 	{
-		return (IdentifierPath) CloneForContext(e);
+		return (IdentifierPath) CloneForContext(cache);
 	}
 
-	internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
 	{
-		EmitFullName(e, i);
+		EmitFullName(formatter, settings);
 	}
 
 	internal void AddNamedLast(string e, bool i)
@@ -287,43 +287,43 @@ internal class IdentifierPath: NamedNodeList
 
 	internal void AddLast(string e)
 	{
-		QuotableIdentifier i = Context.FindTableWithPrefix(e);
-		AppendItem(i);
+		QuotableIdentifier name = Context.FindTableWithPrefix(e);
+		AppendItem(name);
 	}
 
 	internal void AddFirst(string e)
 	{
-		QuotableIdentifier i = Context.FindTableWithPrefix(e);
-		PrependItem(i);
+		QuotableIdentifier name = Context.FindTableWithPrefix(e);
+		PrependItem(name);
 	}
 
-	internal void AddAll(IdentifierPath e)
+	internal void AddAll(IdentifierPath path)
 	{
-		for (int i = 0; i < e.Count; i++)
-			AddNamed(e[i].CloneText(Context));
+		for (int i = 0; i < path.Count; i++)
+			AddNamed(path[i].CloneText(Context));
 	}
 
-	internal void PrependAll(IdentifierPath e)
+	internal void PrependAll(IdentifierPath path)
 	{
 		// Items are inserted at the front from last to first, so the copied items keep their order
 		// ahead of the existing ones.
-		int i = e.Count - 1;
+		int i = path.Count - 1;
 		while (i >= 0)
 		{
 			int l = 0;
-			InsertNamed(l, e[i].CloneText(Context));
+			InsertNamed(l, path[i].CloneText(Context));
 			i--;
 		}
 	}
 
-	internal void AppendItem(TextNodeBase e)
+	internal void AppendItem(TextNodeBase node)
 	{
-		AddNamed(e);
+		AddNamed(node);
 	}
 
-	internal void PrependItem(TextNodeBase e)
+	internal void PrependItem(TextNodeBase node)
 	{
-		InsertNamed(0, e);
+		InsertNamed(0, node);
 	}
 
 	public TextNodeBase GetLast()
@@ -346,24 +346,24 @@ internal class IdentifierPath: NamedNodeList
 		RemoveChildAt(Count - 1);
 	}
 
-	internal virtual void EmitFullName(TextFormatter e, TransitionSettings i)
+	internal virtual void EmitFullName(TextFormatter formatter, TransitionSettings settings)
 	{
-		EmitColumnList(e, i);
-		EmitDbLink(e, i);
+		EmitColumnList(formatter, settings);
+		EmitDbLink(formatter, settings);
 	}
 
-	internal bool EndsWith(IdentifierPath e)
+	internal bool EndsWith(IdentifierPath path)
 	{
 		// An empty argument makes the index minus one, so the loop never runs and the result is
 		// true; a longer argument returns false at once.
 		int i = Count - 1;
-		int l = e.Count - 1;
+		int l = path.Count - 1;
 		bool x = i >= l;
 		if (!x)
 			return x;
 		while (i >= 0 && l >= 0)
 		{
-			x = Context.CompareNamedObjects((TextNodeBase) Items[i], e[l]) == 0;
+			x = Context.CompareNamedObjects((TextNodeBase) Items[i], path[l]) == 0;
 			if (!x)
 				return x;
 			i--;
@@ -374,23 +374,23 @@ internal class IdentifierPath: NamedNodeList
 
 	internal IdentifierPath SkipFirst(int e)
 	{
-		IdentifierPath i;
+		IdentifierPath path;
 		// Removing from index e-1 down to zero drops the first e items of the clone; this path is
 		// never changed.
-		for (i = CloneFor(Context); e > 0; e--)
-			i.RemoveChildAt(e - 1);
-		return i;
+		for (path = CloneFor(Context); e > 0; e--)
+			path.RemoveChildAt(e - 1);
+		return path;
 	}
 
 	internal IdentifierPath SkipLast(int e)
 	{
-		IdentifierPath i = CloneFor(Context);
+		IdentifierPath path = CloneFor(Context);
 		// For e of 2 on a path of 5 items, the loop removes indexes 4 and 3 of the clone and keeps
 		// three.
-		int l = i.Count - e;
-		for (int x = i.Count - 1; x >= l; x--)
-			i.RemoveChildAt(x);
-		return i;
+		int l = path.Count - e;
+		for (int x = path.Count - 1; x >= l; x--)
+			path.RemoveChildAt(x);
+		return path;
 	}
 
 	public override string ToString()
@@ -398,65 +398,65 @@ internal class IdentifierPath: NamedNodeList
 		return SqlName;
 	}
 
-	protected override void GetASTFields(FieldInfoBuffer l)
+	protected override void GetASTFields(FieldInfoBuffer fields)
 	{
-		base.GetASTFields(l);
-		l.AddField(typeof(IdentifierPath).GetField(StringTable.cup(23479), SqlHelpers.ReflectionFlags));
+		base.GetASTFields(fields);
+		fields.AddField(typeof(IdentifierPath).GetField(StringTable.cup(23479), SqlHelpers.ReflectionFlags));
 	}
 
-	internal virtual void EmitColumnList(TextFormatter e, TransitionSettings i)
+	internal virtual void EmitColumnList(TextFormatter formatter, TransitionSettings settings)
 	{
-		EmitItems(e, i);
+		EmitItems(formatter, settings);
 	}
 
-	internal virtual void EmitItems(TextFormatter e, TransitionSettings i)
+	internal virtual void EmitItems(TextFormatter formatter, TransitionSettings settings)
 	{
 		// Items are written from last to first, with a separator after each one except the item at
 		// index zero.
 		for (int l = Count - 1; l >= 0; l--)
 		{
-			TextNodeBase x = this[l];
-			TextFormatter y = e;
-			TransitionSettings @as = i;
-			x.Render(y, @as);
+			TextNodeBase node = this[l];
+			TextFormatter y = formatter;
+			TransitionSettings @as = settings;
+			node.Render(y, @as);
 			int by = l;
 			int dw = 0;
 			while (by > dw)
 			{
-				e.WriteLine(StringTable.cup(23484));
+				formatter.WriteLine(StringTable.cup(23484));
 				break;
 			}
 		}
 	}
 
-	internal virtual void EmitDbLink(TextFormatter e, TransitionSettings i)
+	internal virtual void EmitDbLink(TextFormatter formatter, TransitionSettings settings)
 	{
 		// The loop runs at most once; it writes the link separator and the link only when a
 		// database link is set.
 		while (DBLink != null)
 		{
-			e.WriteLine(StringTable.cup(23486));
-			DBLink.Render(e, i);
+			formatter.WriteLine(StringTable.cup(23486));
+			DBLink.Render(formatter, settings);
 			break;
 		}
 	}
 
-	internal void CollectItemsInto(System.Collections.ArrayList e)
+	internal void CollectItemsInto(System.Collections.ArrayList list)
 	{
 		// Database link items are collected before this path's own items, and both are added last
 		// item first.
 		while (DBLink != null)
 		{
-			DBLink.CollectItemsInto(e);
+			DBLink.CollectItemsInto(list);
 			break;
 		}
 		for (int i = Count - 1; i >= 0; i--)
-			e.Add(Items[i]);
+			list.Add(Items[i]);
 	}
 
-	internal virtual void CollectItems(System.Collections.ArrayList e)
+	internal virtual void CollectItems(System.Collections.ArrayList list)
 	{
-		CollectItemsInto(e);
+		CollectItemsInto(list);
 	}
 
 	internal bool TryAssignFrom(string e)
@@ -481,7 +481,7 @@ internal sealed class DatasourceReference: IdentifierPath
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal DatasourceReference(MetadataCache e) : base(e)
+	internal DatasourceReference(MetadataCache cache) : base(cache)
 	{
 
 	}
@@ -495,37 +495,37 @@ internal sealed class DatasourceReference: IdentifierPath
 			Datasource = ((DatasourceReference) source).Datasource;
 	}
 
-	internal override void GetReferencedDatasources(System.Collections.ArrayList l)
+	internal override void GetReferencedDatasources(System.Collections.ArrayList list)
 	{
-		base.GetReferencedDatasources(l);
+		base.GetReferencedDatasources(list);
 		// A data source already in the list is not added a second time.
-		if (Datasource != null && l.IndexOf(Datasource) == -1)
-			l.Add(Datasource);
+		if (Datasource != null && list.IndexOf(Datasource) == -1)
+			list.Add(Datasource);
 	}
 
-	internal override void ExecuteExtensionCore(TextFormatter e, TransitionSettings i)
+	internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
 	{
 		// With a data source set, its prefix and suffix replace this path's own text and the base
 		// writer is skipped.
 		while (Datasource != null)
 		{
-			Datasource.BuildColumnPrefix(e, i);
-			Datasource.BuildColumnSuffix(e, i);
+			Datasource.BuildColumnPrefix(formatter, settings);
+			Datasource.BuildColumnSuffix(formatter, settings);
 			return;
 		}
-		base.ExecuteExtensionCore(e, i);
+		base.ExecuteExtensionCore(formatter, settings);
 	}
 
-	private void EmitDatabasePart(TextFormatter e, TransitionSettings i, IdentifierPath l)
+	private void EmitDatabasePart(TextFormatter formatter, TransitionSettings settings, IdentifierPath path)
 	{
-		l.EmitColumnList(e, i);
-		e.WriteLine(StringTable.cup(23484));
+		path.EmitColumnList(formatter, settings);
+		formatter.WriteLine(StringTable.cup(23484));
 	}
 
-	private void EmitSchemaPart(TextFormatter e, TransitionSettings i, TextNodeBase l)
+	private void EmitSchemaPart(TextFormatter formatter, TransitionSettings settings, TextNodeBase node)
 	{
-		l.Render(e, i);
-		e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
+		node.Render(formatter, settings);
+		formatter.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 	}
 
 	protected override void RestoreColumnPrefix()
@@ -559,42 +559,42 @@ internal sealed class DatasourceReference: IdentifierPath
 		Datasource = null;
 	}
 
-	internal override void EmitColumnList(TextFormatter e, TransitionSettings i)
+	internal override void EmitColumnList(TextFormatter formatter, TransitionSettings settings)
 	{
 		if (Datasource != null)
-			Datasource.BuildColumnPrefix(e, i);
+			Datasource.BuildColumnPrefix(formatter, settings);
 		else
-			EmitQualifiedName(e, i);
+			EmitQualifiedName(formatter, settings);
 	}
 
-	internal void EmitQualifiedName(TextFormatter e, TransitionSettings i)
+	internal void EmitQualifiedName(TextFormatter formatter, TransitionSettings settings)
 	{
 		// When the data source has a linked item, its name is rebuilt from a link set instead of
 		// from this path's own items.
 		if (Context.QueryContext != null && Datasource != null && Datasource.MetadataItem != null)
 		{
 			LinkedDataItem x = Datasource.MetadataItem;
-			IdentifierPath y = x.CreateLinkSet(true, true, true, e.WrapMode);
+			IdentifierPath path = x.CreateLinkSet(true, true, true, formatter.WrapMode);
 			try
 			{
 				// The first item of the link set is detached so it can be written last, after the
 				// prefix parts, and it is cleared in the finally block even if writing throws.
-				TextNodeBase first = y.GetFirst();
+				TextNodeBase first = path.GetFirst();
 				try
 				{
-					if (!SqlHelpers.IsEmptyChain(y))
+					if (!SqlHelpers.IsEmptyChain(path))
 					{
-						if (y.Count > 0)
+						if (path.Count > 0)
 						{
-							y.EmitColumnList(e, i);
-							e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
+							path.EmitColumnList(formatter, settings);
+							formatter.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 						}
-						first.Render(e, i);
-						if (y.DBLink != null)
-							y.EmitDbLink(e, i);
+						first.Render(formatter, settings);
+						if (path.DBLink != null)
+							path.EmitDbLink(formatter, settings);
 					}
 					else
-						first.Render(e, i);
+						first.Render(formatter, settings);
 				}
 				finally
 				{
@@ -604,7 +604,7 @@ internal sealed class DatasourceReference: IdentifierPath
 			finally
 			{
 				// The temporary link set is always released, also when writing fails.
-				y.ReleaseItems();
+				path.ReleaseItems();
 			}
 			return;
 		}
@@ -622,7 +622,7 @@ internal sealed class DatasourceReference: IdentifierPath
 				TextNodeBase name = by.GetFirst();
 				try
 				{
-					TextNodeBase l = Context.DatabaseSource.IsSupportSchemas() ? by.GetFirst() : (TextNodeBase) null;
+					TextNodeBase node = Context.DatabaseSource.IsSupportSchemas() ? by.GetFirst() : (TextNodeBase) null;
 					try
 					{
 						// The flag is set when the database part was left out because it matches
@@ -631,39 +631,39 @@ internal sealed class DatasourceReference: IdentifierPath
 						bool fs = false;
 						if (by.Count > 0)
 						{
-							if (e.WrapMode == 0 || e.WrapMode == (Tier) 1)
+							if (formatter.WrapMode == 0 || formatter.WrapMode == (Tier) 1)
 							{
 								if (!SqlHelpers.IsEmptyChain(Context.QueryContext.Filter) && Context.IsSameObjectName(by, Context.QueryContext.Filter))
 									fs = true;
 								else
-									EmitDatabasePart(e, i, by);
+									EmitDatabasePart(formatter, settings, by);
 							}
 							else
-								EmitDatabasePart(e, i, by);
+								EmitDatabasePart(formatter, settings, by);
 						}
 						else
 							fs = !Context.DatabaseSource.IsSupportDatabases();
-						if (l != null)
+						if (node != null)
 						{
-							if (e.WrapMode == 0)
+							if (formatter.WrapMode == 0)
 							{
 								// With wrap mode zero the schema is left out only when the flag is
 								// set and the sort order holds this schema; otherwise it is always
 								// written.
-								if (!fs || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) l))
-									EmitSchemaPart(e, i, l);
+								if (!fs || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) node))
+									EmitSchemaPart(formatter, settings, node);
 							}
 							else
-								EmitSchemaPart(e, i, l);
+								EmitSchemaPart(formatter, settings, node);
 						}
 					}
 					finally
 					{
 						// Every detached part and the temporary copy are disposed in finally
 						// blocks, so a throw while writing frees them too.
-						SqlHelpers.DisposeAndClear<TextNodeBase>(ref l);
+						SqlHelpers.DisposeAndClear<TextNodeBase>(ref node);
 					}
-					name.Render(e, i);
+					name.Render(formatter, settings);
 				}
 				finally
 				{
@@ -682,19 +682,19 @@ internal sealed class DatasourceReference: IdentifierPath
 		int n = Count - 1;
 		while (n >= 0)
 		{
-			Items[n].Render(e, i);
+			Items[n].Render(formatter, settings);
 			if (n > 0)
 			{
 				if (n > 1)
-					e.WriteLine(StringTable.cup(23484));
+					formatter.WriteLine(StringTable.cup(23484));
 				else
-					e.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
+					formatter.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 			}
 			n--;
 		}
 	}
 
-	internal override void CollectItems(System.Collections.ArrayList e)
+	internal override void CollectItems(System.Collections.ArrayList list)
 	{
 		if (Datasource != null)
 		{
@@ -706,15 +706,15 @@ internal sealed class DatasourceReference: IdentifierPath
 			{
 				if (Datasource.Alias != null)
 				{
-					e.Add(Datasource.Alias.Alias);
+					list.Add(Datasource.Alias.Alias);
 					return;
 				}
 				if (l != null)
-					l.FromObj.CollectItems(e);
+					l.FromObj.CollectItems(list);
 				return;
 			}
 		}
-		base.CollectItems(e);
+		base.CollectItems(list);
 	}
 
 	protected override bool ReplaceReferencesToDatasource(ColumnContainer fsFrom, ColumnContainer fsTo)
@@ -762,9 +762,9 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal IdentifierPathList(MetadataCache e)
+	internal IdentifierPathList(MetadataCache cache)
 	{
-		context = e;
+		context = cache;
 	}
 
 	////////////////////////////////////////////////////////////////////////
@@ -779,16 +779,16 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		return (IdentifierPath) base[e];
 	}
 
-	protected void SetItem(int e, IdentifierPath i)
+	protected void SetItem(int e, IdentifierPath path)
 	{
-		base[e] = i;
+		base[e] = path;
 	}
 
-	internal void CopyFrom(IdentifierPathList e)
+	internal void CopyFrom(IdentifierPathList names)
 	{
 		ClearAll();
-		for (int i = 0; i < e.Count; i++)
-			AddItem(e[i].CloneFor(Context));
+		for (int i = 0; i < names.Count; i++)
+			AddItem(names[i].CloneFor(Context));
 	}
 
 	internal void ClearAll()
@@ -800,39 +800,39 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		Clear();
 	}
 
-	internal int AddItem(IdentifierPath e)
+	internal int AddItem(IdentifierPath path)
 	{
-		return Add(e);
+		return Add(path);
 	}
 
-	internal IdentifierPath RemoveItem(IdentifierPath e)
+	internal IdentifierPath RemoveItem(IdentifierPath path)
 	{
-		int i = IndexOf(e);
+		int i = IndexOf(path);
 		while (i != -1)
 		{
 			RemoveAt(i);
 			break;
 		}
-		return e;
+		return path;
 	}
 
-	internal int RemoveAndRelease(IdentifierPath e)
+	internal int RemoveAndRelease(IdentifierPath path)
 	{
 		int i;
-		for (i = IndexOf(e); i != -1; )
+		for (i = IndexOf(path); i != -1; )
 		{
 			RemoveAt(i);
 			break;
 		}
 		// The path's items are released even when it was not in the list; minus one is returned in
 		// that case.
-		e.ReleaseItems();
+		path.ReleaseItems();
 		return i;
 	}
 
-	internal void InsertItem(int e, IdentifierPath i)
+	internal void InsertItem(int e, IdentifierPath path)
 	{
-		Insert(e, i);
+		Insert(e, path);
 	}
 
 	internal IdentifierPath FirstOrNull()
@@ -849,26 +849,26 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		return null;
 	}
 
-	internal int IndexOfItem(IdentifierPath e)
+	internal int IndexOfItem(IdentifierPath path)
 	{
 		for (int i = 0; i < Count; i++)
-			while (Context.CompareObjectNameLists(e, this[i]) == 0)
+			while (Context.CompareObjectNameLists(path, this[i]) == 0)
 				return i;
 		return -1;
 	}
 
 	internal int IndexOfName(string e)
 	{
-		IdentifierPath i = Context.FindAggregateWithPrefix(e);
+		IdentifierPath path = Context.FindAggregateWithPrefix(e);
 		try
 		{
 			// A name the lookup cannot resolve is in no list.
-			return i == null ? -1 : IndexOfItem(i);
+			return path == null ? -1 : IndexOfItem(path);
 		}
 		finally
 		{
 			// The looked-up path is released after the search.
-			i?.ReleaseItems();
+			path?.ReleaseItems();
 		}
 	}
 
@@ -888,11 +888,11 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 
 	internal int AddNew(string e, bool i)
 	{
-		IdentifierPath l = new IdentifierPath(Context);
+		IdentifierPath path = new IdentifierPath(Context);
 		// The path is added to the list before its name is set, so the returned index points to it
 		// either way.
-		int x = AddItem(l);
-		l.AddNamedFirst(e, i);
+		int x = AddItem(path);
+		path.AddNamedFirst(e, i);
 		return x;
 	}
 
@@ -903,9 +903,9 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 
 	internal int AddFromText(string e)
 	{
-		IdentifierPath i = new IdentifierPath(Context);
-		int x = AddItem(i);
-		i.AddNameNow(e);
+		IdentifierPath path = new IdentifierPath(Context);
+		int x = AddItem(path);
+		path.AddNameNow(e);
 		return x;
 	}
 
@@ -916,28 +916,28 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 
 	internal string ToXml(string e, string i)
 	{
-		System.Xml.XmlDocument l = new System.Xml.XmlDocument();
-		l.AppendChild((System.Xml.XmlNode) BuildXmlElement(l, e, i));
-		return l.OuterXml;
+		System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+		document.AppendChild((System.Xml.XmlNode) BuildXmlElement(document, e, i));
+		return document.OuterXml;
 	}
 
 	internal void LoadFromXmlText(string e, string i)
 	{
 		try
 		{
-			System.Xml.XmlDocument l = new System.Xml.XmlDocument();
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
 			// A null resolver stops the loaded text from pulling in external resources; any
 			// failure is rethrown as a build error that carries the parser's message.
-			l.XmlResolver = null;
-			System.Xml.XmlDocument y = l;
+			document.XmlResolver = null;
+			System.Xml.XmlDocument y = document;
 			string ew = i;
 			while (y != null)
 			{
 				y.LoadXml(ew);
 				break;
 			}
-			if (l.DocumentElement != null)
-				LoadItemsFromXml(l.DocumentElement, e);
+			if (document.DocumentElement != null)
+				LoadItemsFromXml(document.DocumentElement, e);
 		}
 		catch (System.Exception x)
 		{
@@ -945,27 +945,27 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		}
 	}
 
-	internal System.Xml.XmlElement BuildXmlElement(System.Xml.XmlDocument e, string i, string l)
+	internal System.Xml.XmlElement BuildXmlElement(System.Xml.XmlDocument document, string i, string l)
 	{
-		System.Xml.XmlElement @as = e.CreateElement(i);
+		System.Xml.XmlElement node = document.CreateElement(i);
 		for (int by = 0; by < Count; by++)
-			@as.AppendChild((System.Xml.XmlNode) this[by].CreateXmlElement(e, l, SqlHelpers.XmlPathItemTag));
-		return @as;
+			node.AppendChild((System.Xml.XmlNode) this[by].CreateXmlElement(document, l, SqlHelpers.XmlPathItemTag));
+		return node;
 	}
 
-	internal void LoadItemsFromXml(System.Xml.XmlElement e, string i)
+	internal void LoadItemsFromXml(System.Xml.XmlElement node, string i)
 	{
 		ClearAll();
-		for (int l = 0; l < e.ChildNodes.Count; l++)
+		for (int l = 0; l < node.ChildNodes.Count; l++)
 		{
-			System.Xml.XmlElement x = e.ChildNodes[l] as System.Xml.XmlElement;
+			System.Xml.XmlElement x = node.ChildNodes[l] as System.Xml.XmlElement;
 			while (x != null)
 			{
 				if (x.Name != i)
 					break;
-				IdentifierPath y = new IdentifierPath(Context);
-				y.LoadFromXml(x, SqlHelpers.XmlPathItemTag);
-				AddItem(y);
+				IdentifierPath path = new IdentifierPath(Context);
+				path.LoadFromXml(x, SqlHelpers.XmlPathItemTag);
+				AddItem(path);
 				break;
 			}
 		}
@@ -978,7 +978,7 @@ internal sealed class ExtendedPathList: IdentifierPathList
 {
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal ExtendedPathList(MetadataCache e) : base(e)
+	internal ExtendedPathList(MetadataCache cache) : base(cache)
 	{
 
 	}
@@ -987,9 +987,9 @@ internal sealed class ExtendedPathList: IdentifierPathList
 	//Methods
 	internal IdentifierPath CreateAndAdd()
 	{
-		IdentifierPath e = new IdentifierPath(Context);
-		AddItem(e);
-		return e;
+		IdentifierPath path = new IdentifierPath(Context);
+		AddItem(path);
+		return path;
 	}
 }
 
@@ -999,23 +999,23 @@ internal class Expression: ExtendableNode
 {
 	////////////////////////////////////////////////////////////////////////
 	//Constructor
-	internal Expression(MetadataCache e) : base(e)
+	internal Expression(MetadataCache cache) : base(cache)
 	{
 
 	}
 
 	////////////////////////////////////////////////////////////////////////
 	//Methods
-	internal Expression CloneTyped(MetadataCache e)
+	internal Expression CloneTyped(MetadataCache cache)
 	{
-		return (Expression) CloneForContext(e);
+		return (Expression) CloneForContext(cache);
 	}
 
-	internal virtual void OnLink(Expression e)
+	internal virtual void OnLink(Expression expression)
 	{
 	}
 
-	internal virtual void OnUnlink(Expression e)
+	internal virtual void OnUnlink(Expression expression)
 	{
 	}
 
@@ -1024,7 +1024,7 @@ internal class Expression: ExtendableNode
 		return false;
 	}
 
-	internal virtual Expression CreateRelation(out Expression e)
+	internal virtual Expression CreateRelation(out Expression expression)
 	{
 		// The new comparison holds this expression on the left, and the out value is set to this
 		// expression.
@@ -1032,16 +1032,16 @@ internal class Expression: ExtendableNode
 		ExpressionBuilder l = new ExpressionBuilder(Context);
 		l.AddStringFlagged(StringTable.cup(23433), false, 2);
 		((ComparisonExpression) i).RExpression = l;
-		e = this;
+		expression = this;
 		return i;
 	}
 
-	internal virtual void EmitWithContext(TextFormatter e, TransitionSettings i, LineOptions l, int x)
+	internal virtual void EmitWithContext(TextFormatter formatter, TransitionSettings settings, LineOptions l, int x)
 	{
-		Render(e, i);
+		Render(formatter, settings);
 	}
 
-	protected override void RemoveReferencesToDatasourceInternal(ColumnContainer fs)
+	protected override void RemoveReferencesToDatasourceInternal(ColumnContainer container)
 	{
 	}
 }

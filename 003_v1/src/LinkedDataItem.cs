@@ -324,11 +324,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 	/// it is not an ItemCollection. All identifier parts and collections are created here, so the
 	/// setters can rely on them being non-null until Dispose.
 	/// </summary>
-	public LinkedDataItem(XmlSerializable e, MetadataCache i) : base(e, i)
+	public LinkedDataItem(XmlSerializable owner, MetadataCache cache) : base(owner, cache)
 	{
-		if (e != null)
+		if (owner != null)
 		{
-			parent = (ItemCollection)e;
+			parent = (ItemCollection)owner;
 		}
 		isDefault = true;
 		dbLink = new IdentifierPath(Context);
@@ -420,11 +420,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 
 	#region Methods for Class Property
 
-	private void SetDBLink(IdentifierPath e)
+	private void SetDBLink(IdentifierPath path)
 	{
-		if (e != null)
+		if (path != null)
 		{
-			dbLink.Assign(e);
+			dbLink.Assign(path);
 		}
 		else
 		{
@@ -434,11 +434,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 		RequestUpdate();
 	}
 
-	private void SetValueLink(IdentifierPath e)
+	private void SetValueLink(IdentifierPath path)
 	{
-		if (e != null)
+		if (path != null)
 		{
-			valueLink.Assign(e);
+			valueLink.Assign(path);
 		}
 		else
 		{
@@ -715,50 +715,50 @@ internal abstract class LinkedDataItem : XmlSerializable
 		return StringTable.cup(19941);
 	}
 
-	internal override System.Xml.XmlElement SaveToXMLNode(System.Xml.XmlDocument w, string value)
+	internal override System.Xml.XmlElement SaveToXMLNode(System.Xml.XmlDocument document, string value)
 	{
-		System.Xml.XmlElement resultNode = base.SaveToXMLNode(w, value);
+		System.Xml.XmlElement resultNode = base.SaveToXMLNode(document, value);
 		
 		if (DBLink.Count > 0)
 		{
-			resultNode.AppendChild(DBLink.CreateXmlElement(w, SqlHelpers.XmlDBLinkTag, SqlHelpers.XmlPathItemTag));
+			resultNode.AppendChild(DBLink.CreateXmlElement(document, SqlHelpers.XmlDBLinkTag, SqlHelpers.XmlPathItemTag));
 		}
 		
 		if (ValueLink.Count > 0)
 		{
-			resultNode.AppendChild(ValueLink.CreateXmlElement(w, SqlHelpers.XmlValueLinkTag, SqlHelpers.XmlPathItemTag));
+			resultNode.AppendChild(ValueLink.CreateXmlElement(document, SqlHelpers.XmlValueLinkTag, SqlHelpers.XmlPathItemTag));
 		}
 		
 		if (!Alias.IsEmpty())
 		{
-			resultNode.AppendChild(Alias.ToXmlElement(w, SqlHelpers.XmlAliasTag));
+			resultNode.AppendChild(Alias.ToXmlElement(document, SqlHelpers.XmlAliasTag));
 		}
 
-		resultNode.AppendChild(Name.ToXmlElement(w, SqlHelpers.XmlItemNameTag));
+		resultNode.AppendChild(Name.ToXmlElement(document, SqlHelpers.XmlItemNameTag));
 
 		if (!string.IsNullOrEmpty(Caption))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlCaptionTag, Caption));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlCaptionTag, Caption));
 		}
 
 		// The expression is written only when it produced a plan, so an expression that
 		// FindConstraint could not turn into a plan is not saved.
 		if (HasPlan())
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlItemExpressionTag, Expression));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlItemExpressionTag, Expression));
 		}
 
-		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlIsRequiredTag, IsRequired));
-		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlIsDefaultTag, IsDefault));
+		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlIsRequiredTag, IsRequired));
+		resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlIsDefaultTag, IsDefault));
 
 		if (!string.IsNullOrEmpty(Format))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlFormatTag, Format));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlFormatTag, Format));
 		}
 
 		if (!string.IsNullOrEmpty(Tooltip))
 		{
-			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(w, SqlHelpers.XmlTooltipTag, Tooltip));
+			resultNode.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.XmlTooltipTag, Tooltip));
 		}
 
 		// Saving can trigger a field load from metadata when the list is unmodified and ParentCollection is
@@ -773,12 +773,12 @@ internal abstract class LinkedDataItem : XmlSerializable
 		// and left out of the XML.
 		if (Fields.Modified)
 		{
-			resultNode.AppendChild(Fields.SaveToXMLNode(w, SqlHelpers.XmlFieldsTag));
+			resultNode.AppendChild(Fields.SaveToXMLNode(document, SqlHelpers.XmlFieldsTag));
 		}
 
 		if (Relations.Count > 0)
 		{
-			resultNode.AppendChild(Relations.SaveToXMLNode(w, SqlHelpers.XmlRelationsTag));
+			resultNode.AppendChild(Relations.SaveToXMLNode(document, SqlHelpers.XmlRelationsTag));
 		}
 		
 		return resultNode;
@@ -947,11 +947,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 		LoadFields(e);
 	}
 
-	internal string GetLinkExpression(bool e, bool i, bool l, TextFormatter x)
+	internal string GetLinkExpression(bool e, bool i, bool l, TextFormatter formatter)
 	{
-		using (IdentifierPath fromClause = CreateLinkSet(e, i, l, x.WrapMode))
+		using (IdentifierPath fromClause = CreateLinkSet(e, i, l, formatter.WrapMode))
 		{
-			return fromClause.RenderResult(x);
+			return fromClause.RenderResult(formatter);
 		}
 	}
 
@@ -1049,9 +1049,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 		return relations;
 	}
 	
-	internal bool MatchesLinks(QuotableIdentifier e, QuotableIdentifier i, IdentifierPath l)
+	internal bool MatchesLinks(QuotableIdentifier e, QuotableIdentifier i, IdentifierPath path)
 	{
-		if (Context.AreNamesEqual(e, Name) && Context.AreNamesEqual(i, Alias) && Context.IsSameObjectName(l, ValueLink))
+		if (Context.AreNamesEqual(e, Name) && Context.AreNamesEqual(i, Alias) && Context.IsSameObjectName(path, ValueLink))
 		{
 			return true;
 		}
@@ -1061,9 +1061,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 	}
 
-	internal bool MatchesPrimaryLink(IdentifierPath e)
+	internal bool MatchesPrimaryLink(IdentifierPath path)
 	{
-		return Context.IsSameObjectName(e, SecondaryLink);
+		return Context.IsSameObjectName(path, SecondaryLink);
 	}
 
 	internal virtual string GetQueryToLoadFields(string fieldName)

@@ -57,7 +57,7 @@ internal abstract class PathNavigator {
         path = null;
     }
 
-    internal abstract void SetPath(RefNodeList p0);
+    internal abstract void SetPath(RefNodeList nodes);
 
     /// <summary>
     /// Keeps only nodes whose following token has a position in the id list; the loop runs backward
@@ -190,7 +190,7 @@ internal abstract class PathNavigator {
         }
     }
 
-    internal abstract void SetSelection(RefNodeList p0);
+    internal abstract void SetSelection(RefNodeList nodes);
 
     internal void Advance() {
         index++;
@@ -241,7 +241,7 @@ internal abstract class PathNavigator {
         depth = -1;
     }
 
-    internal abstract void SetFilter(RefNodeList p0);
+    internal abstract void SetFilter(RefNodeList nodes);
 
     internal abstract Expression GetFilter();
 
@@ -259,7 +259,7 @@ internal abstract class PathNavigator {
         return builder.ToString();
     }
 
-    internal abstract void SetOrder(RefNodeList p0);
+    internal abstract void SetOrder(RefNodeList nodes);
 
     internal abstract ColumnBase GetOrder();
 
@@ -272,19 +272,19 @@ internal abstract class PathNavigator {
         return true;
     }
 
-    internal abstract void SetGroup(RefNodeList p0);
+    internal abstract void SetGroup(RefNodeList nodes);
 
     internal abstract Expression GetGroup();
 
-    internal abstract void SetHaving(RefNodeList p0);
+    internal abstract void SetHaving(RefNodeList nodes);
 
     internal abstract ColumnContainer GetContainer();
 
-    internal abstract void SetProjection(RefNodeList p0);
+    internal abstract void SetProjection(RefNodeList nodes);
 
     internal abstract QuotableIdentifier GetProjection();
 
-    internal abstract void SetContainer(RefNodeList p0);
+    internal abstract void SetContainer(RefNodeList nodes);
 
     internal abstract QueryBase GetTarget();
 }

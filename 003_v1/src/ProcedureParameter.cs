@@ -225,7 +225,7 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         }
     }
 
-    public ProcedureParameter(XmlSerializable e, MetadataCache i) : base(e, i)
+    public ProcedureParameter(XmlSerializable owner, MetadataCache cache) : base(owner, cache)
     {
         // The name instance is created once and then filled in place. SetName copies parts into it
         // and never replaces the reference.
@@ -262,13 +262,13 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         base.Dispose();
     }
 
-    private void SetName(IdentifierPath e)
+    private void SetName(IdentifierPath path)
     {
         // Assigning the same instance to itself is skipped, because Assign would copy the path
         // onto itself.
-        if (!ReferenceEquals(_name, e))
+        if (!ReferenceEquals(_name, path))
         {
-            _name.Assign(e);
+            _name.Assign(path);
         }
     }
 
@@ -308,11 +308,11 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         }
     }
 
-    internal void BindFrom(TextNodeBase e)
+    internal void BindFrom(TextNodeBase node)
     {
         _name.ClearChildren();
         // Replaces the whole name with one cloned part, so the source node is not shared.
-        _name.PrependItem(e.CloneText(Context));
+        _name.PrependItem(node.CloneText(Context));
     }
 
     private string GetDisplayName()
@@ -320,69 +320,69 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         return Name.SqlSchema;
     }
 
-    internal override XmlElement SaveToXMLNode(XmlDocument e, string i)
+    internal override XmlElement SaveToXMLNode(XmlDocument document, string i)
     {
-        var xmlElement = base.SaveToXMLNode(e, i);
-        xmlElement.AppendChild(Name.CreateXmlElement(e, SqlHelpers.NameTag, SqlHelpers.NamePartTag));
+        var xmlElement = base.SaveToXMLNode(document, i);
+        xmlElement.AppendChild(Name.CreateXmlElement(document, SqlHelpers.NameTag, SqlHelpers.NamePartTag));
         if (HasBinding())
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.ExpressionTag, Expression));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.ExpressionTag, Expression));
         }
 
         if (!string.IsNullOrEmpty(NativeTypeName))
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.NativeTypeTag, NativeTypeName));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.NativeTypeTag, NativeTypeName));
         }
 
         // The data type is always written, by name, and tagged with the by-name format so loading
         // parses it with Enum.Parse.
-        var xmlElement2 = xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.DataTypeTag, DataType)) as XmlElement;
+        var xmlElement2 = xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.DataTypeTag, DataType)) as XmlElement;
         xmlElement2.SetAttribute(SqlHelpers.FormatAttribute, SqlHelpers.FormatByName);
         // Zero sizes, precisions and scales and default flag values are left out. LoadFromXMLNode
         // restores the same defaults when the tags are missing.
         if (Size != 0)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.SizeTag, Size));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.SizeTag, Size));
         }
 
         if (Precision != 0)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.PrecisionTag, Precision));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.PrecisionTag, Precision));
         }
 
         if (Scale != 0)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.ScaleTag, Scale));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.ScaleTag, Scale));
         }
 
         if (IsOutput)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.OutputTag, IsOutput));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.OutputTag, IsOutput));
         }
 
         if (!IsNullable)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.NullableTag, IsNullable));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.NullableTag, IsNullable));
         }
 
         if (IsUnique)
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.UniqueTag, IsUnique));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.UniqueTag, IsUnique));
         }
 
         if (!string.IsNullOrEmpty(DefaultValue))
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.DefaultValueTag, DefaultValue));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.DefaultValueTag, DefaultValue));
         }
 
         if (!string.IsNullOrEmpty(Caption))
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.CaptionTag, Caption));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.CaptionTag, Caption));
         }
 
         if (!string.IsNullOrEmpty(Label))
         {
-            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(e, SqlHelpers.LabelTag, Label));
+            xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.LabelTag, Label));
         }
 
         return xmlElement;
@@ -704,21 +704,21 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         }
     }
 
-    internal void Bind(AliasedNode e)
+    internal void Bind(AliasedNode node)
     {
         // The name is cleared first, so a node without an alias leaves the parameter unnamed.
         _name.ClearChildren();
-        if (e.Alias != null)
+        if (node.Alias != null)
         {
-            if (e.Alias is QuotableIdentifier)
+            if (node.Alias is QuotableIdentifier)
             {
                 // Quoted identifiers are copied verbatim; other aliases go through name lookup and
                 // may throw.
-                BindFrom(e.Alias);
+                BindFrom(node.Alias);
                 return;
             }
 
-            SetParameterName(e.Alias.Text);
+            SetParameterName(node.Alias.Text);
         }
     }
 

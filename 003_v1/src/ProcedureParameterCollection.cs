@@ -37,7 +37,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         }
     }
 
-    public ProcedureParameterCollection(XmlSerializable e, MetadataCache i) : base(e, i, typeof(ProcedureParameter))
+    public ProcedureParameterCollection(XmlSerializable owner, MetadataCache cache) : base(owner, cache, typeof(ProcedureParameter))
     {
     }
 
@@ -46,9 +46,9 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return (ProcedureParameter) Items[e];
     }
 
-    private void SetItem(int e, ProcedureParameter i)
+    private void SetItem(int e, ProcedureParameter parameter)
     {
-        Items[e] = i;
+        Items[e] = parameter;
     }
 
     protected override string GetXMLItemName()
@@ -89,23 +89,23 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return (ProcedureParameter) AddNew();
     }
 
-    internal int IndexOf(ProcedureParameter e)
+    internal int IndexOf(ProcedureParameter parameter)
     {
-        return IndexOfItem(e);
+        return IndexOfItem(parameter);
     }
 
-    public ProcedureParameter InsertAt(int e, ProcedureParameter i)
+    public ProcedureParameter InsertAt(int e, ProcedureParameter parameter)
     {
         _modified = true;
         // The new item at the position takes a copy of the passed parameter.
         var item = (ProcedureParameter) InsertNew(e);
-        item.Assign(i);
+        item.Assign(parameter);
         return item;
     }
 
-    internal int RemoveItem(ProcedureParameter e)
+    internal int RemoveItem(ProcedureParameter parameter)
     {
-        return base.RemoveItem(e);
+        return base.RemoveItem(parameter);
     }
 
     public ProcedureParameter AddParameter(IdentifierPath name, DbType dataType, int size, bool isNullable, bool isUnique, string caption, string label, string defaultValue)
@@ -142,9 +142,9 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return parameter;
     }
 
-    public ProcedureParameter AddWithName(IdentifierPath e)
+    public ProcedureParameter AddWithName(IdentifierPath path)
     {
-        return AddParameter(e, DbType.Object, 0, true, false, "", "", "");
+        return AddParameter(path, DbType.Object, 0, true, false, "", "", "");
     }
 
     public ProcedureParameter AddByLookup(string e)
@@ -159,10 +159,10 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
     }
 
-    public ProcedureParameter AddFromRow(DataRow e)
+    public ProcedureParameter AddFromRow(DataRow row)
     {
         var name = new IdentifierPath(Context);
-        var aliasText = Convert.ToString(e[StringTable.GetString(20450)]);
+        var aliasText = Convert.ToString(row[StringTable.GetString(20450)]);
         var isCaseFolded = Context.DatabaseSource.IsIdentCaseFolded();
         name.AddNamedFirst(aliasText, isCaseFolded);
         BeginUpdate();
@@ -177,30 +177,30 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
                 // Name copies the parts into the parameter's own path, so the temporary path is
                 // released straight after.
                 name.ReleaseItems();
-                parameter.DataType = SqlHelpers.ClrToDbType(Type.GetType(Convert.ToString(e[StringTable.GetString(20471)]), false, false));
-                parameter.Size = Convert.ToInt32(e[StringTable.GetString(20478)]);
+                parameter.DataType = SqlHelpers.ClrToDbType(Type.GetType(Convert.ToString(row[StringTable.GetString(20471)]), false, false));
+                parameter.Size = Convert.ToInt32(row[StringTable.GetString(20478)]);
                 // Optional schema columns are applied only when present and not DBNull; otherwise
                 // the constructor defaults stay.
-                if (e.Table.Columns.IndexOf(StringTable.GetString(20419)) != -1 && e[StringTable.GetString(20419)] != DBNull.Value)
+                if (row.Table.Columns.IndexOf(StringTable.GetString(20419)) != -1 && row[StringTable.GetString(20419)] != DBNull.Value)
                 {
-                    parameter.Precision = Convert.ToInt32(e[StringTable.GetString(20419)]);
+                    parameter.Precision = Convert.ToInt32(row[StringTable.GetString(20419)]);
                 }
 
-                if (e.Table.Columns.IndexOf(StringTable.GetString(20257)) != -1 && e[StringTable.GetString(20257)] != DBNull.Value)
+                if (row.Table.Columns.IndexOf(StringTable.GetString(20257)) != -1 && row[StringTable.GetString(20257)] != DBNull.Value)
                 {
-                    parameter.IsNullable = Convert.ToInt32(e[StringTable.GetString(20257)]) > 0;
+                    parameter.IsNullable = Convert.ToInt32(row[StringTable.GetString(20257)]) > 0;
                 }
 
-                if (e.Table.Columns.IndexOf(StringTable.GetString(20277)) != -1 && e[StringTable.GetString(20277)] != DBNull.Value)
+                if (row.Table.Columns.IndexOf(StringTable.GetString(20277)) != -1 && row[StringTable.GetString(20277)] != DBNull.Value)
                 {
-                    parameter.IsUnique = Convert.ToInt32(e[StringTable.GetString(20277)]) > 0;
+                    parameter.IsUnique = Convert.ToInt32(row[StringTable.GetString(20277)]) > 0;
                 }
 
-                if (e.Table.Columns.IndexOf(StringTable.GetString(20286)) != -1)
+                if (row.Table.Columns.IndexOf(StringTable.GetString(20286)) != -1)
                 {
-                    if (e[StringTable.GetString(20286)] != DBNull.Value)
+                    if (row[StringTable.GetString(20286)] != DBNull.Value)
                     {
-                        parameter.IsOutput = Convert.ToBoolean(e[StringTable.GetString(20286)]);
+                        parameter.IsOutput = Convert.ToBoolean(row[StringTable.GetString(20286)]);
                     }
                 }
             }
@@ -217,19 +217,19 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return parameter;
     }
 
-    public ProcedureParameter AddFromItem(TextNodeBase e)
+    public ProcedureParameter AddFromItem(TextNodeBase node)
     {
-        if (e is QuotableIdentifier)
+        if (node is QuotableIdentifier)
         {
             var name = new IdentifierPath(Context);
-            name.AddNamed(e.CloneText(Context));
+            name.AddNamed(node.CloneText(Context));
             var result = AddWithName(name);
             // AddWithName copies the name, so the local path can be released after the call.
             name.ReleaseItems();
             return result;
         }
 
-        var result2 = AddByLookup(e.Text);
+        var result2 = AddByLookup(node.Text);
         return result2;
     }
 
@@ -275,12 +275,12 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return -1;
     }
 
-    internal int IndexOfName(IdentifierPath e)
+    internal int IndexOfName(IdentifierPath path)
     {
         for (var i = 0; i < Count; i++)
         {
             var parameter = this[i];
-            if (Context.IsSameObjectName(parameter.Name, e))
+            if (Context.IsSameObjectName(parameter.Name, path))
             {
                 var result = i;
                 return result;

@@ -55,7 +55,7 @@ internal abstract class Scanner {
         Initialize();
     }
 
-    internal abstract void AddToken(QueryParameter p0);
+    internal abstract void AddToken(QueryParameter parameter);
 
     internal void Tokenize(string text) {
         cursor = new TextCursor();

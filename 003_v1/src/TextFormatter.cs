@@ -723,8 +723,8 @@ internal class TextFormatter : UpdatableObject
 	/// </summary>
 	internal override void Assign(object source)
 	{
-		TextFormatter x = source as TextFormatter;
-		if (x != null)
+		TextFormatter formatter = source as TextFormatter;
+		if (formatter != null)
 		{
 			BeginUpdate();
 			try
