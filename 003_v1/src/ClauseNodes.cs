@@ -140,7 +140,7 @@ class ColumnIndexNode : ExtendableNode
         formatter.Write(settings.Enabled);
         formatter.WriteCased(StringTable.GetString(22932));
         formatter.Start();
-        // AddWidth and RemoveWidth bracket the number, so the width from i.Mode applies only to
+        // AddWidth and RemoveWidth bracket the number, so the width from settings.Mode applies only to
         // it.
         formatter.AddWidth(settings.Mode);
         formatter.WriteItem(ColumnIndex.ToString());
@@ -243,9 +243,9 @@ class ColumnReferenceNode : IdentifierPath
                 FromSource source = (object)Datasource as FromSource;
                 if (source != null)
                 {
-                    for (int e = 0; e < source.FromObj.Count; e++)
+                    for (int index = 0; index < source.FromObj.Count; index++)
                     {
-                        AppendItem(source.FromObj[e].CloneText(Context));
+                        AppendItem(source.FromObj[index].CloneText(Context));
                     }
                     if (source.FromObj.DBLink != null)
                     {
@@ -294,8 +294,8 @@ class ColumnReferenceNode : IdentifierPath
             try
             {
                 System.Collections.ArrayList list = new System.Collections.ArrayList();
-                System.Collections.ArrayList y = new System.Collections.ArrayList();
-                y.Add(Datasource);
+                System.Collections.ArrayList sources = new System.Collections.ArrayList();
+                sources.Add(Datasource);
                 ObjectAliasWriter alias = Datasource.Alias;
                 // Datasource.Alias is cleared for the fixup and put back in the finally block. The
                 // binding is resolved against the bare datasource, and the alias survives even if
@@ -303,7 +303,7 @@ class ColumnReferenceNode : IdentifierPath
                 try
                 {
                     Datasource.Alias = null;
-                    expression.PrepareAndFixupRecursive(list, y);
+                    expression.PrepareAndFixupRecursive(list, sources);
                 }
                 finally
                 {
@@ -406,12 +406,12 @@ class ColumnReferenceNode : IdentifierPath
     protected override bool ReplaceReferencesToDatasource(ColumnContainer fsFrom, ColumnContainer fsTo)
     {
         // Only reference equality counts. Another datasource with equal content is not replaced.
-        bool i = (object)Datasource == (object)fsFrom;
-        if (i)
+        bool replaced = (object)Datasource == (object)fsFrom;
+        if (replaced)
         {
             Datasource = fsTo;
         }
-        return i;
+        return replaced;
     }
 }
 partial class ColumnList : IdentifierPathList
@@ -430,36 +430,36 @@ partial class ColumnList : IdentifierPathList
     internal ColumnList(MetadataCache cache) : base(cache)
     {
     }
-    ColumnReferenceNode GetItem(int e)
+    ColumnReferenceNode GetItem(int index)
     {
-        return (ColumnReferenceNode)(object)base[e];
+        return (ColumnReferenceNode)(object)base[index];
     }
     internal void AddRangeItems(ColumnList columns)
     {
         CopyFrom(columns);
     }
-    internal int IndexOfItem(ColumnReferenceNode column)
+    internal int AddColumn(ColumnReferenceNode column)
     {
         return AddItem(column);
     }
-    internal ColumnReferenceNode FindItem(ColumnReferenceNode column)
+    internal ColumnReferenceNode RemoveColumn(ColumnReferenceNode column)
     {
         return (ColumnReferenceNode)(object)RemoveItem(column);
     }
-    internal int LastIndexOfItem(ColumnReferenceNode column)
+    internal int RemoveAndReleaseColumn(ColumnReferenceNode column)
     {
         return RemoveAndRelease(column);
     }
-    internal void InsertItem(int e, ColumnReferenceNode column)
+    internal void InsertItem(int index, ColumnReferenceNode column)
     {
-        base.InsertItem(e, column);
+        base.InsertItem(index, column);
     }
     IdentifierPath GetSourceName(ColumnContainer container)
     {
-        FromSource i = (object)container as FromSource;
-        if (i != null)
+        FromSource source = (object)container as FromSource;
+        if (source != null)
         {
-            return i.FromObj;
+            return source.FromObj;
         }
         if ((object)container is NamedSourceNode)
         {
@@ -479,16 +479,16 @@ partial class ColumnList : IdentifierPathList
     {
         for (int i = 0; i < Count; i++)
         {
-            ColumnReferenceNode x = this[i];
-            if ((object)x.Datasource == (object)column.Datasource && Context.IsSameObjectName(x, column))
+            ColumnReferenceNode candidate = this[i];
+            if ((object)candidate.Datasource == (object)column.Datasource && Context.IsSameObjectName(candidate, column))
             {
                 return i;
             }
-            if (!Context.IsSameObjectName(x, column) || x.Datasource == null || column.Datasource == null)
+            if (!Context.IsSameObjectName(candidate, column) || candidate.Datasource == null || column.Datasource == null)
             {
                 continue;
             }
-            IdentifierPath path = GetSourceName(x.Datasource);
+            IdentifierPath path = GetSourceName(candidate.Datasource);
             IdentifierPath other = GetSourceName(column.Datasource);
             if (path != null && other != null && Context.IsSameObjectName(path, other))
             {
@@ -532,9 +532,9 @@ class TextNode : ExtendableNode
     internal TextNode(MetadataCache cache) : base(cache)
     {
     }
-    internal TextNode(MetadataCache cache, string i) : base(cache)
+    internal TextNode(MetadataCache cache, string text) : base(cache)
     {
-        this.Text = i;
+        this.Text = text;
     }
     internal override void Assign(object source)
     {
@@ -574,13 +574,13 @@ class ClauseList : NodeList
             IsGrouped = ((ClauseList)source).IsGrouped;
         }
     }
-    internal SortExpressionNode GetItemAt(int e)
+    internal SortExpressionNode GetItemAt(int index)
     {
-        return (SortExpressionNode)(this.Items[e]);
+        return (SortExpressionNode)(this.Items[index]);
     }
-    internal void SetItemAt(int e, SortExpressionNode i)
+    internal void SetItemAt(int index, SortExpressionNode item)
     {
-        this.Items[e] = i;
+        this.Items[index] = item;
     }
     internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
@@ -604,29 +604,29 @@ class ClauseList : NodeList
     /// the behaviour is that of neither flag. The temporary list is released in the finally block
     /// even if writing fails.
     /// </summary>
-    internal void WriteWithFilter(TextFormatter formatter, TransitionSettings settings, ViewOptions l)
+    internal void WriteWithFilter(TextFormatter formatter, TransitionSettings settings, ViewOptions options)
     {
-        NodeList x = new NodeList(this.Context);
+        NodeList separators = new NodeList(this.Context);
         try
         {
-            if (l != null && l.Wrapped)
+            if (options != null && options.Wrapped)
             {
-                x.AddNopFluent();
+                separators.AddNopFluent();
             }
-            x.AddKeywordNow(StringTable.GetString(23542));
-            if (l != null && l.Visible)
+            separators.AddKeywordNow(StringTable.GetString(23542));
+            if (options != null && options.Visible)
             {
-                x.AddNop();
+                separators.AddNop();
             }
             else
             {
-                x.AddTwo();
+                separators.AddTwo();
             }
-            AcceptWithSeparator(formatter, settings, x);
+            AcceptWithSeparator(formatter, settings, separators);
         }
         finally
         {
-            x.ReleaseItems();
+            separators.ReleaseItems();
         }
     }
 }
@@ -799,26 +799,26 @@ class AliasedExpressionNode : ColumnBase
             return;
 
         // The temporary alias writer is released even if writing it throws.
-        AsKeywordAliasWriter y = new AsKeywordAliasWriter(Context);
+        AsKeywordAliasWriter aliasWriter = new AsKeywordAliasWriter(Context);
         try
         {
-            y.IsAliased = true;
+            aliasWriter.IsAliased = true;
             // A quoted first name part is cloned so its quoting is kept. Otherwise the display
             // name is wrapped as a new identifier.
             if ((object)parameter.Name[0] is QuotableIdentifier)
             {
-                y.Alias = parameter.Name[0].CloneText(Context);
+                aliasWriter.Alias = parameter.Name[0].CloneText(Context);
             }
             else
             {
-                y.Alias = new QuotableIdentifier(Context, parameter.DisplayName);
+                aliasWriter.Alias = new QuotableIdentifier(Context, parameter.DisplayName);
             }
             formatter.Start();
-            y.Render(formatter, settings);
+            aliasWriter.Render(formatter, settings);
         }
         finally
         {
-            y.Release();
+            aliasWriter.Release();
         }
     }
 }
@@ -834,21 +834,21 @@ class EntryList : NodeList
             return GetEntry(index);
         }
     }
-    ColumnBase GetEntry(int e)
+    ColumnBase GetEntry(int index)
     {
-        return (ColumnBase)(this.Items[e]);
+        return (ColumnBase)(this.Items[index]);
     }
-    internal int IndexOfEntry(ColumnBase column)
+    internal int AddEntry(ColumnBase column)
     {
         return AddChild(column);
     }
     internal override void ExecuteExtensionCore(TextFormatter formatter, TransitionSettings settings)
     {
-        NodeList l = new NodeList(this.Context);
-        l.AddKeywordNow(StringTable.GetString(23542));
-        l.AddTwo();
-        AcceptWithSeparator(formatter, settings, l);
-        l.ReleaseItems();
+        NodeList separators = new NodeList(this.Context);
+        separators.AddKeywordNow(StringTable.GetString(23542));
+        separators.AddTwo();
+        AcceptWithSeparator(formatter, settings, separators);
+        separators.ReleaseItems();
     }
 }
 class LiteralTextNode : ExtendableNode

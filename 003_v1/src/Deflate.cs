@@ -249,8 +249,8 @@ internal sealed class Deflate
 		/// </summary>
 		public void Drain()
 		{
-			byte[] e = new byte[1024];
-			while (this.Read(e, 0, 1024) > 0)
+			byte[] buffer = new byte[1024];
+			while (this.Read(buffer, 0, 1024) > 0)
 			{
 			}
 		}

@@ -230,11 +230,11 @@ internal class ExpressionList : Expression
 
 	// Items are inserted at one index in reverse order, so they end up in forward order after the
 	// child fields already listed.
-	int St = CountChildFieldsOfType(typeof(ExpressionList));
+	int position = CountChildFieldsOfType(typeof(ExpressionList));
 	int i = Count - 1;
 	while (i >= 0)
 	{
-	    AChildren.Insert(St, this[i]);
+	    AChildren.Insert(position, this[i]);
 	    i--;
 	}
     }
@@ -294,9 +294,9 @@ internal class ExpressionList : Expression
     /// <internal />
     public ExtendableNode TakeAt(int Index)
     {
-	ExtendableNode i = Items[Index];
+	ExtendableNode item = Items[Index];
 	Items.RemoveAt(Index);
-	return (i);
+	return (item);
     }
 
     /// <internal />

@@ -226,9 +226,9 @@ internal class IdentifierPath: NamedNodeList
 		return Context.NameFilter.Result;
 	}
 
-	internal void AssignFromLookup(string e)
+	internal void AssignFromLookup(string name)
 	{
-		IdentifierPath path = Context.FindAggregateWithPrefix(e);
+		IdentifierPath path = Context.FindAggregateWithPrefix(name);
 		// A name the lookup cannot resolve throws, and the path is left unchanged because clearing
 		// comes after this check.
 		if (path == null)
@@ -237,28 +237,28 @@ internal class IdentifierPath: NamedNodeList
 		Assign(path);
 	}
 
-	internal System.Xml.XmlElement CreateXmlElement(System.Xml.XmlDocument document, string i, string l)
+	internal System.Xml.XmlElement CreateXmlElement(System.Xml.XmlDocument document, string listName, string itemName)
 	{
-		System.Xml.XmlElement ew = document.CreateElement(i);
-		for (int ir = 0; ir < Count; ir++)
-			ew.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[ir]).ToXmlElement(document, l));
-		return ew;
+		System.Xml.XmlElement element = document.CreateElement(listName);
+		for (int index = 0; index < Count; index++)
+			element.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[index]).ToXmlElement(document, itemName));
+		return element;
 	}
 
-	internal void LoadFromXml(System.Xml.XmlElement node, string i)
+	internal void LoadFromXml(System.Xml.XmlElement node, string itemName)
 	{
 		ClearChildren();
 		// Child nodes that are not elements, or whose name differs from the given item name, are
 		// skipped; the path is cleared first, so unmatched XML leaves it empty.
-		for (int l = 0; l < node.ChildNodes.Count; l++)
+		for (int index = 0; index < node.ChildNodes.Count; index++)
 		{
-			System.Xml.XmlElement ew = node.ChildNodes[l] as System.Xml.XmlElement;
-			while (ew != null)
+			System.Xml.XmlElement element = node.ChildNodes[index] as System.Xml.XmlElement;
+			while (element != null)
 			{
-				if (ew.Name != i)
+				if (element.Name != itemName)
 					break;
 				QuotableIdentifier name = new QuotableIdentifier(Context);
-				name.ReadXml(ew);
+				name.ReadXml(element);
 				AddNamed(name);
 				break;
 			}
@@ -275,25 +275,25 @@ internal class IdentifierPath: NamedNodeList
 		EmitFullName(formatter, settings);
 	}
 
-	internal void AddNamedLast(string e, bool i)
+	internal void AddNamedLast(string name, bool isQuoted)
 	{
-		AppendItem(new QuotableIdentifier(Context, e, i));
+		AppendItem(new QuotableIdentifier(Context, name, isQuoted));
 	}
 
-	internal void AddNamedFirst(string e, bool i)
+	internal void AddNamedFirst(string name, bool isQuoted)
 	{
-		PrependItem(new QuotableIdentifier(Context, e, i));
+		PrependItem(new QuotableIdentifier(Context, name, isQuoted));
 	}
 
-	internal void AddLast(string e)
+	internal void AddLast(string text)
 	{
-		QuotableIdentifier name = Context.FindTableWithPrefix(e);
+		QuotableIdentifier name = Context.FindTableWithPrefix(text);
 		AppendItem(name);
 	}
 
-	internal void AddFirst(string e)
+	internal void AddFirst(string text)
 	{
-		QuotableIdentifier name = Context.FindTableWithPrefix(e);
+		QuotableIdentifier name = Context.FindTableWithPrefix(text);
 		PrependItem(name);
 	}
 
@@ -310,8 +310,7 @@ internal class IdentifierPath: NamedNodeList
 		int i = path.Count - 1;
 		while (i >= 0)
 		{
-			int l = 0;
-			InsertNamed(l, path[i].CloneText(Context));
+			InsertNamed(0, path[i].CloneText(Context));
 			i--;
 		}
 	}
@@ -357,39 +356,39 @@ internal class IdentifierPath: NamedNodeList
 		// An empty argument makes the index minus one, so the loop never runs and the result is
 		// true; a longer argument returns false at once.
 		int i = Count - 1;
-		int l = path.Count - 1;
-		bool x = i >= l;
-		if (!x)
-			return x;
-		while (i >= 0 && l >= 0)
+		int pathIndex = path.Count - 1;
+		bool matches = i >= pathIndex;
+		if (!matches)
+			return matches;
+		while (i >= 0 && pathIndex >= 0)
 		{
-			x = Context.CompareNamedObjects((TextNodeBase) Items[i], path[l]) == 0;
-			if (!x)
-				return x;
+			matches = Context.CompareNamedObjects((TextNodeBase) Items[i], path[pathIndex]) == 0;
+			if (!matches)
+				return matches;
 			i--;
-			l--;
+			pathIndex--;
 		}
-		return x;
+		return matches;
 	}
 
-	internal IdentifierPath SkipFirst(int e)
+	internal IdentifierPath SkipFirst(int count)
 	{
 		IdentifierPath path;
-		// Removing from index e-1 down to zero drops the first e items of the clone; this path is
-		// never changed.
-		for (path = CloneFor(Context); e > 0; e--)
-			path.RemoveChildAt(e - 1);
+		// Removing from index count-1 down to zero drops the first count items of the clone; this
+		// path is never changed.
+		for (path = CloneFor(Context); count > 0; count--)
+			path.RemoveChildAt(count - 1);
 		return path;
 	}
 
-	internal IdentifierPath SkipLast(int e)
+	internal IdentifierPath SkipLast(int count)
 	{
 		IdentifierPath path = CloneFor(Context);
-		// For e of 2 on a path of 5 items, the loop removes indexes 4 and 3 of the clone and keeps
+		// For a count of 2 on a path of 5 items, the loop removes indexes 4 and 3 of the clone and keeps
 		// three.
-		int l = path.Count - e;
-		for (int x = path.Count - 1; x >= l; x--)
-			path.RemoveChildAt(x);
+		int keep = path.Count - count;
+		for (int index = path.Count - 1; index >= keep; index--)
+			path.RemoveChildAt(index);
 		return path;
 	}
 
@@ -413,15 +412,11 @@ internal class IdentifierPath: NamedNodeList
 	{
 		// Items are written from last to first, with a separator after each one except the item at
 		// index zero.
-		for (int l = Count - 1; l >= 0; l--)
+		for (int index = Count - 1; index >= 0; index--)
 		{
-			TextNodeBase node = this[l];
-			TextFormatter y = formatter;
-			TransitionSettings @as = settings;
-			node.Render(y, @as);
-			int by = l;
-			int dw = 0;
-			while (by > dw)
+			TextNodeBase node = this[index];
+			node.Render(formatter, settings);
+			while (index > 0)
 			{
 				formatter.WriteLine(StringTable.cup(23484));
 				break;
@@ -459,12 +454,12 @@ internal class IdentifierPath: NamedNodeList
 		CollectItemsInto(list);
 	}
 
-	internal bool TryAssignFrom(string e)
+	internal bool TryAssignFrom(string name)
 	{
-		DatasourceReference l = Context.FindReferenceWithPrefix(e);
-		while (l != null)
+		DatasourceReference reference = Context.FindReferenceWithPrefix(name);
+		while (reference != null)
 		{
-			Assign(l);
+			Assign(reference);
 			return true;
 		}
 		return false;
@@ -532,25 +527,25 @@ internal sealed class DatasourceReference: IdentifierPath
 	{
 		if (Datasource != null)
 		{
-			FromSource l = Datasource as FromSource;
+			FromSource source = Datasource as FromSource;
 			// Prefix items are only rebuilt when this reference is not the data source's own name;
 			// otherwise the path would be appended onto itself.
-			if ((l == null || l.FromObj != this) && !(Datasource is NamedSourceNode && ((NamedSourceNode) Datasource).Name == this))
+			if ((source == null || source.FromObj != this) && !(Datasource is NamedSourceNode && ((NamedSourceNode) Datasource).Name == this))
 			{
 				// An alias wins over the source's object name; without an alias the source's name
 				// parts and database link are copied in.
 				if (Datasource.Alias != null)
 					AppendItem(Datasource.Alias.Alias.Bind(Context));
-				else if (l != null)
+				else if (source != null)
 				{
-					int e = 0;
-					while (e < l.FromObj.Count)
+					int index = 0;
+					while (index < source.FromObj.Count)
 					{
-						AppendItem(l.FromObj[e].CloneText(Context));
-						e++;
+						AppendItem(source.FromObj[index].CloneText(Context));
+						index++;
 					}
-					if (l.FromObj.DBLink != null)
-						DBLink = l.FromObj.DBLink.CloneFor(Context);
+					if (source.FromObj.DBLink != null)
+						DBLink = source.FromObj.DBLink.CloneFor(Context);
 				}
 			}
 		}
@@ -573,8 +568,8 @@ internal sealed class DatasourceReference: IdentifierPath
 		// from this path's own items.
 		if (Context.QueryContext != null && Datasource != null && Datasource.MetadataItem != null)
 		{
-			LinkedDataItem x = Datasource.MetadataItem;
-			IdentifierPath path = x.CreateLinkSet(true, true, true, formatter.WrapMode);
+			LinkedDataItem item = Datasource.MetadataItem;
+			IdentifierPath path = item.CreateLinkSet(true, true, true, formatter.WrapMode);
 			try
 			{
 				// The first item of the link set is detached so it can be written last, after the
@@ -613,55 +608,55 @@ internal sealed class DatasourceReference: IdentifierPath
 		// paths fall through to the plain loop below.
 		if (Context.QueryContext != null && Context.DatabaseSource != null && (Context.DatabaseSource.IsSupportSchemas() && Context.DatabaseSource.IsSupportDatabases() && Count >= 3 || !Context.DatabaseSource.IsSupportSchemas() && Context.DatabaseSource.IsSupportDatabases() && Count >= 2 || Context.DatabaseSource.IsSupportSchemas() && !Context.DatabaseSource.IsSupportDatabases() && Count >= 2))
 		{
-			IdentifierPath by = new IdentifierPath(Context);
+			IdentifierPath copy = new IdentifierPath(Context);
 			try
 			{
-				by.Assign(this);
+				copy.Assign(this);
 				// The first item is detached before the schema, so the object name comes off first
 				// and the schema next; what is left in the copy is the database part.
-				TextNodeBase name = by.GetFirst();
+				TextNodeBase name = copy.GetFirst();
 				try
 				{
-					TextNodeBase node = Context.DatabaseSource.IsSupportSchemas() ? by.GetFirst() : (TextNodeBase) null;
+					TextNodeBase schema = Context.DatabaseSource.IsSupportSchemas() ? copy.GetFirst() : (TextNodeBase) null;
 					try
 					{
 						// The flag is set when the database part was left out because it matches
 						// the query context filter, or when no database part is left and databases
 						// are not supported; a set flag lets the schema be skipped below.
-						bool fs = false;
-						if (by.Count > 0)
+						bool databaseSkipped = false;
+						if (copy.Count > 0)
 						{
 							if (formatter.WrapMode == 0 || formatter.WrapMode == (Tier) 1)
 							{
-								if (!SqlHelpers.IsEmptyChain(Context.QueryContext.Filter) && Context.IsSameObjectName(by, Context.QueryContext.Filter))
-									fs = true;
+								if (!SqlHelpers.IsEmptyChain(Context.QueryContext.Filter) && Context.IsSameObjectName(copy, Context.QueryContext.Filter))
+									databaseSkipped = true;
 								else
-									EmitDatabasePart(formatter, settings, by);
+									EmitDatabasePart(formatter, settings, copy);
 							}
 							else
-								EmitDatabasePart(formatter, settings, by);
+								EmitDatabasePart(formatter, settings, copy);
 						}
 						else
-							fs = !Context.DatabaseSource.IsSupportDatabases();
-						if (node != null)
+							databaseSkipped = !Context.DatabaseSource.IsSupportDatabases();
+						if (schema != null)
 						{
 							if (formatter.WrapMode == 0)
 							{
 								// With wrap mode zero the schema is left out only when the flag is
 								// set and the sort order holds this schema; otherwise it is always
 								// written.
-								if (!fs || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) node))
-									EmitSchemaPart(formatter, settings, node);
+								if (!databaseSkipped || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) schema))
+									EmitSchemaPart(formatter, settings, schema);
 							}
 							else
-								EmitSchemaPart(formatter, settings, node);
+								EmitSchemaPart(formatter, settings, schema);
 						}
 					}
 					finally
 					{
 						// Every detached part and the temporary copy are disposed in finally
 						// blocks, so a throw while writing frees them too.
-						SqlHelpers.DisposeAndClear<TextNodeBase>(ref node);
+						SqlHelpers.DisposeAndClear<TextNodeBase>(ref schema);
 					}
 					name.Render(formatter, settings);
 				}
@@ -672,25 +667,25 @@ internal sealed class DatasourceReference: IdentifierPath
 			}
 			finally
 			{
-				SqlHelpers.DisposeAndClear<IdentifierPath>(ref by);
+				SqlHelpers.DisposeAndClear<IdentifierPath>(ref copy);
 			}
 			return;
 		}
 		// Items are stored last part first, so the loop walks from the end to write the outermost
 		// part first; the object name separator goes before the final item and the other separator
 		// between the earlier ones.
-		int n = Count - 1;
-		while (n >= 0)
+		int index = Count - 1;
+		while (index >= 0)
 		{
-			Items[n].Render(formatter, settings);
-			if (n > 0)
+			Items[index].Render(formatter, settings);
+			if (index > 0)
 			{
-				if (n > 1)
+				if (index > 1)
 					formatter.WriteLine(StringTable.cup(23484));
 				else
 					formatter.WriteLine(Context.DatabaseSource.GetObjectNameSeparator());
 			}
-			n--;
+			index--;
 		}
 	}
 
@@ -698,19 +693,19 @@ internal sealed class DatasourceReference: IdentifierPath
 	{
 		if (Datasource != null)
 		{
-			FromSource l = Datasource as FromSource;
+			FromSource source = Datasource as FromSource;
 			// Same self-reference check as in RestoreColumnPrefix: an alias adds one item, a named
 			// FROM object adds its items, and only a self reference falls back to this path's
 			// items.
-			if ((l == null || l.FromObj != this) && !(Datasource is NamedSourceNode && ((NamedSourceNode) Datasource).Name == this))
+			if ((source == null || source.FromObj != this) && !(Datasource is NamedSourceNode && ((NamedSourceNode) Datasource).Name == this))
 			{
 				if (Datasource.Alias != null)
 				{
 					list.Add(Datasource.Alias.Alias);
 					return;
 				}
-				if (l != null)
-					l.FromObj.CollectItems(list);
+				if (source != null)
+					source.FromObj.CollectItems(list);
 				return;
 			}
 		}
@@ -721,13 +716,13 @@ internal sealed class DatasourceReference: IdentifierPath
 	{
 		// Only a reference that points to the old source is moved to the new one; the return value
 		// tells whether anything changed.
-		bool e = Datasource == fsFrom;
-		while (e)
+		bool changed = Datasource == fsFrom;
+		while (changed)
 		{
 			Datasource = fsTo;
 			break;
 		}
-		return e;
+		return changed;
 	}
 }
 
@@ -774,14 +769,14 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		ClearAll();
 	}
 
-	private IdentifierPath GetItem(int e)
+	private IdentifierPath GetItem(int index)
 	{
-		return (IdentifierPath) base[e];
+		return (IdentifierPath) base[index];
 	}
 
-	protected void SetItem(int e, IdentifierPath path)
+	protected void SetItem(int index, IdentifierPath path)
 	{
-		base[e] = path;
+		base[index] = path;
 	}
 
 	internal void CopyFrom(IdentifierPathList names)
@@ -830,9 +825,9 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		return i;
 	}
 
-	internal void InsertItem(int e, IdentifierPath path)
+	internal void InsertItem(int index, IdentifierPath path)
 	{
-		Insert(e, path);
+		Insert(index, path);
 	}
 
 	internal IdentifierPath FirstOrNull()
@@ -857,9 +852,9 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		return -1;
 	}
 
-	internal int IndexOfName(string e)
+	internal int IndexOfName(string name)
 	{
-		IdentifierPath path = Context.FindAggregateWithPrefix(e);
+		IdentifierPath path = Context.FindAggregateWithPrefix(name);
 		try
 		{
 			// A name the lookup cannot resolve is in no list.
@@ -874,54 +869,54 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 
 	internal void SortItems()
 	{
-		ForwardingComparer i = new ForwardingComparer();
-		Sort(i);
+		ForwardingComparer comparer = new ForwardingComparer();
+		Sort(comparer);
 	}
 
-	internal int AddByName(string e)
+	internal int AddByName(string name)
 	{
-		DatasourceReference i = Context.FindReferenceWithPrefix(e);
-		if (i == null)
+		DatasourceReference reference = Context.FindReferenceWithPrefix(name);
+		if (reference == null)
 			throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.cup(23460), SqlHelpers.UnknownNameText));
-		return AddItem(i);
+		return AddItem(reference);
 	}
 
-	internal int AddNew(string e, bool i)
+	internal int AddNew(string name, bool isQuoted)
 	{
 		IdentifierPath path = new IdentifierPath(Context);
 		// The path is added to the list before its name is set, so the returned index points to it
 		// either way.
-		int x = AddItem(path);
-		path.AddNamedFirst(e, i);
-		return x;
+		int index = AddItem(path);
+		path.AddNamedFirst(name, isQuoted);
+		return index;
 	}
 
-	internal int AddNamedItem(string e)
+	internal int AddNamedItem(string name)
 	{
-		return AddNew(e, false);
+		return AddNew(name, false);
 	}
 
-	internal int AddFromText(string e)
+	internal int AddFromText(string text)
 	{
 		IdentifierPath path = new IdentifierPath(Context);
-		int x = AddItem(path);
-		path.AddNameNow(e);
-		return x;
+		int index = AddItem(path);
+		path.AddNameNow(text);
+		return index;
 	}
 
-	internal void MoveItem(int e, int i)
+	internal void MoveItem(int from, int to)
 	{
-		SqlHelpers.MoveItem(this, e, i);
+		SqlHelpers.MoveItem(this, from, to);
 	}
 
-	internal string ToXml(string e, string i)
+	internal string ToXml(string listName, string itemName)
 	{
 		System.Xml.XmlDocument document = new System.Xml.XmlDocument();
-		document.AppendChild((System.Xml.XmlNode) BuildXmlElement(document, e, i));
+		document.AppendChild((System.Xml.XmlNode) BuildXmlElement(document, listName, itemName));
 		return document.OuterXml;
 	}
 
-	internal void LoadFromXmlText(string e, string i)
+	internal void LoadFromXmlText(string itemName, string text)
 	{
 		try
 		{
@@ -929,42 +924,36 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 			// A null resolver stops the loaded text from pulling in external resources; any
 			// failure is rethrown as a build error that carries the parser's message.
 			document.XmlResolver = null;
-			System.Xml.XmlDocument y = document;
-			string ew = i;
-			while (y != null)
-			{
-				y.LoadXml(ew);
-				break;
-			}
+			document.LoadXml(text);
 			if (document.DocumentElement != null)
-				LoadItemsFromXml(document.DocumentElement, e);
+				LoadItemsFromXml(document.DocumentElement, itemName);
 		}
-		catch (System.Exception x)
+		catch (System.Exception exception)
 		{
-			throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.XmlLoadErrorText), x.Message), x);
+			throw new BuildException(string.Format(SqlHelpers.TextResources.GetText(StringTable.cup(23480), SqlHelpers.XmlLoadErrorText), exception.Message), exception);
 		}
 	}
 
-	internal System.Xml.XmlElement BuildXmlElement(System.Xml.XmlDocument document, string i, string l)
+	internal System.Xml.XmlElement BuildXmlElement(System.Xml.XmlDocument document, string listName, string itemName)
 	{
-		System.Xml.XmlElement node = document.CreateElement(i);
-		for (int by = 0; by < Count; by++)
-			node.AppendChild((System.Xml.XmlNode) this[by].CreateXmlElement(document, l, SqlHelpers.XmlPathItemTag));
+		System.Xml.XmlElement node = document.CreateElement(listName);
+		for (int index = 0; index < Count; index++)
+			node.AppendChild((System.Xml.XmlNode) this[index].CreateXmlElement(document, itemName, SqlHelpers.XmlPathItemTag));
 		return node;
 	}
 
-	internal void LoadItemsFromXml(System.Xml.XmlElement node, string i)
+	internal void LoadItemsFromXml(System.Xml.XmlElement node, string itemName)
 	{
 		ClearAll();
-		for (int l = 0; l < node.ChildNodes.Count; l++)
+		for (int index = 0; index < node.ChildNodes.Count; index++)
 		{
-			System.Xml.XmlElement x = node.ChildNodes[l] as System.Xml.XmlElement;
-			while (x != null)
+			System.Xml.XmlElement element = node.ChildNodes[index] as System.Xml.XmlElement;
+			while (element != null)
 			{
-				if (x.Name != i)
+				if (element.Name != itemName)
 					break;
 				IdentifierPath path = new IdentifierPath(Context);
-				path.LoadFromXml(x, SqlHelpers.XmlPathItemTag);
+				path.LoadFromXml(element, SqlHelpers.XmlPathItemTag);
 				AddItem(path);
 				break;
 			}
@@ -1028,15 +1017,15 @@ internal class Expression: ExtendableNode
 	{
 		// The new comparison holds this expression on the left, and the out value is set to this
 		// expression.
-		Expression i = new ComparisonExpression(Context, this, StringTable.cup(23140));
-		ExpressionBuilder l = new ExpressionBuilder(Context);
-		l.AddStringFlagged(StringTable.cup(23433), false, 2);
-		((ComparisonExpression) i).RExpression = l;
+		Expression comparison = new ComparisonExpression(Context, this, StringTable.cup(23140));
+		ExpressionBuilder builder = new ExpressionBuilder(Context);
+		builder.AddStringFlagged(StringTable.cup(23433), false, 2);
+		((ComparisonExpression) comparison).RExpression = builder;
 		expression = this;
-		return i;
+		return comparison;
 	}
 
-	internal virtual void EmitWithContext(TextFormatter formatter, TransitionSettings settings, LineOptions l, int x)
+	internal virtual void EmitWithContext(TextFormatter formatter, TransitionSettings settings, LineOptions options, int depth)
 	{
 		Render(formatter, settings);
 	}

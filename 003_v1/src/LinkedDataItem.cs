@@ -448,11 +448,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 		RequestUpdate();
 	}
 
-	private void SetAlias(QuotableIdentifier e)
+	private void SetAlias(QuotableIdentifier value)
 	{
-		if (e != null)
+		if (value != null)
 		{
-			alias.Assign(e);
+			alias.Assign(value);
 		}
 		else
 		{
@@ -462,11 +462,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 		RequestUpdate();
 	}
 	
-	private void SetName(QuotableIdentifier e)
+	private void SetName(QuotableIdentifier value)
 	{
-		if (e != null)
+		if (value != null)
 		{
-			name.Assign(e);
+			name.Assign(value);
 		}
 		else
 		{
@@ -480,11 +480,11 @@ internal abstract class LinkedDataItem : XmlSerializable
 	/// A changed caption re-indexes this item in the parent and marks the parent dirty; setting the
 	/// same caption does nothing.
 	/// </summary>
-	private void SetCaption(string e)
+	private void SetCaption(string value)
 	{
-		if (caption != e)
+		if (caption != value)
 		{
-			caption = e;
+			caption = value;
 			if (ParentCollection != null)
 			{
 				ParentCollection.itemIndex.ReindexName(this);
@@ -594,16 +594,16 @@ internal abstract class LinkedDataItem : XmlSerializable
 		return Alias.RenderResult(Context.NameFilter);
 	}
 
-	private void SetLinkText(string e)
+	private void SetLinkText(string value)
 	{
 		// Setting the same text as the current rendering does nothing and triggers no update.
-		if (e != LinkText)
+		if (value != LinkText)
 		{
-			if (!string.IsNullOrEmpty(e))
+			if (!string.IsNullOrEmpty(value))
 			{
 				// The text is parsed into a path; if it cannot be, a BuildException is thrown and
 				// the current link is kept unchanged.
-				IdentifierPath linkIdentifier = Context.FindAggregateWithPrefix(e);
+				IdentifierPath linkIdentifier = Context.FindAggregateWithPrefix(value);
 				if (linkIdentifier != null)
 				{
 					try
@@ -631,13 +631,13 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 	}
 
-	private void SetValueLinkText(string e)
+	private void SetValueLinkText(string value)
 	{
-		if (e != ValueLinkText)
+		if (value != ValueLinkText)
 		{
-			if (!string.IsNullOrEmpty(e))
+			if (!string.IsNullOrEmpty(value))
 			{
-				IdentifierPath schemaName = Context.FindAggregateWithPrefix(e);
+				IdentifierPath schemaName = Context.FindAggregateWithPrefix(value);
 				if (schemaName != null)
 				{
 					valueLink.Assign(schemaName);
@@ -657,16 +657,16 @@ internal abstract class LinkedDataItem : XmlSerializable
 		}
 	}
 
-	private void SetNameText(string e)
+	private void SetNameText(string value)
 	{
-		name.LoadByName(e);
+		name.LoadByName(value);
 		UpdateLinks();
 		RequestUpdate();
 	}
 
-	private void SetAliasText(string e)
+	private void SetAliasText(string value)
 	{
-		alias.LoadByName(e);
+		alias.LoadByName(value);
 		UpdateLinks();
 		RequestUpdate();
 	}
@@ -942,30 +942,30 @@ internal abstract class LinkedDataItem : XmlSerializable
 		LoadFields(true);
 	}
 	
-	internal void ReloadFields(bool e)
+	internal void ReloadFields(bool force)
 	{
-		LoadFields(e);
+		LoadFields(force);
 	}
 
-	internal string GetLinkExpression(bool e, bool i, bool l, TextFormatter formatter)
+	internal string GetLinkExpression(bool includeLinks, bool includeAlias, bool includeName, TextFormatter formatter)
 	{
-		using (IdentifierPath fromClause = CreateLinkSet(e, i, l, formatter.WrapMode))
+		using (IdentifierPath fromClause = CreateLinkSet(includeLinks, includeAlias, includeName, formatter.WrapMode))
 		{
 			return fromClause.RenderResult(formatter);
 		}
 	}
 
 	/// <summary>
-	/// e adds the value link and the database link, i adds the alias and l adds the name; items are
-	/// prepended, so the name comes first in the result.
+	/// includeLinks adds the value link and the database link, includeAlias the alias and
+	/// includeName the name; items are prepended, so the name comes first in the result.
 	/// </summary>
-	internal IdentifierPath CreateLinkSet(bool e, bool i, bool l, Tier x)
+	internal IdentifierPath CreateLinkSet(bool includeLinks, bool includeAlias, bool includeName, Tier tier)
 	{
 		IdentifierPath result = new IdentifierPath(Context);
 		
-		bool j = true;
+		bool valueLinkOmitted = true;
 		
-		if (e)
+		if (includeLinks)
 		{
 			if (SqlHelpers.IsEmptyChain(ValueLink) != true)
 			{
@@ -974,28 +974,28 @@ internal abstract class LinkedDataItem : XmlSerializable
 					// At the primary and secondary tiers, a value link equal to the collection
 					// filter is left out as redundant; at any other tier, or when a database link
 					// is set, it is always included.
-					if (x == Tier.Primary || x == Tier.Secondary)
+					if (tier == Tier.Primary || tier == Tier.Secondary)
 					{
-						j = Context.IsSameObjectName(ValueLink, ParentCollection.Filter);
+						valueLinkOmitted = Context.IsSameObjectName(ValueLink, ParentCollection.Filter);
 					}
 					else
 					{
-						j = false;
+						valueLinkOmitted = false;
 					}
 				}
 				else
 				{
-					j = false;
+					valueLinkOmitted = false;
 				}
 				
-				if (!j && !SqlHelpers.IsEmptyChain(ValueLink))
+				if (!valueLinkOmitted && !SqlHelpers.IsEmptyChain(ValueLink))
 				{
 					result.PrependAll(ValueLink);
 				}
 			}
 		}
 
-		if (i)
+		if (includeAlias)
 		{
 			if (!Alias.IsEmpty())
 			{
@@ -1003,7 +1003,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 				
 				// The alias is left out only at the primary tier, with no database link, with the
 				// value link left out, and when the sort order accepts the alias.
-				if (DBLink.Count == 0 && x == Tier.Primary && j && ParentCollection.SortOrder.ContainsName(Alias))
+				if (DBLink.Count == 0 && tier == Tier.Primary && valueLinkOmitted && ParentCollection.SortOrder.ContainsName(Alias))
 				{
 					generateObjectAlias = false;
 				}
@@ -1019,12 +1019,12 @@ internal abstract class LinkedDataItem : XmlSerializable
 			}
 		}
 		
-		if (l)
+		if (includeName)
 		{
 			result.PrependItem(Name.Bind(Context));
 		}
 
-		if (e)
+		if (includeLinks)
 		{
 			if (DBLink.Count > 0)
 			{
@@ -1049,9 +1049,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 		return relations;
 	}
 	
-	internal bool MatchesLinks(QuotableIdentifier e, QuotableIdentifier i, IdentifierPath path)
+	internal bool MatchesLinks(QuotableIdentifier itemName, QuotableIdentifier itemAlias, IdentifierPath path)
 	{
-		if (Context.AreNamesEqual(e, Name) && Context.AreNamesEqual(i, Alias) && Context.IsSameObjectName(path, ValueLink))
+		if (Context.AreNamesEqual(itemName, Name) && Context.AreNamesEqual(itemAlias, Alias) && Context.IsSameObjectName(path, ValueLink))
 		{
 			return true;
 		}
@@ -1076,15 +1076,15 @@ internal abstract class LinkedDataItem : XmlSerializable
 	/// lookup leaves both the expression and the plan unchanged. An empty or null value stores an
 	/// empty string and drops the plan.
 	/// </summary>
-	private void SetExpression(string e)
+	private void SetExpression(string value)
 	{
-		if (e != Expression)
+		if (value != Expression)
 		{
-			if (!string.IsNullOrEmpty(e))
+			if (!string.IsNullOrEmpty(value))
 			{
-				ColumnContainer newPlan = Context.FindConstraint(e);
+				ColumnContainer newPlan = Context.FindConstraint(value);
 
-				expression = e;
+				expression = value;
 
 				if (plan != null)
 				{
@@ -1123,9 +1123,9 @@ internal abstract class LinkedDataItem : XmlSerializable
 	/// <summary>
 	/// Fills Fields only while Fields.Modified is false, so a user-edited field list is never
 	/// overwritten. A plan takes priority over metadata; metadata is read only when the collection
-	/// is unlocked or e is true.
+	/// is unlocked or force is set.
 	/// </summary>
-	private void LoadFields(bool e)
+	private void LoadFields(bool force)
 	{
 		if (!Fields.Modified)
 		{
@@ -1163,7 +1163,7 @@ internal abstract class LinkedDataItem : XmlSerializable
 					// BuildException rather than leaving Fields silently empty.
 					if (Context.DatabaseSource != null)
 					{
-						if (!queryBuilder.IsLocked || e)
+						if (!queryBuilder.IsLocked || force)
 						{
 							if (Context.ConnectionSource != null)
 							{

@@ -277,15 +277,15 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         return Name.SqlName;
     }
 
-    private void SetParameterName(string e)
+    private void SetParameterName(string value)
     {
-        if (e != ParameterName)
+        if (value != ParameterName)
         {
-            if (!string.IsNullOrEmpty(e))
+            if (!string.IsNullOrEmpty(value))
             {
                 // The text is resolved through the context. A name that cannot be resolved throws
                 // rather than leaving a partly set name.
-                var aliasItem = Context.FindAggregateWithPrefix(e);
+                var aliasItem = Context.FindAggregateWithPrefix(value);
                 if (aliasItem != null)
                 {
                     _name.Assign(aliasItem);
@@ -320,9 +320,9 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         return Name.SqlSchema;
     }
 
-    internal override XmlElement SaveToXMLNode(XmlDocument document, string i)
+    internal override XmlElement SaveToXMLNode(XmlDocument document, string name)
     {
-        var xmlElement = base.SaveToXMLNode(document, i);
+        var xmlElement = base.SaveToXMLNode(document, name);
         xmlElement.AppendChild(Name.CreateXmlElement(document, SqlHelpers.NameTag, SqlHelpers.NamePartTag));
         if (HasBinding())
         {
@@ -722,16 +722,16 @@ internal sealed class ProcedureParameter : XmlCollectionItem
         }
     }
 
-    private void SetExpression(string e)
+    private void SetExpression(string value)
     {
-        if (e != Expression)
+        if (value != Expression)
         {
-            if (!string.IsNullOrEmpty(e))
+            if (!string.IsNullOrEmpty(value))
             {
                 // The new binding is looked up before the old one is released, so a throwing
                 // lookup leaves the previous state in place.
-                var expression = Context.FindIndex(e);
-                _expressionText = e;
+                var expression = Context.FindIndex(value);
+                _expressionText = value;
                 if (_binding != null)
                 {
                     _binding.Release();

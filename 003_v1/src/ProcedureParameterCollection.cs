@@ -41,14 +41,14 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
     {
     }
 
-    protected ProcedureParameter GetItem(int e)
+    protected ProcedureParameter GetItem(int index)
     {
-        return (ProcedureParameter) Items[e];
+        return (ProcedureParameter) Items[index];
     }
 
-    private void SetItem(int e, ProcedureParameter parameter)
+    private void SetItem(int index, ProcedureParameter parameter)
     {
-        Items[e] = parameter;
+        Items[index] = parameter;
     }
 
     protected override string GetXMLItemName()
@@ -94,11 +94,11 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return IndexOfItem(parameter);
     }
 
-    public ProcedureParameter InsertAt(int e, ProcedureParameter parameter)
+    public ProcedureParameter InsertAt(int index, ProcedureParameter parameter)
     {
         _modified = true;
         // The new item at the position takes a copy of the passed parameter.
-        var item = (ProcedureParameter) InsertNew(e);
+        var item = (ProcedureParameter) InsertNew(index);
         item.Assign(parameter);
         return item;
     }
@@ -147,9 +147,9 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return AddParameter(path, DbType.Object, 0, true, false, "", "", "");
     }
 
-    public ProcedureParameter AddByLookup(string e)
+    public ProcedureParameter AddByLookup(string name)
     {
-        var aliasItem = Context.FindAggregateWithPrefix(e);
+        var aliasItem = Context.FindAggregateWithPrefix(name);
         if (aliasItem != null)
         {
             var result = AddWithName(aliasItem);
@@ -233,14 +233,14 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         return result2;
     }
 
-    internal int FindIndexByName(string e)
+    internal int FindIndexByName(string name)
     {
         var defaultMatchingRules = Context.DatabaseSource;
         if (defaultMatchingRules != null)
         {
             // The lookup result is released in finally even when a match returns early. A name it
             // cannot resolve is null, and falls through to the fallback.
-            var alias = Context.FindAggregateWithPrefix(e);
+            var alias = Context.FindAggregateWithPrefix(name);
             try
             {
                 for (var i = 0; i < Count; i++)
@@ -261,7 +261,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
 
         // Fallback match on single-part names only, comparing upper-cased text, so for example
         // "id" matches "ID" but never "dbo.id".
-        var text = e.ToUpper();
+        var text = name.ToUpper();
         for (var j = 0; j < Count; j++)
         {
             var parameter2 = this[j];

@@ -540,9 +540,9 @@ internal class ExtendableNode : ExtenderBase
     if (!IsInitialized())
       return;
 
-    SqlSyntaxProvider lst = Context.DatabaseSource;
+    SqlSyntaxProvider provider = Context.DatabaseSource;
     Type attrib = null;
-    if (lst != null)
+    if (provider != null)
       attrib = Context.DatabaseSource.FindExtenderClass(GetType(), true);
 
     if (attrib == null)

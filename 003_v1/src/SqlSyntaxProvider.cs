@@ -169,9 +169,7 @@ internal abstract class SqlSyntaxProvider : System.ComponentModel.Component
 	{
 		for (int i = 0; i < nodeClasses.Length; i++)
 		{
-			Type nc = nodeClasses[i];
-			Type ec = extenderClass;
-			RegisterExtender(nc, ec);
+			RegisterExtender(nodeClasses[i], extenderClass);
 		}
 	}
 
