@@ -240,7 +240,7 @@ class ColumnReferenceNode : IdentifierPath
             }
             else
             {
-                FromSource source = (object)Datasource as FromSource;
+                FromSource source = Datasource as FromSource;
                 if (source != null)
                 {
                     for (int index = 0; index < source.FromObj.Count; index++)
@@ -396,9 +396,9 @@ class ColumnReferenceNode : IdentifierPath
             {
                 list.Add(Datasource.Alias.Alias);
             }
-            else if ((object)Datasource is FromSource)
+            else if (Datasource is FromSource)
             {
-                ((FromSource)(object)Datasource).FromObj.CollectItems(list);
+                ((FromSource)Datasource).FromObj.CollectItems(list);
             }
         }
         base.CollectItems(list);
@@ -406,7 +406,7 @@ class ColumnReferenceNode : IdentifierPath
     protected override bool ReplaceReferencesToDatasource(ColumnContainer fsFrom, ColumnContainer fsTo)
     {
         // Only reference equality counts. Another datasource with equal content is not replaced.
-        bool replaced = (object)Datasource == (object)fsFrom;
+        bool replaced = Datasource == fsFrom;
         if (replaced)
         {
             Datasource = fsTo;
@@ -432,7 +432,7 @@ partial class ColumnList : IdentifierPathList
     }
     ColumnReferenceNode GetItem(int index)
     {
-        return (ColumnReferenceNode)(object)base[index];
+        return (ColumnReferenceNode)base[index];
     }
     internal void AddRangeItems(ColumnList columns)
     {
@@ -444,7 +444,7 @@ partial class ColumnList : IdentifierPathList
     }
     internal ColumnReferenceNode RemoveColumn(ColumnReferenceNode column)
     {
-        return (ColumnReferenceNode)(object)RemoveItem(column);
+        return (ColumnReferenceNode)RemoveItem(column);
     }
     internal int RemoveAndReleaseColumn(ColumnReferenceNode column)
     {
@@ -456,14 +456,14 @@ partial class ColumnList : IdentifierPathList
     }
     IdentifierPath GetSourceName(ColumnContainer container)
     {
-        FromSource source = (object)container as FromSource;
+        FromSource source = container as FromSource;
         if (source != null)
         {
             return source.FromObj;
         }
-        if ((object)container is NamedSourceNode)
+        if (container is NamedSourceNode)
         {
-            return ((NamedSourceNode)(object)container).Name;
+            return ((NamedSourceNode)container).Name;
         }
         // Datasource kinds other than FromSource and NamedSourceNode have no name, so they never
         // match by name.
@@ -480,7 +480,7 @@ partial class ColumnList : IdentifierPathList
         for (int i = 0; i < Count; i++)
         {
             ColumnReferenceNode candidate = this[i];
-            if ((object)candidate.Datasource == (object)column.Datasource && Context.IsSameObjectName(candidate, column))
+            if (candidate.Datasource == column.Datasource && Context.IsSameObjectName(candidate, column))
             {
                 return i;
             }
@@ -767,7 +767,7 @@ class AliasedExpressionNode : ColumnBase
     {
         // A SimpleAliasedNode is written before the expression, followed by a joining token. Any
         // other alias kind comes after the expression.
-        if (Alias != null && (object)Alias is SimpleAliasedNode)
+        if (Alias != null && Alias is SimpleAliasedNode)
         {
             Alias.Render(formatter, settings);
             formatter.Start();
@@ -776,7 +776,7 @@ class AliasedExpressionNode : ColumnBase
         }
 
         ApplyExtender(Expression, formatter, settings);
-        if (Alias != null && !((object)Alias is SimpleAliasedNode))
+        if (Alias != null && !(Alias is SimpleAliasedNode))
         {
             formatter.Start();
             Alias.Render(formatter, settings);
@@ -788,7 +788,7 @@ class AliasedExpressionNode : ColumnBase
         if (Alias != null || Expression == null || !formatter.Bold)
             return;
 
-        ColumnReference operand = (object)SqlHelpers.UnwrapFirstOperand(Expression) as ColumnReference;
+        ColumnReference operand = SqlHelpers.UnwrapFirstOperand(Expression) as ColumnReference;
         if (operand == null)
             return;
         ColumnReferenceNode column = operand.Column;
@@ -805,7 +805,7 @@ class AliasedExpressionNode : ColumnBase
             aliasWriter.IsAliased = true;
             // A quoted first name part is cloned so its quoting is kept. Otherwise the display
             // name is wrapped as a new identifier.
-            if ((object)parameter.Name[0] is QuotableIdentifier)
+            if (parameter.Name[0] is QuotableIdentifier)
             {
                 aliasWriter.Alias = parameter.Name[0].CloneText(Context);
             }

@@ -34,7 +34,7 @@ internal sealed class AsKeywordAliasWriter: AliasedNode
 		{
 			// AS is written when the database source demands it, when the formatter's left margin
 			// is 2, or when it is 0 and this alias was written with AS.
-			if (Context.DatabaseSource.IsAsKeywordInExpressionAliasMandatory() || (int) formatter.LeftMargin == 2 || ((int) formatter.LeftMargin == 0 && IsAliased))
+			if (Context.DatabaseSource.IsAsKeywordInExpressionAliasMandatory() || formatter.LeftMargin == Choice.Always || (formatter.LeftMargin == Choice.Auto && IsAliased))
 			{
 				formatter.WriteCased(StringTable.cup(23117));
 				formatter.Start();
@@ -80,7 +80,7 @@ internal sealed class ObjectAliasWriter: ExtendableNode
 		// Same rule as for expression aliases, but driven by the right margin and the object-alias
 		// requirement; unlike the expression alias, the database source is not checked for null
 		// here.
-		if (Context.DatabaseSource.IsAsKeywordInObjectAliasMandatory() || (int) formatter.RightMargin == 2 || ((int) formatter.RightMargin == 0 && HasAlias))
+		if (Context.DatabaseSource.IsAsKeywordInObjectAliasMandatory() || formatter.RightMargin == Choice.Always || (formatter.RightMargin == Choice.Auto && HasAlias))
 		{
 			formatter.WriteCased(StringTable.cup(23117));
 			formatter.Start();
@@ -241,7 +241,7 @@ internal class IdentifierPath: NamedNodeList
 	{
 		System.Xml.XmlElement element = document.CreateElement(listName);
 		for (int index = 0; index < Count; index++)
-			element.AppendChild((System.Xml.XmlNode) ((QuotableIdentifier) (TextNodeBase) Items[index]).ToXmlElement(document, itemName));
+			element.AppendChild(((QuotableIdentifier) Items[index]).ToXmlElement(document, itemName));
 		return element;
 	}
 
@@ -626,7 +626,7 @@ internal sealed class DatasourceReference: IdentifierPath
 						bool databaseSkipped = false;
 						if (copy.Count > 0)
 						{
-							if (formatter.WrapMode == 0 || formatter.WrapMode == (Tier) 1)
+							if (formatter.WrapMode == Tier.None || formatter.WrapMode == Tier.Primary)
 							{
 								if (!SqlHelpers.IsEmptyChain(Context.QueryContext.Filter) && Context.IsSameObjectName(copy, Context.QueryContext.Filter))
 									databaseSkipped = true;
@@ -640,9 +640,9 @@ internal sealed class DatasourceReference: IdentifierPath
 							databaseSkipped = !Context.DatabaseSource.IsSupportDatabases();
 						if (schema != null)
 						{
-							if (formatter.WrapMode == 0)
+							if (formatter.WrapMode == Tier.None)
 							{
-								// With wrap mode zero the schema is left out only when the flag is
+								// With wrap mode None the schema is left out only when the flag is
 								// set and the sort order holds this schema; otherwise it is always
 								// written.
 								if (!databaseSkipped || Context.QueryContext.SortOrder.Count == 0 || !Context.QueryContext.SortOrder.ContainsName((QuotableIdentifier) schema))
@@ -912,7 +912,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	internal string ToXml(string listName, string itemName)
 	{
 		System.Xml.XmlDocument document = new System.Xml.XmlDocument();
-		document.AppendChild((System.Xml.XmlNode) BuildXmlElement(document, listName, itemName));
+		document.AppendChild(BuildXmlElement(document, listName, itemName));
 		return document.OuterXml;
 	}
 
@@ -938,7 +938,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	{
 		System.Xml.XmlElement node = document.CreateElement(listName);
 		for (int index = 0; index < Count; index++)
-			node.AppendChild((System.Xml.XmlNode) this[index].CreateXmlElement(document, itemName, SqlHelpers.XmlPathItemTag));
+			node.AppendChild(this[index].CreateXmlElement(document, itemName, SqlHelpers.XmlPathItemTag));
 		return node;
 	}
 

@@ -409,7 +409,7 @@ static internal class SqlHelpers {
    if (UnwrapFirstOperand(item) is DisjunctionSequence)
     continue;
    Expression stripped = RemoveLeftmost(item);
-   if ((object)item != (object)stripped)
+   if (item != stripped)
     list[index] = stripped;
   }
  }
@@ -421,7 +421,7 @@ static internal class SqlHelpers {
   for (int index = 0; index < sequence.Count; index++) {
    Expression item = sequence[index];
    Expression stripped = RemoveLeftmost(item);
-   if ((object)item != (object)stripped)
+   if (item != stripped)
     sequence[index] = stripped;
    if (stripped is ArgumentList)
     CollapseConjunctions((ArgumentList)stripped);
@@ -463,7 +463,7 @@ static internal class SqlHelpers {
  /// </summary>
  internal static Expression SimplifyChain(Expression expression) {
   Expression result = RemoveLeftmost(expression);
-  if ((object)result != (object)expression)
+  if (result != expression)
    expression.Release();
   result = OptimizeExpression(result);
   return result;
@@ -674,12 +674,12 @@ static internal class SqlHelpers {
  }
  internal static XmlElement AppendXmlValue(XmlDocument document, XmlElement parent, string name, object value) {
   XmlElement element = CreateXmlValueElement(document, name, value);
-  parent.AppendChild((XmlNode)element);
+  parent.AppendChild(element);
   return element;
  }
  internal static XmlElement AppendXmlElement(XmlDocument document, XmlElement parent, string name) {
   XmlElement element = document.CreateElement(name);
-  parent.AppendChild((XmlNode)element);
+  parent.AppendChild(element);
   return element;
  }
  internal static bool IsInSelectedSubtree(TreeView tree, TreeNode node) {
@@ -1114,7 +1114,7 @@ static internal class SqlHelpers {
  /// Disposes a non-null item and always resets the reference to null.
  /// </summary>
  internal static void DisposeAndClear<T>(ref T item) where T : class, IDisposable {
-  if (item != (object)null)
+  if (item != null)
    item.Dispose();
   item = default(T);
  }

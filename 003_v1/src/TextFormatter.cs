@@ -454,7 +454,7 @@ internal class TextFormatter : UpdatableObject
 		if (this.widthStack.Count < this.depth + 1)
 		{
 			for (int j = 0; j < 10; j++)
-				this.widthStack.Add((object)0);
+				this.widthStack.Add(0);
 		}
 
 		if (this.depth > 0)
@@ -469,7 +469,7 @@ internal class TextFormatter : UpdatableObject
 	/// </summary>
 	protected virtual void PopWidth()
 	{
-		this.widthStack[this.depth] = (object)0;
+		this.widthStack[this.depth] = 0;
 		this.depth--;
 	}
 
