@@ -29,27 +29,7 @@ internal sealed class MetadataCache : UpdatableObject {
     private IdentifierPathList oneParamAggregateNames;
     private IdentifierPathList starAggregateNames;
     private bool refreshPending;
-    private EventHandler dialectChanged;
-    internal event EventHandler DialectChanged {
-        add {
-            EventHandler eventHandler = dialectChanged;
-            EventHandler eventHandler2;
-            do {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange<EventHandler>(ref dialectChanged, value2, eventHandler2);
-            } while (eventHandler != eventHandler2);
-        }
-        remove {
-            EventHandler eventHandler = dialectChanged;
-            EventHandler eventHandler2;
-            do {
-                eventHandler2 = eventHandler;
-                EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                eventHandler = Interlocked.CompareExchange<EventHandler>(ref dialectChanged, value2, eventHandler2);
-            } while (eventHandler != eventHandler2);
-        }
-    }
+    internal event EventHandler SyntaxProviderChanged;
     protected Scanner ReadSession {
         get {
             return GetReadSession();
@@ -1149,8 +1129,8 @@ internal sealed class MetadataCache : UpdatableObject {
     }
     /// <summary>
     /// Runs when an update batch finishes. Parsers and scanners are dropped only when the dialect
-    /// changed, so the next lookup builds them again from the new provider; DialectChanged fires only in
-    /// that case, but every subscriber is told on each update.
+    /// changed, so the next lookup builds them again from the new provider; SyntaxProviderChanged
+    /// fires only in that case, but every subscriber is told on each update.
     /// </summary>
     protected override void DoUpdated() {
         if (this.refreshPending) {
@@ -1158,8 +1138,8 @@ internal sealed class MetadataCache : UpdatableObject {
             this.writeScanner = null;
             this.readNavigator = null;
             this.writeNavigator = null;
-            if (this.dialectChanged != null) {
-                this.dialectChanged(this, EventArgs.Empty);
+            if (this.SyntaxProviderChanged != null) {
+                this.SyntaxProviderChanged(this, EventArgs.Empty);
             }
         }
         // Cleared whether or not a refresh ran, so one dialect change resets the parsers once
