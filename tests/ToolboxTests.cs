@@ -170,11 +170,16 @@ public sealed class ToolboxTests : IDisposable
         {
             try
             {
+                // The started process has its name once it runs the program.
+                for (int wait = 0; wait < 500 && Process.GetProcessById(devenv.Id).ProcessName != "devenv"; wait++)
+                    System.Threading.Thread.Sleep(10);
                 seen = Run(new[] { "/vs2012", "/install", "My Tab", Folder, "Tests.dll" }, DialogResult.OK, DialogResult.Cancel);
             }
             finally
             {
                 devenv.Kill();
+                // Reaped before the next test lists the processes.
+                devenv.WaitForExit();
             }
         }
 
