@@ -71,58 +71,58 @@ internal sealed class FilterRuleList : List<FilterRule> {
     /// string when no rule adds a condition, so callers must handle an empty result.
     /// </summary>
     internal string BuildWhereClause(MetadataCache metadata, string typeColumn, string memberColumn, Options kind, string singleWildcard, string multiWildcard) {
-        string h1 = "";
-        string h2 = "";
+        string excludes = "";
+        string includes = "";
         // Non-exact matches compare the upper-cased column against the upper-cased pattern, making
         // them case-insensitive.
         string upperFunction = metadata.DatabaseSource.GetUpperCaseFunctionName();
-        string list;
-        string part;
-        string where;
+        string condition;
+        string typeCondition;
+        string memberCondition;
         // First pass handles include rules only. A rule applies only when its Targets contain
         // every bit of kind.
         for (int i = 0; i < this.Count; i++) {
             FilterRule rule = this[i];
             if (((rule.Targets & kind) == kind) && !rule.Inverted) {
-                part = "";
+                typeCondition = "";
                 // An empty name or a lone single wildcard means any value, so no condition is
                 // added for it.
                 if (!string.IsNullOrEmpty(rule.TypeName) && (rule.TypeName != SqlHelpers.LikeSingleWildcard.ToString())) {
                     if (rule.ExactTypeMatch) {
-                        part = string.Concat(new string[] { StringTable.cup(23448), typeColumn, StringTable.cup(19540), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19548) });
+                        typeCondition = string.Concat(new string[] { StringTable.cup(23448), typeColumn, StringTable.cup(19540), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19548) });
                     }
                     else {
-                        part = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), typeColumn, StringTable.cup(19545), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19874) });
+                        typeCondition = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), typeColumn, StringTable.cup(19545), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19874) });
                     }
                 }
-                where = "";
+                memberCondition = "";
                 if (!string.IsNullOrEmpty(rule.MemberName) && (rule.MemberName != SqlHelpers.LikeSingleWildcard.ToString())) {
                     if (rule.ExactMemberMatch) {
-                        where = string.Concat(new string[] { StringTable.cup(23448), memberColumn, StringTable.cup(19540), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19548) });
+                        memberCondition = string.Concat(new string[] { StringTable.cup(23448), memberColumn, StringTable.cup(19540), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19548) });
                     }
                     else {
-                        where = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), memberColumn, StringTable.cup(19545), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19874) });
+                        memberCondition = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), memberColumn, StringTable.cup(19545), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19874) });
                     }
                 }
                 // A rule with both a type and a member condition needs both to hold; a rule with
                 // neither adds nothing.
-                if ((part != "") && (where != "")) {
-                    list = string.Concat(new string[] { StringTable.cup(23448), part, StringTable.cup(19886), where, StringTable.cup(23540) });
+                if ((typeCondition != "") && (memberCondition != "")) {
+                    condition = string.Concat(new string[] { StringTable.cup(23448), typeCondition, StringTable.cup(19886), memberCondition, StringTable.cup(23540) });
                 }
-                else if (part != "") {
-                    list = part;
+                else if (typeCondition != "") {
+                    condition = typeCondition;
                 }
-                else if (where != "") {
-                    list = where;
+                else if (memberCondition != "") {
+                    condition = memberCondition;
                 }
                 else {
-                    list = "";
+                    condition = "";
                 }
-                if (list != "") {
-                    if (h2 != "") {
-                        h2 = h2 + StringTable.cup(19894);
+                if (condition != "") {
+                    if (includes != "") {
+                        includes = includes + StringTable.cup(19894);
                     }
-                    h2 = h2 + list;
+                    includes = includes + condition;
                 }
             }
         }
@@ -131,54 +131,54 @@ internal sealed class FilterRuleList : List<FilterRule> {
         for (int i = 0; i < this.Count; i++) {
             FilterRule rule = this[i];
             if (((rule.Targets & kind) == kind) && rule.Inverted) {
-                part = "";
+                typeCondition = "";
                 if (!string.IsNullOrEmpty(rule.TypeName) && (rule.TypeName != SqlHelpers.LikeSingleWildcard.ToString())) {
                     if (rule.ExactTypeMatch) {
-                        part = string.Concat(new string[] { StringTable.cup(23448), typeColumn, StringTable.cup(19891), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19548) });
+                        typeCondition = string.Concat(new string[] { StringTable.cup(23448), typeColumn, StringTable.cup(19891), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19548) });
                     }
                     else {
-                        part = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), typeColumn, StringTable.cup(19847), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19874) });
+                        typeCondition = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), typeColumn, StringTable.cup(19847), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.TypeName), StringTable.cup(19874) });
                     }
                 }
-                where = "";
+                memberCondition = "";
                 if (!string.IsNullOrEmpty(rule.MemberName) && (rule.MemberName != SqlHelpers.LikeSingleWildcard.ToString())) {
                     if (rule.ExactMemberMatch) {
-                        where = string.Concat(new string[] { StringTable.cup(23448), memberColumn, StringTable.cup(19891), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19548) });
+                        memberCondition = string.Concat(new string[] { StringTable.cup(23448), memberColumn, StringTable.cup(19891), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19548) });
                     }
                     else {
-                        where = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), memberColumn, StringTable.cup(19847), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19874) });
+                        memberCondition = string.Concat(new string[] { StringTable.cup(23448), upperFunction, StringTable.cup(23448), memberColumn, StringTable.cup(19847), upperFunction, StringTable.cup(19873), this.ConvertPattern(singleWildcard, multiWildcard, rule.MemberName), StringTable.cup(19874) });
                     }
                 }
-                if ((part != "") && (where != "")) {
-                    list = string.Concat(new string[] { StringTable.cup(23448), part, StringTable.cup(19886), where, StringTable.cup(23540) });
+                if ((typeCondition != "") && (memberCondition != "")) {
+                    condition = string.Concat(new string[] { StringTable.cup(23448), typeCondition, StringTable.cup(19886), memberCondition, StringTable.cup(23540) });
                 }
-                else if (part != "") {
-                    list = part;
+                else if (typeCondition != "") {
+                    condition = typeCondition;
                 }
-                else if (where != "") {
-                    list = where;
+                else if (memberCondition != "") {
+                    condition = memberCondition;
                 }
                 else {
-                    list = "";
+                    condition = "";
                 }
-                if (list != "") {
-                    if (h1 != "") {
-                        h1 = h1 + StringTable.cup(19851);
+                if (condition != "") {
+                    if (excludes != "") {
+                        excludes = excludes + StringTable.cup(19851);
                     }
-                    h1 = h1 + list;
+                    excludes = excludes + condition;
                 }
             }
         }
         // Both groups are combined only when both are non-empty, so a missing group never leaves a
         // dangling connector.
-        if ((h2 != "") && (h1 != "")) {
-            return string.Concat(new string[] { StringTable.cup(23448), h2, StringTable.cup(19886), h1, StringTable.cup(23540) });
+        if ((includes != "") && (excludes != "")) {
+            return string.Concat(new string[] { StringTable.cup(23448), includes, StringTable.cup(19886), excludes, StringTable.cup(23540) });
         }
-        else if (h2 != "") {
-            return h2;
+        else if (includes != "") {
+            return includes;
         }
-        else if (h1 != "") {
-            return h1;
+        else if (excludes != "") {
+            return excludes;
         }
         else {
             return "";
