@@ -231,16 +231,15 @@ internal sealed class Deflate
 		/// </summary>
 		public bool SkipBytes(int count)
 		{
-			byte[] array = new byte[1024];
+			byte[] buffer = new byte[1024];
 			while (count > 0)
 			{
-				int num;
-				if ((num = this.Read(array, 0, Math.Min(1024, count))) <= 0)
+				int read;
+				if ((read = this.Read(buffer, 0, Math.Min(1024, count))) <= 0)
 				{
 					break;
 				}
-				int num2 = count - num;
-				count = num2;
+				count -= read;
 			}
 			return count <= 0;
 		}

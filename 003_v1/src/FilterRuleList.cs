@@ -213,67 +213,67 @@ internal sealed class FilterRuleList : List<FilterRule> {
             // Item kinds outside the four handled ones are never filtered.
             return true;
         }
-        // found1 records that at least one rule of this kind exists; found2 records whether the
-        // last rule checked matched. The first match ends the loop, so found2 stays true only when
+        // ruleFound records that at least one rule of this kind exists; matched records whether the
+        // last rule checked matched. The first match ends the loop, so matched stays true only when
         // some rule matched.
-        bool found2 = false;
-        bool found1 = false;
+        bool matched = false;
+        bool ruleFound = false;
         for (int i = 0; i < this.Count; i++) {
             FilterRule rule = this[i];
             if (!rule.Inverted && ((rule.Targets & kind) == kind)) {
-                found1 = true;
+                ruleFound = true;
                 pattern = rule.TypeName;
                 // An empty pattern or a lone single wildcard matches anything without calling
                 // MatchesPattern.
-                found2 = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
-                if (!found2) {
-                    found2 = SqlHelpers.MatchesPattern(pattern, item.Alias.Text, rule.ExactTypeMatch);
+                matched = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
+                if (!matched) {
+                    matched = SqlHelpers.MatchesPattern(pattern, item.Alias.Text, rule.ExactTypeMatch);
                 }
                 // The member pattern is checked only after the type pattern matches, so a rule
                 // matches only when both parts match.
-                if (found2) {
+                if (matched) {
                     pattern = rule.MemberName;
-                    found2 = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
-                    if (!found2) {
-                        found2 = SqlHelpers.MatchesPattern(pattern, item.Name.Text, rule.ExactMemberMatch);
+                    matched = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
+                    if (!matched) {
+                        matched = SqlHelpers.MatchesPattern(pattern, item.Name.Text, rule.ExactMemberMatch);
                     }
                 }
-                if (found2) {
+                if (matched) {
                     break;
                 }
             }
         }
         // If include rules exist for this kind, the item must match at least one of them.
-        if (found1 && !found2) {
+        if (ruleFound && !matched) {
             return false;
         }
         // Both flags are reset so the exclude pass is not affected by the include result.
-        found2 = false;
-        found1 = false;
+        matched = false;
+        ruleFound = false;
         for (int i = 0; i < this.Count; i++) {
             FilterRule rule = this[i];
             if (rule.Inverted && ((rule.Targets & kind) == kind)) {
-                found1 = true;
+                ruleFound = true;
                 pattern = rule.TypeName;
-                found2 = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
-                if (!found2) {
-                    found2 = SqlHelpers.MatchesPattern(pattern, item.Alias.Text, rule.ExactTypeMatch);
+                matched = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
+                if (!matched) {
+                    matched = SqlHelpers.MatchesPattern(pattern, item.Alias.Text, rule.ExactTypeMatch);
                 }
-                if (found2) {
+                if (matched) {
                     pattern = rule.MemberName;
-                    found2 = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
-                    if (!found2) {
-                        found2 = SqlHelpers.MatchesPattern(pattern, item.Name.Text, rule.ExactMemberMatch);
+                    matched = string.IsNullOrEmpty(pattern) || (pattern == SqlHelpers.LikeSingleWildcard.ToString());
+                    if (!matched) {
+                        matched = SqlHelpers.MatchesPattern(pattern, item.Name.Text, rule.ExactMemberMatch);
                     }
                 }
-                if (found2) {
+                if (matched) {
                     break;
                 }
             }
         }
         // Any matching exclude rule rejects the item, even if it passed the include rules.
-        if (found1) {
-            return !found2;
+        if (ruleFound) {
+            return !matched;
         }
         else {
             return true;

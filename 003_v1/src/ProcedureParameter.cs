@@ -336,8 +336,8 @@ internal sealed class ProcedureParameter : XmlCollectionItem
 
         // The data type is always written, by name, and tagged with the by-name format so loading
         // parses it with Enum.Parse.
-        var xmlElement2 = xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.DataTypeTag, DataType)) as XmlElement;
-        xmlElement2.SetAttribute(SqlHelpers.FormatAttribute, SqlHelpers.FormatByName);
+        var dataTypeElement = xmlElement.AppendChild(SqlHelpers.CreateXmlValueElement(document, SqlHelpers.DataTypeTag, DataType)) as XmlElement;
+        dataTypeElement.SetAttribute(SqlHelpers.FormatAttribute, SqlHelpers.FormatByName);
         // Zero sizes, precisions and scales and default flag values are left out. LoadFromXMLNode
         // restores the same defaults when the tags are missing.
         if (Size != 0)

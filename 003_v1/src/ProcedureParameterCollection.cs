@@ -229,8 +229,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             return result;
         }
 
-        var result2 = AddByLookup(node.Text);
-        return result2;
+        return AddByLookup(node.Text);
     }
 
     internal int FindIndexByName(string name)
@@ -264,8 +263,8 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         var text = name.ToUpper();
         for (var j = 0; j < Count; j++)
         {
-            var parameter2 = this[j];
-            if (parameter2.Name[0] != null && parameter2.Name.Count == 1 && string.Compare(text, parameter2.Name[0].Text.ToUpper()) == 0)
+            var candidate = this[j];
+            if (candidate.Name[0] != null && candidate.Name.Count == 1 && string.Compare(text, candidate.Name[0].Text.ToUpper()) == 0)
             {
                 var result = j;
                 return result;
@@ -287,8 +286,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             }
         }
 
-        var result2 = -1;
-        return result2;
+        return -1;
     }
 
     IEnumerator IEnumerable.GetEnumerator()

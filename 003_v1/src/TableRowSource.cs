@@ -646,9 +646,7 @@ internal sealed class ReaderRowSource : TableRowSource
     /// </summary>
     protected override void AfterLoad()
     {
-        var dataReader1 = Reader;
-
-        if (dataReader1 != null) Reader.Close();
+        if (Reader != null) Reader.Close();
         _reader = null;
     }
 
