@@ -152,8 +152,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
         var aliasItem = Context.FindAggregateWithPrefix(name);
         if (aliasItem != null)
         {
-            var result = AddWithName(aliasItem);
-            return result;
+            return AddWithName(aliasItem);
         }
 
         throw new BuildException(SqlHelpers.TextResources.GetText(StringTable.GetString(23460), SqlHelpers.InvalidNameArgument));
@@ -247,8 +246,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
                     var parameter = this[i];
                     if (Context.IsSameObjectName(alias, parameter.Name))
                     {
-                        var result = i;
-                        return result;
+                        return i;
                     }
                 }
             }
@@ -266,8 +264,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             var candidate = this[j];
             if (candidate.Name[0] != null && candidate.Name.Count == 1 && string.Compare(text, candidate.Name[0].Text.ToUpper()) == 0)
             {
-                var result = j;
-                return result;
+                return j;
             }
         }
 
@@ -281,8 +278,7 @@ internal sealed class ProcedureParameterCollection : XmlCollection, IEnumerable
             var parameter = this[i];
             if (Context.IsSameObjectName(parameter.Name, path))
             {
-                var result = i;
-                return result;
+                return i;
             }
         }
 

@@ -67,13 +67,11 @@ internal class RecordLoader {
   }
   protected virtual System.Type ResolveItemType()
   {
-    System.Type result = this.ObjectType;
-    return result;
+    return this.ObjectType;
   }
   protected virtual bool ResolveIsRequired()
   {
-    bool result = false;
-    return result;
+    return false;
   }
   protected virtual void ResetIdentifiers(QuotableIdentifier schemaName, QuotableIdentifier objectName)
   {
@@ -105,8 +103,7 @@ internal class RecordLoader {
   }
   protected virtual bool HasMoreTypes()
   {
-    bool result = false;
-    return result;
+    return false;
   }
   /// <summary>
   /// Fills items with one entry per pass of the HasMoreTypes loop. BeginUpdate is always matched by
@@ -307,12 +304,10 @@ internal class RecordLoader {
   }
   protected virtual string GetQuotePrefix()
   {
-    string result = "";
-    return result;
+    return "";
   }
   protected virtual string GetQuoteSuffix()
   {
-    string result = "";
-    return result;
+    return "";
   }
 }

@@ -106,18 +106,15 @@ internal class TypedRecordLoader : RecordLoader
   }
   protected virtual object GetItemKind()
   {
-    object result = null;
-    return result;
+    return null;
   }
   protected virtual object GetTargetObject()
   {
-    object result = null;
-    return result;
+    return null;
   }
   protected virtual object GetContextObject()
   {
-    object result = null;
-    return result;
+    return null;
   }
   /// <summary>
   /// Maps a kind value to an item type by comparing it with the configured markers, two markers per
