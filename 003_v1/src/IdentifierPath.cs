@@ -253,14 +253,11 @@ internal class IdentifierPath: NamedNodeList
 		for (int index = 0; index < node.ChildNodes.Count; index++)
 		{
 			System.Xml.XmlElement element = node.ChildNodes[index] as System.Xml.XmlElement;
-			while (element != null)
+			if (element != null && element.Name == itemName)
 			{
-				if (element.Name != itemName)
-					break;
 				QuotableIdentifier name = new QuotableIdentifier(Context);
 				name.ReadXml(element);
 				AddNamed(name);
-				break;
 			}
 		}
 	}
@@ -416,23 +413,18 @@ internal class IdentifierPath: NamedNodeList
 		{
 			TextNodeBase node = this[index];
 			node.Render(formatter, settings);
-			while (index > 0)
-			{
+			if (index > 0)
 				formatter.WriteLine(StringTable.cup(23484));
-				break;
-			}
 		}
 	}
 
 	internal virtual void EmitDbLink(TextFormatter formatter, TransitionSettings settings)
 	{
-		// The loop runs at most once; it writes the link separator and the link only when a
-		// database link is set.
-		while (DBLink != null)
+		// The link separator and the link are written only when a database link is set.
+		if (DBLink != null)
 		{
 			formatter.WriteLine(StringTable.cup(23486));
 			DBLink.Render(formatter, settings);
-			break;
 		}
 	}
 
@@ -440,11 +432,8 @@ internal class IdentifierPath: NamedNodeList
 	{
 		// Database link items are collected before this path's own items, and both are added last
 		// item first.
-		while (DBLink != null)
-		{
+		if (DBLink != null)
 			DBLink.CollectItemsInto(list);
-			break;
-		}
 		for (int i = Count - 1; i >= 0; i--)
 			list.Add(Items[i]);
 	}
@@ -457,7 +446,7 @@ internal class IdentifierPath: NamedNodeList
 	internal bool TryAssignFrom(string name)
 	{
 		DatasourceReference reference = Context.FindReferenceWithPrefix(name);
-		while (reference != null)
+		if (reference != null)
 		{
 			Assign(reference);
 			return true;
@@ -502,7 +491,7 @@ internal sealed class DatasourceReference: IdentifierPath
 	{
 		// With a data source set, its prefix and suffix replace this path's own text and the base
 		// writer is skipped.
-		while (Datasource != null)
+		if (Datasource != null)
 		{
 			Datasource.BuildColumnPrefix(formatter, settings);
 			Datasource.BuildColumnSuffix(formatter, settings);
@@ -717,11 +706,8 @@ internal sealed class DatasourceReference: IdentifierPath
 		// Only a reference that points to the old source is moved to the new one; the return value
 		// tells whether anything changed.
 		bool changed = Datasource == fsFrom;
-		while (changed)
-		{
+		if (changed)
 			Datasource = fsTo;
-			break;
-		}
 		return changed;
 	}
 }
@@ -803,22 +789,16 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	internal IdentifierPath RemoveItem(IdentifierPath path)
 	{
 		int i = IndexOf(path);
-		while (i != -1)
-		{
+		if (i != -1)
 			RemoveAt(i);
-			break;
-		}
 		return path;
 	}
 
 	internal int RemoveAndRelease(IdentifierPath path)
 	{
-		int i;
-		for (i = IndexOf(path); i != -1; )
-		{
+		int i = IndexOf(path);
+		if (i != -1)
 			RemoveAt(i);
-			break;
-		}
 		// The path's items are released even when it was not in the list; minus one is returned in
 		// that case.
 		path.ReleaseItems();
@@ -847,7 +827,7 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 	internal int IndexOfItem(IdentifierPath path)
 	{
 		for (int i = 0; i < Count; i++)
-			while (Context.CompareObjectNameLists(path, this[i]) == 0)
+			if (Context.CompareObjectNameLists(path, this[i]) == 0)
 				return i;
 		return -1;
 	}
@@ -948,14 +928,11 @@ internal class IdentifierPathList: System.Collections.ArrayList, System.IDisposa
 		for (int index = 0; index < node.ChildNodes.Count; index++)
 		{
 			System.Xml.XmlElement element = node.ChildNodes[index] as System.Xml.XmlElement;
-			while (element != null)
+			if (element != null && element.Name == itemName)
 			{
-				if (element.Name != itemName)
-					break;
 				IdentifierPath path = new IdentifierPath(Context);
 				path.LoadFromXml(element, SqlHelpers.XmlPathItemTag);
 				AddItem(path);
-				break;
 			}
 		}
 	}

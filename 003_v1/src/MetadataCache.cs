@@ -229,14 +229,12 @@ internal sealed class MetadataCache : UpdatableObject {
         }
     }
     /// <summary>
-    /// The loop unhooks the old connection at most once. On Opened, the dialect drops its cached
-    /// default database name.
+    /// The old connection is unhooked before the new one is hooked. On Opened, the dialect drops
+    /// its cached default database name.
     /// </summary>
     private void SetConnectionSource(MetadataComponent value) {
-        MetadataComponent oldConnection = this.connection;
-        MetadataComponent newConnection = value;
-        if (oldConnection != newConnection) {
-            while (this.connection != null) {
+        if (this.connection != value) {
+            if (this.connection != null) {
                 this.connection.Opened -= new EventHandler(this.OnConnectionOpened);
                 this.connection = null;
             }
