@@ -1319,7 +1319,7 @@ internal sealed class ItemCollection : XmlSerializable, IEnumerable<LinkedDataIt
             sortOrder.ClearChildren();
             foreach (string part in parts)
             {
-                sortOrder.AddName(part.Trim());
+                sortOrder.AddNamedLast(part.Trim(), false);
             }
         }
     }

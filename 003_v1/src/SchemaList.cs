@@ -13,14 +13,6 @@ internal sealed class SchemaList : IdentifierPath
         get { return (QuotableIdentifier)base[index]; }
     }
 
-    /// <summary>Adds a name given as text.</summary>
-    internal void AddName(string name)
-    {
-        QuotableIdentifier item = new QuotableIdentifier(Context);
-        item.Text = name;
-        AddNamed(item);
-    }
-
     /// <summary>Whether the list holds a name equal to the given one, as the cache compares names.</summary>
     internal bool ContainsName(QuotableIdentifier name)
     {
